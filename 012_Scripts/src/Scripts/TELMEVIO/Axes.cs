@@ -1,0 +1,6 @@
+namespace TELMEVIO {
+	public enum Axes {
+		Horizontal,
+		Vertical
+	}
+}

@@ -1,0 +1,5 @@
+public abstract class GameServicesAdaptor 
+{
+	public abstract void SubmitAchievement(Achievement achievement);
+	public abstract void Reset();
+}

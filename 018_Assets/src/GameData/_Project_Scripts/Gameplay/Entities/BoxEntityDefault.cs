@@ -1,0 +1,5 @@
+using UnityEngine;
+using Miremex;
+public class BoxEntityDefault : BoxEntity<BoxSpritePart>
+{
+}

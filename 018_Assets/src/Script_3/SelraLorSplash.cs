@@ -1,0 +1,9 @@
+using UnityEngine.SceneManagement;
+
+public class SelraLorSplash : UnityEngine.MonoBehaviour
+{
+	public void Done()
+	{
+		SceneManager.LoadScene("Menus");
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BomberLidNegator : MonoBehaviour, ISquishNegator
+{
+    public Bomber bomber;
+
+    public void NegateSquish()
+    {
+        bomber.NegateSquish();
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using TELMEVIO;
+
+public class WreckingBody : Body
+{
+	public bool wrecking = true;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public partial class SteamScript : MonoBehaviour
+{
+	public bool Initialized
+	{
+		get
+		{
+			return _initialized;
+		}
+	}
+}
