@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using I18N;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -23,7 +22,7 @@ public class Loader : MonoBehaviour
         var rect = mainCam.rect;
         rect.width += .0001f; // gross hack to deal with camera glitch
         uiCam.rect = rect;
-        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretch;
+        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
         if (splash1.showLoading) {
             loadinCanvasGroup.alpha = Utilities.Approach(loadinCanvasGroup.alpha, 1, Time.unscaledDeltaTime * 8);
         }

@@ -45,9 +45,9 @@ public class ShootBox : BoxEntity2
         {
             if (direction != Direction.Up && direction != Direction.Down)
             {
-                return Axes.X;
+                return Axes.Horizontal;
             }
-            return Axes.Y;
+            return Axes.Vertical;
         }
     }
 
@@ -259,7 +259,7 @@ public class ShootBox : BoxEntity2
     {
         speed = Utilities.Approach(speed, State.Current.EasyMode ? 0.05f : 0.07f, 0.01f);
         float num = speed * (float)axisDirection;
-        Vector2Int vector2Int = (primaryAxis == Axes.X) ? Vector2Int.right : Vector2Int.up;
+        Vector2Int vector2Int = (primaryAxis == Axes.Horizontal) ? Vector2Int.right : Vector2Int.up;
         Vector2Int positionForMovementPixelGrid = body.GetPositionForMovementPixelGrid(num / 0.01f * (Vector2)vector2Int);
         if (body.OverlapsAt(positionForMovementPixelGrid, results, new Box.Filter?(new Box.Filter
         {

@@ -169,7 +169,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			}, 0f, 0, 0, null);
 			return;
 		}
-		else if (InputManager.instance.inputs[InputAsset.Input.Type.Back].pressedThisFrame)
+		else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame)
 		{
 			FmodSoundPlayer.PlayBackSound();
 			PauseMenu.instance.ShowPage("Main");
@@ -286,33 +286,33 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			this.delay -= Time.unscaledDeltaTime;
 		}
 		int num = this.cursorAt;
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Left].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuLeft].pressedThisFrame)
 		{
 			this.delay = 0.3f;
 			this.speed = 0.3f;
 			this.cursorAt--;
 		}
-		else if (InputManager.instance.inputs[InputAsset.Input.Type.Left].isPressed && this.delay <= 0f)
+		else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuLeft].isPressed && this.delay <= 0f)
 		{
 			this.speed *= 0.7f;
 			this.speed = Mathf.Clamp(this.speed, 0.05f, 1f);
 			this.delay = this.speed;
 			this.cursorAt--;
 		}
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Right].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuRight].pressedThisFrame)
 		{
 			this.delay = 0.3f;
 			this.speed = 0.3f;
 			this.cursorAt++;
 		}
-		else if (InputManager.instance.inputs[InputAsset.Input.Type.Right].isPressed && this.delay <= 0f)
+		else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuRight].isPressed && this.delay <= 0f)
 		{
 			this.speed *= 0.7f;
 			this.speed = Mathf.Clamp(this.speed, 0.05f, 1f);
 			this.delay = this.speed;
 			this.cursorAt++;
 		}
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Up].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuUp].pressedThisFrame)
 		{
 			this.delay = 0.3f;
 			this.speed = 0.3f;
@@ -321,7 +321,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 				this.cursorAt -= 6;
 			}
 		}
-		else if (InputManager.instance.inputs[InputAsset.Input.Type.Up].isPressed && this.delay <= 0f)
+		else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuUp].isPressed && this.delay <= 0f)
 		{
 			this.speed *= 0.7f;
 			this.speed = Mathf.Clamp(this.speed, 0.05f, 1f);
@@ -331,7 +331,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 				this.cursorAt -= 6;
 			}
 		}
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Down].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuDown].pressedThisFrame)
 		{
 			this.delay = 0.3f;
 			this.speed = 0.3f;
@@ -344,7 +344,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 				this.cursorAt = this.items.Count - 1;
 			}
 		}
-		else if (InputManager.instance.inputs[InputAsset.Input.Type.Down].isPressed && this.delay <= 0f)
+		else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuDown].isPressed && this.delay <= 0f)
 		{
 			this.speed *= 0.7f;
 			this.speed = Mathf.Clamp(this.speed, 0.05f, 1f);
@@ -364,7 +364,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			FmodSoundPlayer.selection.start();
 			this.EnsureItemIsInView();
 		}
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Confirm].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame)
 		{
 			if (State.Current.shownLevelSelectDeathPopup || this.levelIndex == this.cursorAt)
 			{

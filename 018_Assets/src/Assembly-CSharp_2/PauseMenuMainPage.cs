@@ -60,7 +60,7 @@ public class PauseMenuMainPage : PauseMenuPage, ISerializationCallbackReceiver
 
 	public void Update()
 	{
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.Back].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame)
 		{
 			this.Resume();
 		}

@@ -28,7 +28,7 @@ public class PauseMenuSettingsPage : PauseMenuPage, ISerializationCallbackReceiv
 
 	public void Update()
 	{
-		if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame && !InputManager.instance.inputs[InputAsset.Input.Type.Back].pressedThisFrame && this.CanUnpause)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame && !InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame && this.CanUnpause)
 		{
 			Miremex.LevelManager.instance.Setpaused(false, true);
 		}

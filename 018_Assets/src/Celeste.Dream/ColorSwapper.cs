@@ -56,17 +56,17 @@ public class ColorSwapper : MonoBehaviour
 	{
 		get
 		{
-			return isEnabled == UserSettings.NBool.Enabled || isEnabled == UserSettings.NBool.Auto;
+			return isEnabled == UserSettings.NBool.True || isEnabled == UserSettings.NBool.Null;
 		}
 		set
 		{
-			if ((value && isEnabled != UserSettings.NBool.Enabled) || (!value && isEnabled != UserSettings.NBool.Disabled))
+			if ((value && isEnabled != UserSettings.NBool.True) || (!value && isEnabled != UserSettings.NBool.False))
 			{
-				if (value && isEnabled == UserSettings.NBool.Disabled)
+				if (value && isEnabled == UserSettings.NBool.False)
 				{
 					flashing = true;
 				}
-				isEnabled = (value ? UserSettings.NBool.Enabled : UserSettings.NBool.Disabled);
+				isEnabled = (value ? UserSettings.NBool.True : UserSettings.NBool.False);
 			}
 		}
 	}

@@ -67,8 +67,8 @@ public class Clocks : MonoBehaviour, ISerializationCallbackReceiver
 		rectTransform.anchoredPosition = anchoredPosition;
 		if (LevelManager.instance.chapterCompleted)
 		{
-			((TMP_Text)lblGame).SetText(Utilities.FormatTicks(State.Current.totalTime, showHundrets: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
-			((TMP_Text)lblChapter).SetText(Utilities.FormatTicks(LevelManager.instance.completionTime, showHundrets: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
+			((TMP_Text)lblGame).SetText(Utilities.FormatTicks(State.Current.totalTime, mono: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
+			((TMP_Text)lblChapter).SetText(Utilities.FormatTicks(LevelManager.instance.completionTime, mono: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
 		}
 		else
 		{
@@ -78,8 +78,8 @@ public class Clocks : MonoBehaviour, ISerializationCallbackReceiver
 			}
 			_ = Transition.instance.visible;
 			((TMP_Text)lblChapter).fontMaterial = (((TMP_Text)lblGame).fontMaterial = (State.Current.chapter.skippedAhead ? redFontMaterial : regularFontMaterial));
-			((TMP_Text)lblGame).SetText(Utilities.FormatTicks(State.Current.totalTime, showHundrets: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
-			((TMP_Text)lblChapter).SetText(Utilities.FormatTicks(GameTimer.instance.stopWatchChapter.ElapsedTicks, showHundrets: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
+			((TMP_Text)lblGame).SetText(Utilities.FormatTicks(State.Current.totalTime, mono: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
+			((TMP_Text)lblChapter).SetText(Utilities.FormatTicks(GameTimer.instance.stopWatchChapter.ElapsedTicks, mono: true, "<size=-5><color=#aaaaaa>", "</color></size>", "<size=-3><color=#aaaaaa>:</color></size>"));
 		}
 	}
 }

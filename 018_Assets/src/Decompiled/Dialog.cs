@@ -66,7 +66,7 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 		}
 		else
 		{
-			Say(actor, key, delegate
+			Say(actor, key, () =>
 			{
 				callback(null);
 			});
@@ -179,7 +179,7 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 		{
 			inputDelay -= Utilities.deltaTime;
 		}
-		else if (Input.GetMouseButtonDown(0) || InputManager.instance.inputs[InputAsset.Input.Type.MenuSelect].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.Jump].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.Dash].pressedThisFrame)
+		else if (Input.GetMouseButtonDown(0) || InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame)
 		{
 			Hide();
 			FmodSoundPlayer.PlayEndOFFrame(FmodSoundPlayer.dialogAppear);

@@ -98,12 +98,12 @@ public class FlashTransition : MonoBehaviour, ISerializationCallbackReceiver
 					delay = 0.5f;
 					DelayManager.Delay(0.5f, delegate
 					{
-						LevelManager.instance.Next(back: true, playSound: true);
+						LevelManager.instance.Next(true, true);
 					});
 				}
 				else
 				{
-					LevelManager.instance.Next(back: true, playSound: true);
+					LevelManager.instance.Next(true, true);
 				}
 				showing = false;
 			}

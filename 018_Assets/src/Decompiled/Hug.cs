@@ -62,7 +62,7 @@ public class Hug : ModalPopup, ISerializationCallbackReceiver
 				((Component)instructions).gameObject.SetActive(true);
 			}
 		}
-		else if (Input.GetMouseButtonDown(0) || InputManager.instance.inputs[InputAsset.Input.Type.MenuSelect].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.Jump].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.Dash].pressedThisFrame)
+		else if (Input.GetMouseButtonDown(0) || InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame)
 		{
 			hiding = true;
 			FmodSoundPlayer.dialogAppear.start();

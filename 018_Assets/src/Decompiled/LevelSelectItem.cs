@@ -191,7 +191,7 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 					continue;
 				}
 				EntityBase template = LevelManager.instance.entityPools[entity.original.Entity].template;
-				if (template.mapMode == EntityBase.MapMode.Hidden)
+				if (template.mapMode == EntityBase.MapMode.None)
 				{
 					continue;
 				}
@@ -241,7 +241,7 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 		if (Cursor.visible)
 		{
 			PauseMenuLevelSelect.instance.cursorAt = index;
-			PauseMenuLevelSelect.instance.SelectLevel(fast: false);
+			PauseMenuLevelSelect.instance.SelectLevel(false);
 		}
 	}
 

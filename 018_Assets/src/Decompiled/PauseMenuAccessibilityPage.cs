@@ -30,14 +30,14 @@ public class PauseMenuAccessibilityPage : PauseMenuPage, ISerializationCallbackR
 
 	public void Update()
 	{
-		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuCancel].pressedThisFrame)
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame)
 		{
 			FmodSoundPlayer.PlayBackSound();
 			PauseMenu.instance.ShowPage("Main");
 		}
 		else if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame)
 		{
-			Miremex.LevelManager.instance.Setpaused(p: false, playSound: true);
+			Miremex.LevelManager.instance.Setpaused(value: false, playSound: true);
 		}
 	}
 

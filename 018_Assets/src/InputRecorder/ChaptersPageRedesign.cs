@@ -149,8 +149,8 @@ public class ChaptersPageRedesign : MenuPage {
 
 		CheckCheatCode();
 
-		CheckKey(InputAsset.Input.Type.MENU_PREV, -1);
-		CheckKey(InputAsset.Input.Type.MENU_NEXT, 1);
+		CheckKey(InputAsset.Input.Type.MenuLeft, -1);
+		CheckKey(InputAsset.Input.Type.MenuRight, 1);
 
 		if (delay > 0f) {
 			delay -= Time.unscaledDeltaTime;
@@ -269,7 +269,7 @@ public class ChaptersPageRedesign : MenuPage {
 			}
 		}
 
-		if (InputManager.instance.inputs[InputAsset.Input.Type.UP].pressedThisFrame && !ButtonModal.instance.visible) {
+		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuUp].pressedThisFrame && !ButtonModal.instance.visible) {
 			cheatCounter += 1;
 			cheatTimer = 0.25f;
 			if (cheatCounter >= 10) {

@@ -103,7 +103,7 @@ public partial class NoticeBlock : BoxEntity2
         {
             Material material = materialNormal;
 
-            if (Miremex.LevelManager.instance.level.theme == Level.Theme.Evil)
+            if (Miremex.LevelManager.instance.level.theme == Level.Theme.Chapter6B)
             {
                 material = materialEvil;
             }
@@ -273,7 +273,7 @@ public partial class NoticeBlock : BoxEntity2
             for (int i = 0; i < sector.bodies.Count; i++)
             {
                 Body body = sector.bodies[i];
-                if (body.boundingBox.ContainsPoint(point) && body.type == Body.Types.Terrain && !body.seeThrough)
+                if (body.boundingBox.ContainsPoint(point) && body.type == Body.Types.Solid && !body.seeThrough)
                 {
                     if (body != this.body)
                     {

@@ -27,13 +27,13 @@ public class ScriptTrigger : Miremex.EntityBase
                         return;
                     }
                     break;
-                case Level.Entity.Requirements.Climbing:
+                case Level.Entity.Requirements.Hanging:
                     if(player.state != player.states.hanging && player.state != player.states.climbing)
                     {
                         return;
                     }
                     break;
-                case Level.Entity.Requirements.Both:
+                case Level.Entity.Requirements.GroundedOrHanging:
                     if (player.state != player.states.regular || !player.states.regular.grounded)
                     {
                         if(player.state != player.states.hanging && player.state != player.states.climbing)

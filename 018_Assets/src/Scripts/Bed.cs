@@ -30,12 +30,12 @@ public class Bed : EntityBase
         }
     }
 
-    private void Trigger_OnExit(Trigger arg1, Activator arg2, int arg3)
+    private void Trigger_OnExit(Trigger arg1, Triggered.Activator arg2, int arg3)
     {
         LevelManager.instance.player.aboveBed = false;
     }
 
-    private void Trigger_OnEnter(Trigger arg1, Activator arg2)
+    private void Trigger_OnEnter(Trigger arg1, Triggered.Activator arg2)
     {
         LevelManager.instance.player.aboveBed = true;
     }

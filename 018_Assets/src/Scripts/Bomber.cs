@@ -3,9 +3,7 @@ using UnityEngine;
 using TELMEVIO;
 using Miremex;
 using TMPro;
-using I18N;
 using UnityEngine.UI;
-using Miremex.Logging;
 using FMODUnity;
 using FMOD.Studio;
 using System;
@@ -349,7 +347,7 @@ public class Bomber : EntityBase, ISquishNegator
 
         missileLed.color = Color.Lerp(missileLed.color, new Color(1f, 1f, 1f, telegraphingMissile ? 0.75f : 0f), Utilities.deltaTime * (telegraphingMissile ? 15f : 5f));
 
-        if (body.type != Body.Types.Default)
+        if (body.type != Body.Types.Solid)
         {
             if (State.Current.invincibility)
             {
@@ -379,9 +377,9 @@ public class Bomber : EntityBase, ISquishNegator
 
                     if (reenableTimer <= 0)
                     {
-                        this.body.type = Body.Types.Default;
-                        this.lidBody.type = Body.Types.Default;
-                        this.powerCellBody.type = Body.Types.Default;
+                        this.body.type = Body.Types.Solid;
+                        this.lidBody.type = Body.Types.Solid;
+                        this.powerCellBody.type = Body.Types.Solid;
                         this.outline.gameObject.SetActive(false);
                         this.outlineLid.gameObject.SetActive(false);
                     }
@@ -401,9 +399,9 @@ public class Bomber : EntityBase, ISquishNegator
             {
                 this.outline.gameObject.SetActive(false);
                 this.outlineLid.gameObject.SetActive(false);
-                this.body.type = Body.Types.Default;
-                this.lidBody.type = Body.Types.Default;
-                this.powerCellBody.type = Body.Types.Default;
+                this.body.type = Body.Types.Solid;
+                this.lidBody.type = Body.Types.Solid;
+                this.powerCellBody.type = Body.Types.Solid;
             }
         }
 
@@ -461,7 +459,7 @@ public class Bomber : EntityBase, ISquishNegator
 
         callback?.Invoke(null);
 
-        FakeCeiling.instance.Break(instant: true);
+        FakeCeiling.instance.Break(immediate: true);
     }
 
     void UpdateBeforeEntrance()
@@ -478,7 +476,7 @@ public class Bomber : EntityBase, ISquishNegator
         if (LevelManager.instance.skippingScript)
             SkipIntro(moveChildren: true);
 
-        FakeCeiling.instance.Break(instant: false);
+        FakeCeiling.instance.Break(immediate: false);
     }
 
     void UpdateIdle()
@@ -826,7 +824,7 @@ public class Bomber : EntityBase, ISquishNegator
     void Explode()
     {
         gameObject.SetActive(false);
-        LevelManager.instance.explosionPool.Get(false).Init(transform.position, healthy: false);
+        LevelManager.instance.explosionPool.Get(false).Init(transform.position, deadly: false);
         FmodSoundPlayer.explosion.start();
 
         LevelManager.instance.debrisLoop.gameObject.SetActive(false);

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Level;
+using static Level;
 using LightsOut;
 
 public class Boomer : MonoBehaviour
@@ -10,12 +10,12 @@ public class Boomer : MonoBehaviour
 
     public void SetMode(BoomerMode mode)
     {
-        if(mode == BoomerMode.Digested)
+        if(mode == BoomerMode.Gone)
         {
             this.gameObject.SetActive(false);
             cat.SetActive(false);
         }
-        else if(mode == BoomerMode.Exploded)
+        else if(mode == BoomerMode.Body)
         {
             this.gameObject.SetActive(false);
         }

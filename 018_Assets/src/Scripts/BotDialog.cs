@@ -36,8 +36,8 @@ public class BotDialog : MonoBehaviour, ISerializationCallbackReceiver
 		FmodSoundPlayer.mysteriousVoice.start();
 		FmodSoundPlayer.CancelEndOfFrame(FmodSoundPlayer.dialogAppear);
 
-		inputDelay = Miremex.Dialog.instance.hasShowThisScript ? 0.35f : 0.75f;
-		Miremex.Dialog.instance.hasShowThisScript = true;
+		inputDelay = Dialog.instance.hasShowThisScript ? 0.35f : 0.75f;
+		Dialog.instance.hasShowThisScript = true;
 		visible = true;
 		label.text = Translator.Translate(Translator.Group.Dialog, key, key);
 		gameObject.SetActive(true);
@@ -114,9 +114,9 @@ public class BotDialog : MonoBehaviour, ISerializationCallbackReceiver
 		else
 		{
 			if (Input.GetMouseButtonDown(0) ||
-				InputManager.instance.inputs[InputAsset.Input.Type.Jump].pressedThisFrame ||
-				InputManager.instance.inputs[InputAsset.Input.Type.DashLeft].pressedThisFrame ||
-				InputManager.instance.inputs[InputAsset.Input.Type.DashRight].pressedThisFrame
+				InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump].pressedThisFrame ||
+				InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame ||
+				InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame
 				)
 			{
 				gameObject.SetActive(false);

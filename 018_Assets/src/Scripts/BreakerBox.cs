@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TELMEVIO;
 using Miremex;
-using Level;
+using static Level;
 
 public class BreakerBox : EntityBase
 {
@@ -101,7 +101,7 @@ public class BreakerBox : EntityBase
             broken = true;
             animTimer = 0;
             removeDelay = 0.01f;
-            LevelManager.instance.Boom(this.body, 48, intensity : 1);
+            LevelManager.instance.Boom(this.body, 48, strength : 1);
             particles.gameObject.SetActive(true);
 
             if(list.Count == 1)

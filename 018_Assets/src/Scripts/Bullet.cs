@@ -83,7 +83,7 @@ public class Bullet : Trigger
         OnEnter -= Enter;
     }
 
-    private void Enter(Trigger trigger, Activator activator)
+    private void Enter(Trigger trigger, Triggered.Activator activator)
     {
         if (activator == LevelManager.instance.player.hitbox && LevelManager.instance.player.state != LevelManager.instance.player.states.death)
         {

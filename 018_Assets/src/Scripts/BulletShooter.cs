@@ -1,6 +1,6 @@
 using UnityEngine;
 using TELMEVIO;
-using Level;
+using static Level;
 using Miremex;
 
 public class BulletShooter : EntityBase

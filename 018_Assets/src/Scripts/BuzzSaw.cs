@@ -18,13 +18,13 @@ public class BuzzSaw : EntityBase
         trigger.OnEnter += Trigger_OnEnter;
     }
 
-    private void Trigger_OnEnter(Trigger trigger, Activator activator)
+    private void Trigger_OnEnter(Trigger trigger, Triggered.Activator activator)
     {
         activator.Hit(this, PlatformActor.DeathMode.Normal);
         playerKilled = !State.Current.invincibility;
     }
 
-    public override void Init(Entity entityData, bool immediate, Vector2 referencePosition)
+    public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)
     {
         base.Init(entityData, immediate, referencePosition);
         sprite.sprite = frames[0];

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Level;
+using static Level;
 using Miremex;
 
 public class Chapter6Rail : BoxEntity2

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TELMEVIO;
 using Triggered;
-using Level;
+using static Level;
 using Miremex;
 
 public class CircleBeam : EntityBase
@@ -62,7 +62,7 @@ public class CircleBeam : EntityBase
         trigger.OnStay += Trigger_OnStay;
     }
 
-    private void Trigger_OnStay(Trigger arg1, Activator arg2, int arg3)
+    private void Trigger_OnStay(Trigger arg1, Triggered.Activator arg2, int arg3)
     {
         LevelManager.instance.player.Die(PlatformActor.DeathMode.ElectricBlue);
     }

@@ -2,6 +2,7 @@ using FMOD.Studio;
 using System.Collections.Generic;
 using UnityEngine;
 using TELMEVIO;
+using Miremex;
 
 public class LaserShooterNew : Miremex.EntityBase
 {
@@ -134,7 +135,7 @@ public class LaserShooterNew : Miremex.EntityBase
                 }
             }
             Vector2Int hit = Cast(origin, nextAxis, nextDirection, maxLength - totalLength);
-            if (nextAxis == Axes.Y)
+            if (nextAxis == Axes.Vertical)
             {
                 if (nextDirection == -1 && hit.y > origin.y) { hit = origin; }
                 else if (nextDirection == 1 && hit.y < origin.y) { hit = origin; }
@@ -180,10 +181,10 @@ public class LaserShooterNew : Miremex.EntityBase
             {
                 DeflectingBody sb = results[0] as DeflectingBody;
                 
-                if (nextAxis == Axes.Y)
+                if (nextAxis == Axes.Vertical)
                 {
                     if (Mathf.Abs(sb.pixelPosition.x - hit.x) > 2 || sb.verticalDirection == nextDirection) break;
-                    nextAxis = Axes.X;
+                    nextAxis = Axes.Horizontal;
                     nextDirection = sb.horizontalDirection;
                     sb.deflector.on = true;
                     origin = sb.pixelPosition + new Vector2Int(16 * nextDirection, 0);
@@ -191,7 +192,7 @@ public class LaserShooterNew : Miremex.EntityBase
                 else
                 {
                     if (Mathf.Abs(sb.pixelPosition.y - hit.y) > 2 || sb.horizontalDirection == nextDirection) break;
-                    nextAxis = Axes.Y;
+                    nextAxis = Axes.Vertical;
                     nextDirection = sb.verticalDirection;
                     sb.deflector.on = true;
                     origin = sb.pixelPosition + new Vector2Int(0, 16 * nextDirection);
@@ -274,8 +275,8 @@ public class LaserShooterNew : Miremex.EntityBase
         Vector2Int next = Vector2Int.zero;
         switch (axis)
         {
-            case Axes.X: next = Vector2Int.right * direction; break;
-            case Axes.Y: next = Vector2Int.up * direction; break;
+            case Axes.Horizontal: next = Vector2Int.right * direction; break;
+            case Axes.Vertical: next = Vector2Int.up * direction; break;
         }
 
         Vector2Int pos1 = origin + next;
@@ -288,7 +289,7 @@ public class LaserShooterNew : Miremex.EntityBase
             for (int i = 0; i < sector.bodies.Count; ++i)
             {
                 Body b = sector.bodies[i];
-                if (b.boundingBox.ContainsPoint(pos1) && b.type == Body.Types.Primary)
+                if (b.boundingBox.ContainsPoint(pos1) && b.type == Body.Types.Solid)
                 {
                     results.Add(b);
                 }
@@ -304,7 +305,7 @@ public class LaserShooterNew : Miremex.EntityBase
                         return A_side.CompareTo(b.boundingBox.GetEdge(axis, -direction)) * direction;
                     });
                 }
-                if (axis == Axes.Y)
+                if (axis == Axes.Vertical)
                 {
                     return new Vector2Int(origin.x, results[0].boundingBox.GetEdge(axis, -direction));
                 }

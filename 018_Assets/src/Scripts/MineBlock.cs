@@ -125,16 +125,16 @@ public class MineBlock : BoxEntity2
     {
         get
         {
-            if (direction == Direction.Up || direction == Direction.Down) return Axes.Y;
-            else return Axes.X;
+            if (direction == Direction.Up || direction == Direction.Down) return Axes.Vertical;
+            else return Axes.Horizontal;
         }
     }
     public Axes perpendicularAxis
     {
         get
         {
-            if (direction == Direction.Up || direction == Direction.Down) return Axes.X;
-            else return Axes.Y;
+            if (direction == Direction.Up || direction == Direction.Down) return Axes.Horizontal;
+            else return Axes.Vertical;
         }
     }
     public int axisDirection
@@ -156,7 +156,7 @@ public class MineBlock : BoxEntity2
         speed = Utilities.Approach(speed, 0.08f, 0.01f);
         float displacement = speed * axisDirection;
         int pixels = Mathf.CeilToInt(speed * 100f) * axisDirection;
-        Vector2Int normal = primaryAxis == Axes.X ? Vector2Int.right : Vector2Int.up;
+        Vector2Int normal = primaryAxis == Axes.Horizontal ? Vector2Int.right : Vector2Int.up;
         if (body.OverlapsAt<Body>(body.pixelPosition + normal * pixels, results, new TELMEVIO.Box.Filter()
         {
             topEdge = true,
@@ -196,7 +196,7 @@ public class MineBlock : BoxEntity2
         speed = Utilities.Approach(speed, 0.08f, 0.01f);
         float displacement = speed * axisDirection;
         int pixels = Mathf.CeilToInt(speed * 100f) * axisDirection;
-        Vector2Int normal = primaryAxis == Axes.X ? Vector2Int.right : Vector2Int.up;
+        Vector2Int normal = primaryAxis == Axes.Horizontal ? Vector2Int.right : Vector2Int.up;
         if (body.OverlapsAt<Body>(body.pixelPosition + normal * pixels, results, new TELMEVIO.Box.Filter()
         {
             topEdge = true,

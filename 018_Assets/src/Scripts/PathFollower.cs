@@ -251,7 +251,7 @@ public class PathFollower : MonoBehaviour
 		case CurveMode.None:
 			return points;
 		case CurveMode.Bezier:
-			return CurveUtility.Curve(points, curveSegments, curveStrength, loop: true);
+			return CurveUtility.Curve(points, curveSegments, curveStrength, exactSegments: true);
 		default:
 			return CreateCorners(points, cornerSegments, cornerSize);
 		}
@@ -280,6 +280,6 @@ public class PathFollower : MonoBehaviour
 			CurveUtility.PointWithControls item2 = new CurveUtility.PointWithControls(vector4, vector5, vector4);
 			list.Add(item2);
 		}
-		return CurveUtility.Curve(list, cornerSegments, loop: true);
+		return CurveUtility.Curve(list, cornerSegments, exactSegments: true);
 	}
 }

@@ -18,11 +18,11 @@ namespace Miremex
 
         public override void Awake()
         {
-            inputLeft = InputManager.instance.inputs[InputAsset.Input.Type.Left];
-            inputRight = InputManager.instance.inputs[InputAsset.Input.Type.Right];
-            inputDown = InputManager.instance.inputs[InputAsset.Input.Type.Down];
-            inputJump = InputManager.instance.inputs[InputAsset.Input.Type.Jump];
-            inputDash = InputManager.instance.inputs[InputAsset.Input.Type.Dash];
+            inputLeft = InputManager.instance.inputs[InputAsset.Input.Type.PlayerLeft];
+            inputRight = InputManager.instance.inputs[InputAsset.Input.Type.PlayerRight];
+            inputDown = InputManager.instance.inputs[InputAsset.Input.Type.PlayerDown];
+            inputJump = InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump];
+            inputDash = InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash];
 
             inputJump.waitFrames = 2;
             inputDash.waitFrames = 2;
@@ -380,7 +380,7 @@ namespace Miremex
             em.enabled = wallgliding;
         }
 
-        public override void Die(DeathMode mode, bool playerTriggered)
+        public override void Die(DeathMode mode, bool playerTriggered = false)
         {
             if (state == states.death) return;
             if (State.Current.invincibility && !playerTriggered) return;
@@ -430,7 +430,7 @@ namespace Miremex
             if (Transition.instance.visible) yield break;
             if (LevelManager.instance.chapterCompleted) yield break;
 
-            Transition.Show(SceneManager.GetActiveScene().name);
+            Transition.Show(SceneManager.GetActiveScene().name, false, true, true);
         }
 
         private void OnDisable()

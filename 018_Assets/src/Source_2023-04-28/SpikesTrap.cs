@@ -1,4 +1,4 @@
-using Level;
+using static Level;
 
 
 using UnityEngine;
@@ -101,7 +101,7 @@ public class SpikesTrap : EntityBase, IThreat
                 return;
             }
 
-            spikes.transform.localPosition = Utilities.Approach(spikes.transform.localPosition, new Vector2(0.0f, -0.02f), 0.01f);
+            spikes.transform.localPosition = Utilities.Approach((Vector2)spikes.transform.localPosition, new Vector2(0.0f, -0.02f), 0.01f);
 
             timer += Utilities.deltaTime;
             if (timer >= 1.4f)
@@ -111,7 +111,7 @@ public class SpikesTrap : EntityBase, IThreat
         }
         else
         {
-            spikes.transform.localPosition = Utilities.Approach(spikes.transform.localPosition, new Vector2(0.0f, -0.10f), 0.01f);
+            spikes.transform.localPosition = Utilities.Approach((Vector2)spikes.transform.localPosition, new Vector2(0.0f, -0.10f), 0.01f);
         }
     }
     internal override void Rumble(Vector2 rumbleOffset)

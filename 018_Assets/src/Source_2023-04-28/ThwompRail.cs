@@ -1,4 +1,4 @@
-using Level;
+using static Level;
 
 
 using UnityEngine;
@@ -22,8 +22,8 @@ public class ThwompRail : BoxEntity2
         switch (LevelManager.instance.level.theme)
         {
             case Level.Theme.PowerRoom: boxSprite.Material = powerRoom; break;
-            case Level.Theme.ThackerHotel: boxSprite.Material = theme3; break;
-            case Level.Theme.Theme3b: boxSprite.Material = theme3b; break;
+            case Level.Theme.Chapter3: boxSprite.Material = theme3; break;
+            case Level.Theme.Hard3: boxSprite.Material = theme3b; break;
             default: boxSprite.Material = regular; break;
         }
     }

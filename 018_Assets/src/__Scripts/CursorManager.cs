@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using InputAsset;
 using LightsOut;
 using UnityEngine;
 using Cursor = UnityEngine.Cursor;

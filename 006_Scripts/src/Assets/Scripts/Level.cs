@@ -313,7 +313,9 @@ public class Level
 			Hanging,
 			GroundedOrHanging,
 			GoingUp,
-			GoingDown
+			GoingDown,
+			ZIGZAG_DownRight,
+			ZIGZAG_DownLeft
 		}
 
 		public bool fragile;

@@ -30,7 +30,10 @@ public static class FModMusicPlayer {
             }
         }
     }
-    public static void PlaySong(int id, int sectionID) {
+    public static void PlaySong(FMODMusic m) {
+        PlaySong((int)m);
+    }
+    public static void PlaySong(int id, int sectionID = 0) {
         if (id >= 0) {
             if (sectionID < FModMusicPlayer.sectionID) {
                 songs[currentlyPlaying].stop(STOP_MODE.ALLOWFADEOUT);

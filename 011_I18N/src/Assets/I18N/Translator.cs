@@ -265,15 +265,15 @@ public class Translator : MonoBehaviour
 
     TMP_FontAsset originalFont;
 
-    public static string TranslateUI(string key, string defaultValue, List<string> replacements = null)
+    public static string TranslateUI(string key, string defaultValue = null, List<string> replacements = null)
     {
         return Translate(Group.UI, key, defaultValue, replacements);
     }
-    public static string TranslateDialog(string key, string defaultValue, List<string> replacements = null)
+    public static string TranslateDialog(string key, string defaultValue = null, List<string> replacements = null)
     {
         return Translate(Group.Dialog, key, defaultValue, replacements);
     }
-    public static string Translate(Group group, string key, string defaultValue, List<string> replacements = null, MonoBehaviour behaviour = null)
+    public static string Translate(Group group, string key, string defaultValue = null, List<string> replacements = null, MonoBehaviour behaviour = null)
     {
         if (asset == null)
         {

@@ -30,7 +30,7 @@ namespace TELMEVIO {
 
 		// Methods
 		// Returns edge position if the object bounceAxis was pushed in bounceDir from bb
-		public int GetEdge(Axes axis, float dir) {
+		public int GetEdge(Axes axis, float dir = 1) {
 			if (axis == Axes.Horizontal) {
 				return dir < 0 ? position.x - halfSize.x : position.x + halfSize.x;
 			} else {

@@ -51,12 +51,12 @@ public static class Utilities
             );
     }
     
-    public static float Approach(float val, float target, float amount)
+    public static float Approach(this float val, float target, float amount)
     {
         return (val > target) ? Mathf.Max(val - amount, target) : Mathf.Min(val + amount, target);
     }
     
-    public static int Approach(int val, int target, int amount)
+    public static int Approach(this int val, int target, int amount)
     {
         return (val > target) ? Mathf.Max(val - amount, target) : Mathf.Min(val + amount, target);
     }

@@ -56,7 +56,7 @@ namespace Miremex
                     int maxTop = int.MinValue;
                     for (int i = 0; i < results.Count; i++)
                     {
-                        int top = results[i].boundingBox.GetEdge(Axes.Y);
+                        int top = results[i].boundingBox.GetEdge(Axes.Vertical);
                         if (top > maxTop)
                         {
                             maxTop = top;

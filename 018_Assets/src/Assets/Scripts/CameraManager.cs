@@ -43,7 +43,7 @@ public class CameraManager : MonoBehaviour
             c.transform.position = cam.transform.position;
         }
 
-        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretch;
+        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
 
         var rect = cam.rect;
         rect.width += 0.0001f;
@@ -104,7 +104,7 @@ public class CameraManager : MonoBehaviour
         rect.width += 0.0001f;
         uiCam.rect = rect;
         creditsCam.rect = rect;
-        lightingManager.PixelSize = (float) ppc.pixelRatio;
+        lightingManager.PixelSize = ppc.pixelRatio;
         var theme = ThemeManager.instance.GetTheme(LevelManager.instance.level.theme);
         if (theme.lut == null || theme.lutAmount == 0) {
             lutEffect.enabled = false;
@@ -113,7 +113,7 @@ public class CameraManager : MonoBehaviour
             lutEffect.Blend = theme.lutAmount;
             lutEffect.enabled = true;
         }
-        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretch;
+        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
     }
 
     public void Reset() {

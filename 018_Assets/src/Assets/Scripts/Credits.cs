@@ -64,16 +64,16 @@ public class Credits : MonoBehaviour, ISerializationCallbackReceiver {
             animator.enabled = false;
         }
 
-        if (InputManager.instance.inputs[InputAsset.Input.Type.Confirm].isPressed ||
-            InputManager.instance.inputs[InputAsset.Input.Type.Back].isPressed ||
-            InputManager.instance.inputs[InputAsset.Input.Type.Start].isPressed ||
-            InputManager.instance.inputs[InputAsset.Input.Type.Jump].isPressed ||
+        if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].isPressed ||
+            InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].isPressed ||
+            InputManager.instance.inputs[InputAsset.Input.Type.Pause].isPressed ||
+            InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump].isPressed ||
             Input.GetMouseButtonDown(0)) {
             animator.speed = Utilities.Approach(animator.speed, 12, 0.04f);
         } else {
             animator.speed = Utilities.Approach(animator.speed, 1, 0.1f);
         }
-        if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1 && InputManager.instance.inputs[InputAsset.Input.Type.Confirm].pressedThisFrame) {
+        if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1 && InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame) {
             FmodSoundPlayer.buttonClick.start();
             BackToMenu();
         }
@@ -82,8 +82,8 @@ public class Credits : MonoBehaviour, ISerializationCallbackReceiver {
                 enabled = false;
                 animator.enabled = false;
                 ButtonModal.Confirm(
-                    Translator.Translate(Translator.Group.Game, "skip_credits_title", "Skip Credits?"),
-                    Translator.Translate(Translator.Group.Game, "skip_credits_description", "Do you want to skip the credits and go back to the menu?"),
+                    Translator.Translate(Translator.Group.UI, "skip_credits_title", "Skip Credits?"),
+                    Translator.Translate(Translator.Group.UI, "skip_credits_description", "Do you want to skip the credits and go back to the menu?"),
                     1,
                     (bool result) => {
                         if (result) {

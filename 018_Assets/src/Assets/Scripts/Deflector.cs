@@ -191,7 +191,7 @@ public class Deflector : EntityBase, IActivateWhenJumpedAbove
             }
         }
 
-        body.Move(move * direction, null, null);
+        body.Move((Vector2)direction * move, null, null);
     }
 
     private void UpdateIdle()

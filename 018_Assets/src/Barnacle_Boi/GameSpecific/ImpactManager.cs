@@ -29,19 +29,19 @@ public class ImpactManager : MonoBehaviour, ISerializationCallbackReceiver
         switch (side)
         {
             case Side.Top:
-                boxPos.y = body.boundingBox.GetEdge(Axes.y, 1);
+                boxPos.y = body.boundingBox.GetEdge(Axes.Vertical, 1);
                 size = body.boundingBox.size.x;
                 break;
             case Side.Bottom:
-                boxPos.y = body.boundingBox.GetEdge(Axes.y, -1);
+                boxPos.y = body.boundingBox.GetEdge(Axes.Vertical, -1);
                 size = body.boundingBox.size.x;
                 break;
             case Side.Left:
-                boxPos.x = body.boundingBox.GetEdge(Axes.x, -1);
+                boxPos.x = body.boundingBox.GetEdge(Axes.Horizontal, -1);
                 size = body.boundingBox.size.y;
                 break;
             case Side.Right:
-                boxPos.x = body.boundingBox.GetEdge(Axes.x, 1);
+                boxPos.x = body.boundingBox.GetEdge(Axes.Horizontal, 1);
                 size = body.boundingBox.size.y;
                 break;
         }
@@ -53,7 +53,7 @@ public class ImpactManager : MonoBehaviour, ISerializationCallbackReceiver
 
     public void Impact(Vector2Int pixelPos, Side side, int size, bool debris = false)
     {
-        Vector2 pos = Environment.defaultInstance.FromPixelGrid(pixelPos);
+        Vector2 pos = TELMEVIO.Environment.defaultInstance.FromPixelGrid(pixelPos);
         
         Impact impact = impactPool.Get();
         impact.Init(pos, side, size, debris);

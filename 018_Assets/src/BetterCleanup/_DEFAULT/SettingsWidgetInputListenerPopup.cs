@@ -5,21 +5,21 @@ using UnityEngine;
 public class SettingsWidgetInputListenerPopup : ModalPopup {
 
 GamepadElements[] controls = new GamepadElements[]{
-	GamepadElements.A,
-	GamepadElements.B,
-	GamepadElements.X,
-	GamepadElements.Y,
-	GamepadElements.BUMPERLEFT,
-	GamepadElements.BUMPERRIGHT,
-	GamepadElements.TRIGGERLEFT,
-	GamepadElements.TRIGGERRIGHT,
-	GamepadElements.DPAD_UP,
-	GamepadElements.DPAD_DOWN,
-	GamepadElements.DPAD_LEFT,
-	GamepadElements.DPAD_RIGHT,
-	GamepadElements.START,
-	GamepadElements.SELECT,
-	GamepadElements.HOME,
+	GamepadElements.elementId_actionBottomRow1,
+	GamepadElements.elementId_actionBottomRow2,
+	GamepadElements.elementId_actionTopRow1,
+	GamepadElements.elementId_actionTopRow2,
+	GamepadElements.elementId_leftBumper,
+	GamepadElements.elementId_rightBumper,
+	GamepadElements.elementId_leftTrigger,
+	GamepadElements.elementId_rightTrigger,
+	GamepadElements.elementId_dPadUp,
+	GamepadElements.elementId_dPadDown,
+	GamepadElements.elementId_dPadLeft,
+	GamepadElements.elementId_dPadRight,
+	GamepadElements.elementId_start,
+	GamepadElements.elementId_back,
+	GamepadElements.elementId_guide,
 };
 
 public TextMeshProUGUI title;
@@ -52,7 +52,7 @@ public void Show(InputAsset.Input input, InputAsset.Input.ConfigurationMode mode
 	displayed = 3;
 	timerLabel.text = "3";
 	hideIn = 0;
-	title.text = mode == InputAsset.Input.ConfigurationMode.KEYCODES ? Translator.TranslateUI("press_a_key", "Press a key to assign") : Translator.TranslateUI("press_a_button", "Press a button to assign");
+	title.text = mode == InputAsset.Input.ConfigurationMode.Keyboard ? Translator.TranslateUI("press_a_key", "Press a key to assign") : Translator.TranslateUI("press_a_button", "Press a button to assign");
 }
 
 void Update() {
@@ -79,7 +79,7 @@ void Update() {
 		inputDelay -= Time.unscaledDeltaTime;
 		return;
 	}
-	if (mode == InputAsset.Input.ConfigurationMode.KEYCODES) {
+	if (mode == InputAsset.Input.ConfigurationMode.Keyboard) {
 		foreach (KeyCode code in keycodes) {
 			if (Input.GetKeyDown(code) && SetupKeyCode(code)) {
 				hideIn = 1;
@@ -105,7 +105,7 @@ bool SetupControl(GamepadElements control) {
 		InputAsset.Input input = keyvalue.Value;
 		if (ScopesMatch(this.input, input)) {
 			if (input.config.controllerElements.Contains(control)) {
-				if (input.mode == InputAsset.Input.ConfigurationMode.BOTH || input.mode == InputAsset.Input.ConfigurationMode.KEYCODES) {
+				if (input.mode == InputAsset.Input.ConfigurationMode.Both || input.mode == InputAsset.Input.ConfigurationMode.Keyboard) {
 					ShowError("reserved_button");
 					return false;
 				}
@@ -135,11 +135,11 @@ void ShowError(string error) {
 bool SetupKeyCode(KeyCode code) {
 	foreach (var keyvalue in InputManager.instance.inputs) {
 		InputAsset.Input input = keyvalue.Value;
-		if (input.mode == InputAsset.Input.ConfigurationMode.GAMEPAD) {
+		if (input.mode == InputAsset.Input.ConfigurationMode.Controller) {
 			continue;
 		}
 		if (ScopesMatch(this.input, input) && input.config.keyCodes.Contains(code)) {
-			if (input.mode == InputAsset.Input.ConfigurationMode.BOTH) {
+			if (input.mode == InputAsset.Input.ConfigurationMode.Both) {
 				ShowError("reserved_key");
 				return false;
 			} else {
@@ -154,22 +154,22 @@ bool SetupKeyCode(KeyCode code) {
 
 bool ScopesMatch(InputAsset.Input input1, InputAsset.Input input2) {
 	bool matches = false;
-	if (input1.scope == InputAsset.Input.Scope.EITHER) {
+	if (input1.scope == InputAsset.Input.Scope.Pause) {
 		return !input2.allowPauseKeys;
 	}
 
-	if (input2.scope == InputAsset.Input.Scope.EITHER) {
+	if (input2.scope == InputAsset.Input.Scope.Pause) {
 		return !input1.allowPauseKeys;
 	}
 
-	if (input1.scope == InputAsset.Input.Scope.ALL) {
+	if (input1.scope == InputAsset.Input.Scope.Both) {
 		matches = true;
-	} else if (input1.scope == InputAsset.Input.Scope.GAMEPLAY) {
-		if (input2.scope == InputAsset.Input.Scope.GAMEPLAY || input2.scope == InputAsset.Input.Scope.ALL) {
+	} else if (input1.scope == InputAsset.Input.Scope.Game) {
+		if (input2.scope == InputAsset.Input.Scope.Game || input2.scope == InputAsset.Input.Scope.Both) {
 			matches = true;
 		}
-	} else if (input1.scope == InputAsset.Input.Scope.MENU) {
-		if (input2.scope == InputAsset.Input.Scope.MENU || input2.scope == InputAsset.Input.Scope.ALL) {
+	} else if (input1.scope == InputAsset.Input.Scope.Menu) {
+		if (input2.scope == InputAsset.Input.Scope.Menu || input2.scope == InputAsset.Input.Scope.Both) {
 			matches = true;
 		}
 	}

@@ -23,14 +23,14 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 		foreach (var keyvalue in InputManager.instance.inputs) {
 			InputAsset.Input input = keyvalue.Value;
 			input.SetupPrevious();
-			if (input.mode == InputAsset.Input.ConfigurationMode.BOTH) {
+			if (input.mode == InputAsset.Input.ConfigurationMode.Both) {
 				continue;
 			}
 
-			if (mode == InputAsset.Input.ConfigurationMode.KEYCODES && input.mode == InputAsset.Input.ConfigurationMode.GAMEPAD) {
+			if (mode == InputAsset.Input.ConfigurationMode.Keyboard && input.mode == InputAsset.Input.ConfigurationMode.Controller) {
 				continue;
 			}
-			if (mode == InputAsset.Input.ConfigurationMode.GAMEPAD && input.mode == InputAsset.Input.ConfigurationMode.KEYCODES) {
+			if (mode == InputAsset.Input.ConfigurationMode.Controller && input.mode == InputAsset.Input.ConfigurationMode.Keyboard) {
 				continue;
 			}
 
@@ -74,7 +74,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 	public void Back() {
 		foreach (var keyvalue in InputManager.instance.inputs) {
 			InputAsset.Input input = keyvalue.Value;
-			if (mode == InputAsset.Input.ConfigurationMode.KEYCODES && input.config.keyCodes.Count == 0) {
+			if (mode == InputAsset.Input.ConfigurationMode.Keyboard && input.config.keyCodes.Count == 0) {
 				if (!input.optional) {
 					ButtonModal.Alert(
 						Translator.TranslateUI("oops", "Oops"),
@@ -86,7 +86,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 					return;
 				}
 			} else {
-				if (mode == InputAsset.Input.ConfigurationMode.GAMEPAD && input.config.controllerElements.Count == 0) {
+				if (mode == InputAsset.Input.ConfigurationMode.Controller && input.config.controllerElements.Count == 0) {
 					if (!input.optional) {
 						ButtonModal.Alert(
 							Translator.TranslateUI("oops", "Oops"),
@@ -126,7 +126,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 			return;
 		}
 
-		if (InputManager.instance.inputs[InputAsset.Input.Type.PAUSE].pressedThisFrame) {
+		if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame) {
 			Back();
 		}
 		clearMessage.gameObject.SetActive(selectionGroup.selectedIndex < selectionGroup.selectionItems.Count - 1);
@@ -147,7 +147,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 	}
 
 	internal void ShowMax() {
-		if (mode == InputAsset.Input.ConfigurationMode.GAMEPAD) {
+		if (mode == InputAsset.Input.ConfigurationMode.Controller) {
 			ButtonModal.Alert(
 				Translator.TranslateUI("oops", "Oops"),
 				Translator.TranslateUI("assign_up_to_5_buttons"),

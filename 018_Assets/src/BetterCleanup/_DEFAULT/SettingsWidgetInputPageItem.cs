@@ -34,7 +34,7 @@ public class SettingsWidgetInputPageItem : MonoBehaviour {
 			Destroy(item.gameObject);
 		}
 		items.Clear();
-		if (page.mode == InputAsset.Input.ConfigurationMode.KEYCODES) {
+		if (page.mode == InputAsset.Input.ConfigurationMode.Keyboard) {
 			foreach (KeyCode code in input.config.keyCodes) {
 				SettingsWidgetInputPageInputItem item = Instantiate(template);
 				items.Add(item);
@@ -42,7 +42,7 @@ public class SettingsWidgetInputPageItem : MonoBehaviour {
 				item.Init(this, code);
 			}
 		} else {
-			if (page.mode == InputAsset.Input.ConfigurationMode.GAMEPAD) {
+			if (page.mode == InputAsset.Input.ConfigurationMode.Controller) {
 				foreach (var element in input.config.controllerElements) {
 					SettingsWidgetInputPageInputItem item = Instantiate(template);
 					items.Add(item);
@@ -66,7 +66,7 @@ public class SettingsWidgetInputPageItem : MonoBehaviour {
 	void Update() {
 		if (ModalPopup.activePopup == null) {
 			if (selectionItem.selected) {
-				if (InputManager.instance.inputs[InputAsset.Input.Type.CLEAR].isPressed) {
+				if (InputManager.instance.inputs[InputAsset.Input.Type.Clear].isPressed) {
 					if (requireRelease) {
 						clearFill.fillAmount = 0;
 						return;
@@ -92,7 +92,7 @@ public class SettingsWidgetInputPageItem : MonoBehaviour {
 	}
 
 	public void Select() {
-		int numKeys = page.mode == InputAsset.Input.ConfigurationMode.KEYCODES ? input.config.keyCodes.Count : input.config.controllerElements.Count;
+		int numKeys = page.mode == InputAsset.Input.ConfigurationMode.Keyboard ? input.config.keyCodes.Count : input.config.controllerElements.Count;
 		if (numKeys >= 5) {
 			page.ShowMax();
 			return;

@@ -40,7 +40,7 @@ public class SettingsWidgetLanguagesPage : SettingsWidgetPage {
 			}
 			checkNextFrame = false;
 		}
-		if (InputManager.instance.inputs[InputAsset.Input.Type.PAUSE].pressedThisFrame) {
+		if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame) {
 			if (ModalPopup.activePopup == null) {
 				settingsWidget.ShowPage("Main");
 				FmodSoundPlayer.PlayBackSound();

@@ -19,31 +19,31 @@ void Start() {
 		lblVersion.text = lblVersion.text + " (Demo)";
 	}
 	switch (BuildManager.instance.activePreset.store) {
-		case BuildManager.Store.STEAM:
+		case BuildManager.Store.Steam:
 			lblVersion.text = lblVersion.text + " (Steam)";
 			break;
 		case BuildManager.Store.GOG:
 			lblVersion.text = lblVersion.text + " (GOG)";
 			break;
-		case BuildManager.Store.ITCHIO:
+		case BuildManager.Store.Itch:
 			lblVersion.text = lblVersion.text + " (Itch)";
 			break;
-		case BuildManager.Store.HUMBLE:
+		case BuildManager.Store.Humble:
 			lblVersion.text = lblVersion.text + " (Humble)";
 			break;
-		case BuildManager.Store.GAMEJOLT:
+		case BuildManager.Store.GameJolt:
 			lblVersion.text = lblVersion.text + " (GameJolt)";
 			break;
-		case BuildManager.Store.VOXPOP:
+		case BuildManager.Store.VoxPop:
 			lblVersion.text = lblVersion.text + " (VoxPop)";
 			break;
-		case BuildManager.Store.APPSTORE:
+		case BuildManager.Store.MacAppStore:
 			lblVersion.text = lblVersion.text + " (App Store)";
 			break;
-		case BuildManager.Store.SWITCH:
+		case BuildManager.Store.Eshop:
 			lblVersion.text = lblVersion.text + " (Switch)";
 			break;
-		case BuildManager.Store.GAMEROUND:
+		case BuildManager.Store.GRound:
 			lblVersion.text = lblVersion.text + " (G.Round)";
 			break;
 	}
@@ -55,7 +55,7 @@ void Start() {
 }
 
 void Update() {
-	if (InputManager.instance.inputs[InputAsset.Input.Type.PAUSE].pressedThisFrame) {
+	if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame) {
 		settingsWidget.Close();
 	}
 }

@@ -31,7 +31,7 @@ public void OnEnable() {
 }
 
 void Update() {
-	if (InputManager.instance.inputs[InputAsset.Input.Type.PAUSE].pressedThisFrame) {
+	if (InputManager.instance.inputs[InputAsset.Input.Type.Pause].pressedThisFrame) {
 		FmodSoundPlayer.PlayBackSound();
 		settingsWidget.ShowPage("Main");
 	}

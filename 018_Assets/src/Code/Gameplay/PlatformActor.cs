@@ -325,7 +325,7 @@ namespace TELMEVIO {
 			if(state != states.climbing) climbingOn = null;
 		}
 
-		public virtual void Die(DeathMode mode, bool playerTriggered) {
+		public virtual void Die(DeathMode mode, bool playerTriggered = false) {
 			if(state == states.death) return;
 			states.death.mode = mode;
 			SetState(states.death);
@@ -394,7 +394,7 @@ namespace TELMEVIO {
 
 		public bool CrouchInvincibility {
 			get {
-				if(InputManager.instance.inputs[InputAsset.Input.Type.Down].pressedThisFrame) return true;
+				if(InputManager.instance.inputs[InputAsset.Input.Type.PlayerDown].pressedThisFrame) return true;
 				return crouchInvincibility > 0;
 			}
 		}
@@ -909,7 +909,7 @@ namespace TELMEVIO {
 						bool rising = false;
 						for(int i = 0; i < collisions.Count; i++) {
 							Body e = collisions[i];
-							if(e.type == Body.Types.SOLID) {
+							if(e.type == Body.Types.Solid) {
 								rising = true;
 								BoundingBox bb = e.boundingBox;
 								top = Mathf.Min(top, bb.GetEdge(Axes.Vertical, -1));
@@ -1037,7 +1037,7 @@ namespace TELMEVIO {
 						int bottom = int.MinValue;
 						for(int i = 0; i < collisions.Count; i++) {
 							Body e = collisions[i];
-							if(e.type == Body.Types.SOLID) {
+							if(e.type == Body.Types.Solid) {
 								rising = true;
 								top = Mathf.Min(top, e.boundingBox.GetEdge(Axes.Horizontal, -1));
 								bottom = Mathf.Max(bottom, e.boundingBox.GetEdge(Axes.Horizontal, 1));
@@ -1881,8 +1881,8 @@ namespace TELMEVIO {
 				bool up = actor.jumpButton;
 				if(Application.isEditor) up = (direction.y > 0 && Input.GetKey(KeyCode.PageDown)) || up;
 				if(Application.isEditor) up = (direction.y < 0 && Input.GetKey(KeyCode.PageUp)) || up;
-				up = up || (direction.y > 0 && (InputManager.GetElementState(GamepadElements.LeftStickDown).pressed || InputManager.GetElementState(GamepadElements.XInputButtonDPadDown).pressed));
-				up = up || (direction.y < 0 && (InputManager.GetElementState(GamepadElements.LeftStickUp).pressed || InputManager.GetElementState(GamepadElements.XInputButtonDPadUp).pressed));
+				up = up || (direction.y > 0 && (InputManager.GetElementState(GamepadElements.elementId_leftStickDown).pressed || InputManager.GetElementState(GamepadElements.elementId_dPadDown).pressed));
+				up = up || (direction.y < 0 && (InputManager.GetElementState(GamepadElements.elementId_leftStickUp).pressed || InputManager.GetElementState(GamepadElements.elementId_dPadUp).pressed));
 				if((inputDelay <= 0 && !inputDisabled) && up) {
 					Turn();
 				}

@@ -219,7 +219,7 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 	private bool IsPlayerRiding()
 	{
 		Player player = LevelManager.instance.player;
-		if (player.body.IsRiding(body, Axes.Y, -1, 1) || player.grazedWith == body)
+		if (player.body.IsRiding(body, Axes.Vertical, -1, 1) || player.grazedWith == body)
 		{
 			return true;
 		}
@@ -236,17 +236,17 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 			return false;
 		}
 		BoundingBox other = body.boundingBox;
-		int edge = player.body.GetEdge(Axes.Y, -1, other, false);
-		int edge2 = body.GetEdge(Axes.Y, 1, other);
+		int edge = player.body.GetEdge(Axes.Vertical, -1, other, false);
+		int edge2 = body.GetEdge(Axes.Vertical, 1, other);
 		if (edge < edge2 || edge > edge2 + 2)
 		{
 			return false;
 		}
-		if (player.body.GetEdge(Axes.X, -1, other, false) >= body.GetEdge(Axes.X, 1, other))
+		if (player.body.GetEdge(Axes.Horizontal, -1, other, false) >= body.GetEdge(Axes.Horizontal, 1, other))
 		{
 			return false;
 		}
-		if (player.body.GetEdge(Axes.X, 1, other, false) <= body.GetEdge(Axes.X, -1, other))
+		if (player.body.GetEdge(Axes.Horizontal, 1, other, false) <= body.GetEdge(Axes.Horizontal, -1, other))
 		{
 			return false;
 		}
@@ -313,14 +313,14 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 				int num2 = int.MinValue;
 				for (int i = 0; i < results.Count; i++)
 				{
-					int edge = results[i].boundingBox.GetEdge(Axes.Y, 1);
+					int edge = results[i].boundingBox.GetEdge(Axes.Vertical, 1);
 					if (edge > num2)
 					{
 						num2 = edge;
 					}
 				}
 				ImpactManager.instance.Impact(body, ImpactManager.Side.Bottom, false);
-				num = (float)(num2 - body.boundingBox.GetEdge(Axes.Y, -1)) / 100f;
+				num = (float)(num2 - body.boundingBox.GetEdge(Axes.Vertical, -1)) / 100f;
 				state = States.Idle;
 			}
 		}

@@ -171,7 +171,7 @@ public class FlamingPlatform : BoxEntity<FlamingPlatformPart>
 				}
 			}
 		}
-		if (player.body.IsRiding(body, Axes.Y, -1, 1) || player.grazedWith == body)
+		if (player.body.IsRiding(body, Axes.Vertical, -1, 1) || player.grazedWith == body)
 		{
 			return true;
 		}
@@ -188,17 +188,17 @@ public class FlamingPlatform : BoxEntity<FlamingPlatformPart>
 			return false;
 		}
 		BoundingBox other = body.boundingBox;
-		int edge = player.body.GetEdge(Axes.Y, -1, other, false);
-		int edge2 = body.GetEdge(Axes.Y, 1, other);
+		int edge = player.body.GetEdge(Axes.Vertical, -1, other, false);
+		int edge2 = body.GetEdge(Axes.Vertical, 1, other);
 		if (edge < edge2 || edge > edge2 + 2)
 		{
 			return false;
 		}
-		if (player.body.GetEdge(Axes.X, -1, other, false) >= body.GetEdge(Axes.X, 1, other))
+		if (player.body.GetEdge(Axes.Horizontal, -1, other, false) >= body.GetEdge(Axes.Horizontal, 1, other))
 		{
 			return false;
 		}
-		if (player.body.GetEdge(Axes.X, 1, other, false) <= body.GetEdge(Axes.X, -1, other))
+		if (player.body.GetEdge(Axes.Horizontal, 1, other, false) <= body.GetEdge(Axes.Horizontal, -1, other))
 		{
 			return false;
 		}

@@ -84,27 +84,27 @@ public class NumericStepper : MonoBehaviour {
         }
         
         if (selectionItem.selected) {
-            if (InputManager.instance.inputs[InputAsset.Input.Type.UILeft].pressedThisFrame) {
+            if (InputManager.instance.inputs[InputAsset.Input.Type.MenuLeft].pressedThisFrame) {
                 delay = 0.3f;
                 valueSFX--;
-            } else if (InputManager.instance.inputs[InputAsset.Input.Type.UILeft].isPressed) {
+            } else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuLeft].isPressed) {
                 if (delay <= 0) {
                     delay = 0.15f;
                     valueSFX--;
                 }
             }
 
-            if (InputManager.instance.inputs[InputAsset.Input.Type.UIRight].pressedThisFrame) {
+            if (InputManager.instance.inputs[InputAsset.Input.Type.MenuRight].pressedThisFrame) {
                 delay = 0.3f;
                 valueSFX++;
-            } else if (InputManager.instance.inputs[InputAsset.Input.Type.UIRight].isPressed) {
+            } else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuRight].isPressed) {
                 if (delay <= 0) {
                     delay = 0.15f;
                     valueSFX++;
                 }
             }
 
-            if (InputManager.instance.inputs[InputAsset.Input.Type.UIConfirm].pressedThisFrame) {
+            if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame) {
                 if (value == max) {
                     valueSFX = 0;
                 } else {

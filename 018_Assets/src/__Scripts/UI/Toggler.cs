@@ -54,7 +54,7 @@ public class Toggler : MonoBehaviour {
 
     void Update() {
         if (selectionItem.selected) {
-            bool confirmPressed = InputManager.instance.inputs[InputAsset.Input.Type.UIConfirm].pressedThisFrame;
+            bool confirmPressed = InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame;
         }
     }
 

@@ -65,7 +65,7 @@ public class SettingsWidgetResolutionsPage : SettingsWidgetPage {
     }
 
     void Update() {
-        if (InputManager.instance.inputs[InputAsset.Input.Type.UIBack].pressedThisFrame) {
+        if (InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame) {
             if (ModalPopup.activePopup == null) {
                 settingsWidget.ShowPage("Video");
                 FmodSoundPlayer.PlayBackSound();

@@ -45,7 +45,7 @@ public class SettingsWidgetVideoPage : SettingsWidgetPage {
     }
 
     void Update() {
-        if (InputManager.instance.inputs[InputAsset.Input.Type.UIBack].pressedThisFrame) {
+        if (InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame) {
             settingsWidget.ShowPage("Main");
             FmodSoundPlayer.PlayBackSound();
         }
@@ -131,6 +131,6 @@ public class SettingsWidgetVideoPage : SettingsWidgetPage {
     
     public void ToggleScaleMode(bool stretched) {
         if (initializing) return;
-        UserSettings.scaleMode = stretched ? UserSettings.ScaleMode.Stretched : UserSettings.ScaleMode.PixelPerfect;
+        UserSettings.scaleMode = stretched ? UserSettings.ScaleMode.Stretched : UserSettings.ScaleMode.Cropped;
     }
 }

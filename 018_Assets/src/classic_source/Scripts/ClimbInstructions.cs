@@ -28,7 +28,7 @@ public class ClimbInstructions : MonoBehaviour, ISerializationCallbackReceiver
 		}
 	}
 
-	public static void Show(bool blockOtherControls)
+	public static void Show(bool blockOtherControls = false)
 	{
 		instance.ShowInternal(blockOtherControls);
 	}

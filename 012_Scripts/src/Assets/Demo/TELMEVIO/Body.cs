@@ -92,7 +92,7 @@ namespace TELMEVIO
         private static int pushSafety;
         private static List<Body> ridingCache = new List<Body>();
 
-        public virtual int GetEdge(Axes axis, float dir, BoundingBox relativeTo, bool full)
+        public virtual int GetEdge(Axes axis, float dir, BoundingBox relativeTo, bool full = false)
         {
             return boundingBox.GetEdge(axis, dir);
         }
@@ -624,7 +624,7 @@ namespace TELMEVIO
 
         #region Riding
 
-        public virtual bool IsRiding(Body body, Axes axis, int dir, int speed)
+        public virtual bool IsRiding(Body body, Axes axis, int dir = -1, int speed = 1)
         {
             if (IsRidingCallback != null)
             {

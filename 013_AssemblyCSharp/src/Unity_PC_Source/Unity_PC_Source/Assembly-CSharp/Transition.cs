@@ -38,7 +38,7 @@ public class Transition : MonoBehaviour
 		}
 	}
 
-	public static void Show(string scene, bool stopMusic, bool reloadLevel, bool deathScripts)
+	public static void Show(string scene, bool stopMusic = false, bool reloadLevel = false, bool deathScripts = false)
 	{
 		Transition.instance.ShowInternal(scene, stopMusic, reloadLevel, deathScripts);
 	}
@@ -69,7 +69,7 @@ public class Transition : MonoBehaviour
 		{
 			return;
 		}
-		SplitInfo.instance.mode = SplitInfo.Mode.Hidden;
+		SplitInfo.instance.mode = SplitInfo.Mode.Transitioning;
 		this.visible = true;
 		base.gameObject.SetActive(true);
 		this.scene = scene;
@@ -108,7 +108,7 @@ public class Transition : MonoBehaviour
 		if (this.alpha == 1f)
 		{
 			this.showing = false;
-			SplitInfo.instance.mode = SplitInfo.Mode.Single;
+			SplitInfo.instance.mode = SplitInfo.Mode.Loading;
 			if (this.reloadLevel)
 			{
 				Time.timeScale = 1f;

@@ -110,7 +110,7 @@ public class Sandworm : EntityBase {
         foreach (var item in results) {
           var block = item.GetComponent<FallingBlock>();
           if (block != null) {
-            if (block.state == FallingBlock.States.None ||
+            if (block.state == FallingBlock.States.Idle ||
                 block.state == FallingBlock.States.Return) {
               Attack(block.body.position.x);
               return;
@@ -158,7 +158,7 @@ public class Sandworm : EntityBase {
       for (int i = 0; i < results.Count; i++) {
         var block = results[i].GetComponent<FallingBlock>();
         if (block != null) {
-          if (block.state == FallingBlock.States.None ||
+          if (block.state == FallingBlock.States.Idle ||
               block.state == FallingBlock.States.Return) {
             block.state = FallingBlock.States.Return;
           } else if (block.state == FallingBlock.States.Falling) {

@@ -144,7 +144,7 @@ namespace Miremex
 				this._chapterCompleted = value;
 				if (value)
 				{
-					SplitInfo.instance.mode = SplitInfo.Mode.Finished;
+					SplitInfo.instance.mode = SplitInfo.Mode.ChapterCompleted;
 				}
 			}
 		}
@@ -828,7 +828,7 @@ namespace Miremex
 			{
 				if (State.Current.chapter.timesCompleted > 0 && State.Current.chapter.gemsPersistent.Count == LevelData.chapters[State.Current.ChapterIndex].gems.Count)
 				{
-					Toast.Show(Translator.Translate(Translator.Group.Popup, "hardmode_unlocked_badge", "Hard Mode Unlocked!", null, null));
+					Toast.Show(Translator.Translate(Translator.Group.UI, "hardmode_unlocked_badge", "Hard Mode Unlocked!", null, null));
 				}
 				State.Current.chapter.newCollectibles++;
 				AchievementManager.CheckAchievements(State.Current, this.chapterIndex, true);
@@ -840,7 +840,7 @@ namespace Miremex
 			this.gems.Clear();
 		}
 
-		internal void Boom(Box box, int dist, int strength)
+		internal void Boom(Box box, int dist, int strength = 1)
 		{
 			BoundingBox boundingBox = box.boundingBox;
 			boundingBox.left -= dist;
@@ -913,7 +913,7 @@ namespace Miremex
 		{
 			SplitInfo.instance.chapter = State.Current.ChapterIndex;
 			SplitInfo.instance.level = ((levelIndex >= 0) ? levelIndex : State.Current.LevelIndex);
-			SplitInfo.instance.mode = SplitInfo.Mode.Racing;
+			SplitInfo.instance.mode = SplitInfo.Mode.Game;
 		}
 
 		private void Start()
@@ -1275,7 +1275,7 @@ namespace Miremex
 				}
 			}
 			this.electricityStartedThisFrame = false;
-			if (InputManager.instance.inputs[InputAsset.Input.Type.Retry].pressedThisFrame)
+			if (InputManager.instance.inputs[InputAsset.Input.Type.QuickRestart].pressedThisFrame)
 			{
 				if (this.quickRestartPoint == -1)
 				{
@@ -1395,7 +1395,7 @@ namespace Miremex
 				State.Current.SaveToDisk();
 			}
 			FmodSoundPlayer.laser.setVolume((float)((!value) ? 1 : 0));
-			SplitInfo.instance.mode = ((!value) ? SplitInfo.Mode.Racing : SplitInfo.Mode.Paused);
+			SplitInfo.instance.mode = ((!value) ? SplitInfo.Mode.Game : SplitInfo.Mode.Paused);
 			InputRecorder.instance.TogglePause(value);
 			PauseMenu.instance.Toggle(value, playSound);
 			Time.timeScale = (float)((!value) ? 1 : 0);
@@ -1623,13 +1623,13 @@ namespace Miremex
 				string title;
 				if (u.chapter.hardModeFor != null)
 				{
-					title = Translator.Translate(Translator.Group.Popup, "hard_mode_unlocked_title", "Hard Mode Unlocked", null, null);
+					title = Translator.Translate(Translator.Group.UI, "hard_mode_unlocked_title", "Hard Mode Unlocked", null, null);
 				}
 				else
 				{
-					title = Translator.Translate(Translator.Group.Popup, "lost_levels_unlocked_title", "Lost Levels Unlocked", null, null);
+					title = Translator.Translate(Translator.Group.UI, "lost_levels_unlocked_title", "Lost Levels Unlocked", null, null);
 				}
-				string message = Translator.Translate(Translator.Group.Popup, "u_unlocked_chapter", "You unlocked &0;", new List<string>
+				string message = Translator.Translate(Translator.Group.UI, "u_unlocked_chapter", "You unlocked &0;", new List<string>
 				{
 					u.chapter.niceNameLong
 				}, null);
@@ -1644,7 +1644,7 @@ namespace Miremex
 			yield break;
 		}
 
-		public void ExecuteScript(Script script, Action onComplete)
+		public void ExecuteScript(Script script, Action onComplete = null)
 		{
 			if (script == null)
 			{

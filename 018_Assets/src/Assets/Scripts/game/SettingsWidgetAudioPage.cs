@@ -27,7 +27,7 @@ public class SettingsWidgetAudioPage : SettingsWidgetPage
 
 	void Update ()
 	{
-		if ( InputManager.instance.inputs [InputAsset.Input.Type.Back].pressedThisFrame )
+		if ( InputManager.instance.inputs [InputAsset.Input.Type.MenuBack].pressedThisFrame )
 		{
 			FmodSoundPlayer.PlayBackSound ();
 			settingsWidget.ShowPage ("Main");
@@ -87,7 +87,7 @@ public class SettingsWidgetAudioPage : SettingsWidgetPage
 	public SelectionGroup selectionGroup;
 	void OnEnable ()
 	{
-		if ( settingsWidget.gameMode ) FModMusicPlayer.snapshotPaused.stop (FMOD.Studio.STOP_MODE.ALLOW_FADEOUT);
+		if ( settingsWidget.gameMode ) FModMusicPlayer.snapshotPaused.stop (FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
 		
 		selectionGroup.selectedIndex = 0;
 	}

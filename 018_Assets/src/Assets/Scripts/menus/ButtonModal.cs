@@ -61,7 +61,7 @@ public class ButtonModal : ModalPopup, ISerializationCallbackReceiver
 		});
 	}
 
-	public static void Alert(string header, string text, int cubes, int cubesTotal, Action callback)
+	public static void Alert(string header, string text, int cubes, int cubesTotal, Action callback = null)
 	{
 		Show(header, text, new List<string> { Translator.TranslateUI("ok", "Ok") }, 0, 0, delegate(int result)
 		{
@@ -137,7 +137,7 @@ public class ButtonModal : ModalPopup, ISerializationCallbackReceiver
 
 			buttons.Add(button);
 
-			button.selectionItem.buttonSound = ( backID==i ? FmodSoundPlayer.ButtonSounds.Back : FmodSoundPlayer.ButtonSounds.Regular );
+			button.selectionItem.buttonSound = ( backID==i ? FmodSoundPlayer.ButtonSounds.Back : FmodSoundPlayer.ButtonSounds.Click );
 		}
 
 		Show ();
@@ -176,7 +176,7 @@ public class ButtonModal : ModalPopup, ISerializationCallbackReceiver
 
 	void Update ()
 	{
-		if ( InputManager.instance.inputs [InputAsset.Input.Type.Back].pressedThisFrame )
+		if ( InputManager.instance.inputs [InputAsset.Input.Type.MenuBack].pressedThisFrame )
 		{
 			if ( autoHide )
 			{

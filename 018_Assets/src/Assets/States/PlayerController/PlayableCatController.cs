@@ -25,11 +25,11 @@ public class PlayableCatController : PlatformActor {
         animator = GetComponent<Animator> ();
 
         // Initialize movement inputs
-        inputLeft = InputManager.instance.inputs[InputAsset.Input.Type.Left];
-        inputRight = InputManager.instance.inputs[InputAsset.Input.Type.Right];
-        inputJump = InputManager.instance.inputs[InputAsset.Input.Type.Jump];
-        inputDash = InputManager.instance.inputs[InputAsset.Input.Type.Dash];
-        inputDown = InputManager.instance.inputs[InputAsset.Input.Type.Down];
+        inputLeft = InputManager.instance.inputs[InputAsset.Input.Type.PlayerLeft];
+        inputRight = InputManager.instance.inputs[InputAsset.Input.Type.PlayerRight];
+        inputJump = InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump];
+        inputDash = InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash];
+        inputDown = InputManager.instance.inputs[InputAsset.Input.Type.PlayerDown];
 
         inputJump.waitFrames = 2;
         inputDash.waitFrames = 2;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Triggered;
-using I18N;
 using UnityEngine.SceneManagement;
 using Miremex;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using I18N;
 using TMPro;
-using UI.Options;
 using UnityEngine;
 using UnityEngine.UI;
 

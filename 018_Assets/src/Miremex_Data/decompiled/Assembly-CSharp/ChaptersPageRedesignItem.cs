@@ -386,14 +386,14 @@ public class HomePage : MenuPage
     {
         base.Update();
 
-        bool confirmed = InputManager.instance.inputs[InputAsset.Input.Type.Cancel].pressedThisFrame;
+        bool confirmed = InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame;
     }
 
     public void Wishlist()
     {
         DelayManager.RepeatUntilTrue(() =>
         {
-            if (InputManager.instance.inputs[InputAsset.Input.Type.UI_ConfirmNoHold].isPressed)
+            if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].isPressed)
             {
                 return false;
             }
@@ -406,7 +406,7 @@ public class HomePage : MenuPage
     {
         DelayManager.RepeatUntilTrue(() =>
         {
-            if (InputManager.instance.inputs[InputAsset.Input.Type.UI_ConfirmNoHold].isPressed)
+            if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].isPressed)
             {
                 return false;
             }
@@ -501,7 +501,7 @@ public class LogoPage : MenuPage
 
             if (confirmCanvasGroup.alpha >= 0.6f && confirm.gameObject.activeSelf)
             {
-                if (InputManager.instance.inputs[InputAsset.Input.Type.UI_ConfirmNoHold].pressedThisFrame || Input.GetMouseButtonDown(0))
+                if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame || Input.GetMouseButtonDown(0))
                 {
                     animator.Play("LogoFade", -1, 0);
                     FmodSoundPlayer.click1.start();
@@ -606,7 +606,7 @@ public class MenuManager : MonoBehaviour
         firstFrameBlocker.gameObject.SetActive(true);
         demoText.gameObject.SetActive(false);
 
-        SplitInfo.instance.mode = SplitInfo.Mode.Normal;
+        SplitInfo.instance.mode = SplitInfo.Mode.Menus;
 
         UserSettings.CheckVSync();
 
@@ -633,14 +633,14 @@ public class MenuManager : MonoBehaviour
 
         miremex.color = new Color(1, 1, 1, 0);
 
-        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretch;
+        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
 
         uiCam.orthographicSize = mainCam.orthographicSize;
         Rect uiRect = mainCam.rect;
         uiRect.width += 0.0001f;
         uiCam.rect = uiRect;
 
-        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretch;
+        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
 
         if (State.Current == null)
         {
@@ -751,7 +751,7 @@ public class MenuManager : MonoBehaviour
 
     void LateUpdate()
     {
-        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretch;
+        ppc.stretchFill = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
         uiCam.orthographicSize = mainCam.orthographicSize;
         Rect uiRect = mainCam.rect;
         uiRect.width += 0.0001f;
@@ -794,7 +794,7 @@ public class MenuPage : MonoBehaviour
 
     public virtual void Update()
     {
-        if (InputManager.instance.inputs[InputAsset.Input.Type.Cancel].pressedThisFrame)
+        if (InputManager.instance.inputs[InputAsset.Input.Type.MenuBack].pressedThisFrame)
         {
             if (ModalPopup.activePopup == null)
             {

@@ -1,5 +1,4 @@
 using System;
-using Audio;
 using FMOD.Studio;
 using FMODUnity;
 using Miremex;

@@ -81,17 +81,17 @@ public class LaserBoss : EntityBase
 				{
 					case Direction.Left:
 					case Direction.Right:
-						l.shooting = l.axis == Axes.y && l.direction == -1;
+						l.shooting = l.axis == Axes.Vertical && l.direction == -1;
 						break;
 					case Direction.Up:
 					case Direction.Down:
 						if(body.pixelPosition.x >= 312)
 						{
-							l.shooting = l.axis == Axes.x && l.direction == -1;
+							l.shooting = l.axis == Axes.Horizontal && l.direction == -1;
 						}
 						else
 						{
-							l.shooting = l.axis == Axes.x && l.direction == 1;
+							l.shooting = l.axis == Axes.Horizontal && l.direction == 1;
 						}
 						break;
 				}

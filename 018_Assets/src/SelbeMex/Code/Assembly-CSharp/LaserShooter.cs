@@ -46,7 +46,7 @@ public class LaserShooter : EntityBase
 			trigger.Register();
 		}
 		bool emitTrail = false;
-		if (axis == Axes.x)
+		if (axis == Axes.Horizontal)
 		{
 			int x = collisionCheck.pixelPosition.x;
 			int limit = (direction == 1) ? int.MaxValue : int.MinValue;
@@ -64,17 +64,17 @@ public class LaserShooter : EntityBase
 					bool overlap = false;
 					foreach (Body other in results)
 					{
-						if (!(other == trigger) && other.type != Body.Types.None)
+						if (!(other == trigger) && other.type != Body.Types.Actor)
 						{
 							overlap = true;
-							int edge = other.boundingBox.GetEdge(Axes.x, -direction);
+							int edge = other.boundingBox.GetEdge(Axes.Horizontal, -direction);
 							if ((direction == 1 && edge < limit) || (direction == -1 && edge > limit))
 							{
 								limit = edge;
 								hitBody = other;
 							}
-							maxEdge = Mathf.Max(maxEdge, other.boundingBox.GetEdge(Axes.y, 1f));
-							minEdge = Mathf.Min(minEdge, other.boundingBox.GetEdge(Axes.y, -1f));
+							maxEdge = Mathf.Max(maxEdge, other.boundingBox.GetEdge(Axes.Vertical, 1f));
+							minEdge = Mathf.Min(minEdge, other.boundingBox.GetEdge(Axes.Vertical, -1f));
 						}
 					}
 					if (overlap)
@@ -138,17 +138,17 @@ public class LaserShooter : EntityBase
 					bool overlap = false;
 					foreach (Body other in results)
 					{
-						if (!(other == trigger) && other.type != Body.Types.None)
+						if (!(other == trigger) && other.type != Body.Types.Actor)
 						{
 							overlap = true;
-							int edge = other.boundingBox.GetEdge(Axes.y, -direction);
+							int edge = other.boundingBox.GetEdge(Axes.Vertical, -direction);
 							if ((direction == 1 && edge < limit) || (direction == -1 && edge > limit))
 							{
 								limit = edge;
 								hitBody = other;
 							}
-							maxEdge = Mathf.Max(maxEdge, other.boundingBox.GetEdge(Axes.x, 1f));
-							minEdge = Mathf.Min(minEdge, other.boundingBox.GetEdge(Axes.x, -1f));
+							maxEdge = Mathf.Max(maxEdge, other.boundingBox.GetEdge(Axes.Horizontal, 1f));
+							minEdge = Mathf.Min(minEdge, other.boundingBox.GetEdge(Axes.Horizontal, -1f));
 						}
 					}
 					if (overlap)
@@ -198,7 +198,7 @@ public class LaserShooter : EntityBase
 		float intensity = Mathf.Sin(Time.time * 8f) * 0.4f + 0.6f;
 		intensity *= 0.6f;
 		Vector2 start = Vector2.zero;
-		if (axis == Axes.x)
+		if (axis == Axes.Horizontal)
 		{
 			if (direction == 1)
 			{
@@ -209,7 +209,7 @@ public class LaserShooter : EntityBase
 				start.x = -0.03f;
 			}
 		}
-		else if (axis == Axes.y)
+		else if (axis == Axes.Vertical)
 		{
 			if (direction == 1)
 			{
@@ -221,7 +221,7 @@ public class LaserShooter : EntityBase
 			}
 		}
 		float beamLength;
-		if (axis == Axes.x)
+		if (axis == Axes.Horizontal)
 		{
 			if (direction == 1)
 			{

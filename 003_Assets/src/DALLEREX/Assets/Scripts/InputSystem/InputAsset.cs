@@ -47,6 +47,7 @@ public class InputAsset : ScriptableObject {
             Skip,
             Clear,
 			QuickRestart,
+			OpenSpeedrunMenu,
             None = -1
         }
 

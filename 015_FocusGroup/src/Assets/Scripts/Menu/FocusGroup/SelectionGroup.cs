@@ -235,13 +235,13 @@ public class SelectionGroup : MonoBehaviour
             // up/down
             if (direction == Axes.Vertical)
             {
-                CheckKey(InputAsset.Input.Type.Up, -1);
-                CheckKey(InputAsset.Input.Type.Down, 1);
-                if (InputManager.instance.inputs[InputAsset.Input.Type.Right].pressedThisFrame)
+                CheckKey(InputAsset.Input.Type.MenuUp, -1);
+                CheckKey(InputAsset.Input.Type.MenuDown, 1);
+                if (InputManager.instance.inputs[InputAsset.Input.Type.MenuRight].pressedThisFrame)
                 {
                     SelectNextGroup();
                 }
-                else if (InputManager.instance.inputs[InputAsset.Input.Type.Left].pressedThisFrame)
+                else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuLeft].pressedThisFrame)
                 {
                     SelectPrevGroup();
                 }
@@ -253,13 +253,13 @@ public class SelectionGroup : MonoBehaviour
             // left/right
             else
             {
-                CheckKey(InputAsset.Input.Type.Left, -1);
-                CheckKey(InputAsset.Input.Type.Right, 1);
-                if (InputManager.instance.inputs[InputAsset.Input.Type.Down].pressedThisFrame)
+                CheckKey(InputAsset.Input.Type.MenuLeft, -1);
+                CheckKey(InputAsset.Input.Type.MenuRight, 1);
+                if (InputManager.instance.inputs[InputAsset.Input.Type.MenuDown].pressedThisFrame)
                 {
                     SelectNextGroup();
                 }
-                else if (InputManager.instance.inputs[InputAsset.Input.Type.Up].pressedThisFrame)
+                else if (InputManager.instance.inputs[InputAsset.Input.Type.MenuUp].pressedThisFrame)
                 {
                     SelectPrevGroup();
                 }
@@ -270,7 +270,7 @@ public class SelectionGroup : MonoBehaviour
             }
 
             // select
-            if (InputManager.instance.inputs[InputAsset.Input.Type.A].pressedThisFrame)
+            if (InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame)
             {
                 selectionItems[selectedIndex].Click();
             }

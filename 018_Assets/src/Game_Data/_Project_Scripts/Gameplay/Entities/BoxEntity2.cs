@@ -64,9 +64,9 @@ public class BoxEntity2 : EntityBase, ISquishNegator
         {
             if (assistCrushThing)
             {
-                if (body != null && body.type != TELMEVIO.Body.Types.Static)
+                if (body != null && body.type != TELMEVIO.Body.Types.Solid)
                 {
-                    body.type = TELMEVIO.Body.Types.Static;
+                    body.type = TELMEVIO.Body.Types.Solid;
                 }
             }
 
@@ -126,7 +126,7 @@ public class BoxEntity2 : EntityBase, ISquishNegator
 
         if (assistCrushThing)
         {
-            if (body != null && body.type != TELMEVIO.Body.Types.Static)
+            if (body != null && body.type != TELMEVIO.Body.Types.Solid)
             {
                 if(State.Current.invincibility)
                 {
@@ -140,7 +140,7 @@ public class BoxEntity2 : EntityBase, ISquishNegator
                     {
                         if(reenableTimer <= 0)
                         {
-                            body.type = TELMEVIO.Body.Types.Static;
+                            body.type = TELMEVIO.Body.Types.Solid;
                             outline.gameObject.SetActive(false);
                         }
                         else
@@ -156,7 +156,7 @@ public class BoxEntity2 : EntityBase, ISquishNegator
                 else
                 {
                     outline.gameObject.SetActive(false);
-                    body.type = TELMEVIO.Body.Types.Static;
+                    body.type = TELMEVIO.Body.Types.Solid;
                 }
             }
         }
@@ -219,7 +219,7 @@ public class BoxEntity2 : EntityBase, ISquishNegator
 
     public void NegateSquish()
     {
-        body.type = TELMEVIO.Body.Types.Solid;
+        body.type = TELMEVIO.Body.Types.Actor;
         if(outline)
         {
             outline.gameObject.SetActive(true);

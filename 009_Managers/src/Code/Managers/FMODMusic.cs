@@ -1,0 +1,4 @@
+// song ids in FModMusicPlayer.Init order
+public enum FMODMusic {
+    Credits = 13
+}

@@ -1,0 +1,7 @@
+using TELMEVIO;
+
+public interface IThreat
+{
+    bool IsThreatTo(PlatformActor actor);
+    bool PlaySpikeJumpSound();
+}

@@ -1,0 +1,3 @@
+public class CameraFilterPack_Lut_TestModeDuplicate : CameraFilterPack_Lut_TestMode
+{
+}

@@ -1,0 +1,4 @@
+public interface IActivateWhenJumpedAbove
+{
+    void JumpedAbove();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BoxSpritePart : MonoBehaviour
+{
+    public SpriteRenderer sprite;
+}

@@ -1,0 +1,5 @@
+public interface IEnityAttachment
+{
+	void Init(Level.Entity entityData, bool immediate);
+	void UpdateAttachment();
+}

@@ -1,0 +1,4 @@
+public interface ISquishNegator
+{
+    void NegateSquish();
+}

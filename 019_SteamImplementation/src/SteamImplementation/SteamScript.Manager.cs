@@ -1,0 +1,4 @@
+public partial class SteamScript
+{
+	private bool _initialized = false;
+}

@@ -1,0 +1,26 @@
+using System.IO;
+using Tangent;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class LevelProjectTests
+{
+    [Fact]
+    public void ShippedProjectLoadsSetsMapsLayersAndEntities()
+    {
+        EngineLoop.PersistentDataPath = Directory.CreateTempSubdirectory("levelproject").FullName;
+        var project = Project.Load("SidekickChapter1");
+
+        var sets = project.GetSetNames();
+        Assert.True(sets.Count >= 12);
+        var set = project.GetSet(Path.GetFileNameWithoutExtension(sets[0]));
+        var map = set.LoadMap(set.GetMapNames()[0]);
+        Assert.Equal(40, map.Width);
+        Assert.Equal(23, map.Height);
+        Assert.NotEmpty(map.Layers);
+        Assert.NotNull(project.GetEntityByName("Entrance"));
+        Assert.NotNull(project.GetEntityByName("Exit"));
+    }
+}
