@@ -1,0 +1,16 @@
+using System.Linq;
+using Xunit;
+
+public class BootTests
+{
+    [Fact]
+    public void BootReachesTheMenusWithChaptersFromTheData()
+    {
+        Play.ToMenus("boot");
+        Assert.Equal(19, LevelData.chapters.Count);
+        Assert.Equal("Chapter1", LevelData.chapters[0].chapterName);
+        Assert.True(LevelData.chapters[0].levels.Count > 0);
+        Assert.Equal(13, State.states[0].chapters.Count);
+        Assert.Empty(Play.Errors);
+    }
+}
