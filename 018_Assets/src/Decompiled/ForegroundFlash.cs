@@ -1,32 +1,11 @@
 using UnityEngine;
 
-public class ForegroundFlash : MonoBehaviour, ISerializationCallbackReceiver
+public class ForegroundFlash : BackgroundFlash, ISerializationCallbackReceiver
 {
-	public static ForegroundFlash instance;
+	public new static ForegroundFlash instance;
 
-	public SpriteRenderer sprite;
-
-	public void OnAfterDeserialize()
+	public new void OnAfterDeserialize()
 	{
 		instance = this;
-	}
-
-	public void OnBeforeSerialize()
-	{
-	}
-
-	public void Show(float intensity)
-	{
-		if (UserSettings.flickering)
-		{
-			sprite.color = new Color(sprite.color.r, sprite.color.g, sprite.color.b, intensity);
-		}
-	}
-
-	private void Update()
-	{
-		Color color = sprite.color;
-		color.a = Utilities.Approach(color.a, 0f, Utilities.deltaTime * 3f);
-		sprite.color = color;
 	}
 }
