@@ -18,6 +18,16 @@ public class ErrorLogger : MonoBehaviour
         }
     }
 
+    [RuntimeInitializeOnLoadMethod]
+    private static void Init()
+    {
+        if (path == null)
+        {
+            return;
+        }
+        Application.logMessageReceived += HandleLog;
+    }
+
     private static void HandleLog(string condition, string stackTrace, LogType type)
     {
         if (type == LogType.Error || type == LogType.Exception)

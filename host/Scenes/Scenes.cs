@@ -14,6 +14,8 @@ namespace Host
             EngineLoop.RegisterScene("Loader", Loader);
             EngineLoop.RegisterScene("Menus", Menus);
             EngineLoop.RegisterScene("Game", Game);
+            EngineLoop.RegisterScene("Demo", Demo);
+            EngineLoop.RegisterScene("TestGUI", TestGUI);
         }
 
         // ---- building blocks ----

@@ -1,13 +1,14 @@
 // Stand-in for TextMesh Pro (namespace TMPro), written for this .NET build of the game.
 // Texts only hold what the game sets: the string exactly as given (rich-text tags untouched),
-// the font asset and the font material. Nothing is laid out or drawn.
+// the font asset (a ScriptableObject, loaded from Resources like any asset) and the font material.
+// Nothing is laid out or drawn.
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_FontAsset : UnityEngine.Object { }
+    public class TMP_FontAsset : ScriptableObject { }
 
     public abstract class TMP_Text : Graphic
     {

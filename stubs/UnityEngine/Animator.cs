@@ -3,6 +3,8 @@
 // a state name, a length, looping or not, and the clip's events (time in seconds, method name, optional argument).
 // When a state plays, each event calls its method by name on the GameObject's MonoBehaviours at its time.
 // SetTrigger(t) plays the state named t when one was added, otherwise it is only remembered.
+// SetSprites(state, frames) gives a clip sprite keys spread evenly over its length: while the state plays, each
+// evaluation (Tick, Update) sets the frame of its time on the GameObject's SpriteRenderer, as a sprite clip does.
 // A state without a clip counts as a one-second clip with no events. Nothing else of animation is played.
 using System;
 using System.Collections.Generic;
@@ -20,7 +22,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        sealed class Clip { public float length; public bool loop; public (float time, string method, object arg)[] events; }
+        sealed class Clip { public float length; public bool loop; public (float time, string method, object arg)[] events; public Sprite[] sprites; }
 
         Dictionary<int, Clip> clips = new Dictionary<int, Clip>();
         List<string> triggers = new List<string>();
@@ -33,6 +35,12 @@ namespace UnityEngine
 
         public void AddClip(string state, float length, bool loop, params (float time, string method, object arg)[] events)
             => clips[StringToHash(state)] = new Clip { length = Math.Max(length, 1e-4f), loop = loop, events = events ?? Array.Empty<(float, string, object)>() };
+
+        public void SetSprites(string state, params Sprite[] frames)
+        {
+            if (!clips.ContainsKey(StringToHash(state))) AddClip(state, 1f, false);
+            clips[StringToHash(state)].sprites = frames;
+        }
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
         public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
@@ -65,7 +73,8 @@ namespace UnityEngine
 
         void Advance(float dt)
         {
-            if (version == 0 || dt <= 0) return;
+            if (version == 0) return;
+            if (dt <= 0) { ApplySprite(); return; }
             double prev = seconds, cur = seconds + dt;
             seconds = cur;
             if (clip == null) return;
@@ -79,6 +88,16 @@ namespace UnityEngine
                 }
                 if (!clip.loop) break;
             }
+            ApplySprite();
+        }
+
+        void ApplySprite()
+        {
+            if (clip?.sprites == null || clip.sprites.Length == 0 || dead) return;
+            double t = clip.loop ? seconds % clip.length : Math.Min(seconds, clip.length);
+            int i = Math.Min((int)(t / clip.length * clip.sprites.Length), clip.sprites.Length - 1);
+            var r = gameObject.GetComponent<SpriteRenderer>();
+            if (r != null) r.sprite = clip.sprites[i];
         }
 
         void Fire(string method, object arg)

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine (the engine API this project calls), written for this build.
 // Application: a standalone player (not the editor); Quit asks the engine loop to stop.
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine.StandIn;
 
@@ -33,7 +34,8 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string version => "1.0";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        // The user's language as the system gives it (the UI culture, from LANG); English when it names none.
+        public static SystemLanguage systemLanguage => Enum.TryParse(CultureInfo.GetCultureInfo(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName).EnglishName, out SystemLanguage l) ? l : SystemLanguage.English;
         public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 

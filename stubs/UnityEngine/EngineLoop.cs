@@ -30,10 +30,12 @@ namespace UnityEngine.StandIn
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
         public static void LoadKeys(string file) => Input.Load(file);
         public static void PressKey(KeyCode key, int frame, int holdFrames = 1) => Input.Add(frame, key, holdFrames);
+        public static void ClearKeys() => Input.Clear();
 
         // Loads the first scene (frame 0), then runs the [RuntimeInitializeOnLoadMethod] statics once.
         public static void Start(string firstScene)
         {
+            loads.Clear(); // a new start drops the loads the last one left pending
             LoadNow(firstScene);
             if (initDone) return;
             initDone = true;
@@ -46,7 +48,8 @@ namespace UnityEngine.StandIn
         {
             Time.Tick();
             RunStarts();
-            foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled && !m.dead) Send(m, "Update");
+            // As Unity's behaviour lists: one enabled during the Update pass gets its first Update the next frame.
+            foreach (var m in Behaviours().Where(b => b.started && b.isActiveAndEnabled).ToArray()) if (m.isActiveAndEnabled && !m.dead) Send(m, "Update");
             foreach (var m in Behaviours())
                 foreach (var r in m.routines.ToArray())
                     if (!r.done && !m.dead && r.lastFrame < Time.frameCount && Time.now + 1e-6 >= r.resumeAt && (r.waitFor == null || r.waitFor.done))

@@ -26,6 +26,7 @@ namespace UnityEngine
             }
         }
         internal static void Add(int frame, KeyCode key, int hold) => presses.Add((frame, key, Math.Max(1, hold)));
+        internal static void Clear() => presses.Clear();
 
         public static bool GetKey(KeyCode key) => presses.Exists(p => p.key == key && Time.frameCount >= p.frame && Time.frameCount < p.frame + p.hold);
         public static bool GetKeyDown(KeyCode key) => presses.Exists(p => p.key == key && Time.frameCount == p.frame);

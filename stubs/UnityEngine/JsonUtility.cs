@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine (the engine API this project calls), written for this build.
 // JsonUtility over the fields Unity serializes (public or [SerializeField]; lists, arrays, [Serializable] classes).
 // Enums are written as ints; UnityEngine.Object references as {"instanceID":n}, resolved again within one run.
+// A reference in shipped data (an asset pointing at another asset) is the other asset's Resources path.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,7 +109,8 @@ namespace UnityEngine
                 return Convert.ChangeType(v.TryGetInt64(out long l) ? l : (long)v.GetDouble(), t);
             }
             if (typeof(Object).IsAssignableFrom(t))
-                return k == JsonValueKind.Object && v.TryGetProperty("instanceID", out var id) && refs.TryGetValue(id.GetInt32(), out var r) && t.IsInstanceOfType(r) ? r : null;
+                return k == JsonValueKind.String ? Resources.Load(v.GetString(), t)
+                     : k == JsonValueKind.Object && v.TryGetProperty("instanceID", out var id) && refs.TryGetValue(id.GetInt32(), out var r) && t.IsInstanceOfType(r) ? r : null;
             if (Cloner.ElementType(t) is Type et)
             {
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));

@@ -21,17 +21,19 @@ namespace UnityEngine
     {
         static readonly Dictionary<(Type, string), Object> loaded = new Dictionary<(Type, string), Object>();
 
-        public static T Load<T>(string path) where T : Object
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+
+        public static Object Load(string path, Type type)
         {
-            if (loaded.TryGetValue((typeof(T), path), out var cached) && cached) return (T)cached;
+            if (loaded.TryGetValue((type, path), out var cached) && cached) return cached;
             string file = Find(path);
             if (file == null) return null;
             string text = File.ReadAllText(file);
             Object asset;
-            if (typeof(T).IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(text);
-            else if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+            if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(text);
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
             {
-                asset = (Object)Cloner.New(typeof(T));
+                asset = (Object)Cloner.New(type);
                 Cloner.FillDefaults(asset);
                 JsonUtility.FromJsonOverwrite(text, asset);
                 EngineLoop.Send(asset, "Awake");
@@ -39,8 +41,8 @@ namespace UnityEngine
             }
             else return null;
             asset.name = Path.GetFileNameWithoutExtension(file);
-            loaded[(typeof(T), path)] = asset;
-            return (T)asset;
+            loaded[(type, path)] = asset;
+            return asset;
         }
 
         static string Find(string path)

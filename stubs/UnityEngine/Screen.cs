@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine (the part of the engine API this project calls), written for this build:
-// one display with a single resolution, 1920x1080 at 60 Hz.
+// one 1920x1080 display at 60 Hz that offers three fullscreen resolutions; currentResolution is the
+// fullscreen one while in a fullscreen mode, else the desktop's.
 namespace UnityEngine
 {
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -8,11 +9,14 @@ namespace UnityEngine
     public static class Screen
     {
         static readonly Resolution display = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        static readonly Resolution[] modes = { new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 }, display };
+        static Resolution current = display;
 
         public static int width { get; private set; } = display.width;
         public static int height { get; private set; } = display.height;
-        public static Resolution currentResolution => display;
-        public static Resolution[] resolutions => new[] { display };
+        public static Resolution currentResolution => fullScreen ? current : display;
+        public static Resolution[] resolutions => (Resolution[])modes.Clone();
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
@@ -23,6 +27,7 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
             if (width > 0 && height > 0) { Screen.width = width; Screen.height = height; }
+            current = new Resolution { width = Screen.width, height = Screen.height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : 60 };
             fullScreenMode = fullscreenMode;
         }
     }

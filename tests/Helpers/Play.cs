@@ -12,10 +12,10 @@ public static class Play
     public static readonly List<string> Errors = new List<string>();
     static bool hooked;
 
-    // A fresh data folder, the save slots read from it, and the scene loaded.
-    public static string Boot(string name, string scene = "Loader")
+    // A fresh data folder (or dir again: the next start), the save slots read from it, and the scene loaded.
+    public static string Boot(string name, string scene = "Loader", string dir = null)
     {
-        var dir = Path.Combine(Path.GetTempPath(), "miremex-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+        dir ??= Path.Combine(Path.GetTempPath(), "miremex-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 6));
         Directory.CreateDirectory(dir);
         if (!hooked)
         {
@@ -24,20 +24,44 @@ public static class Play
             Application.logMessageReceived += (c, s, t) => { if (t == LogType.Error || t == LogType.Exception) Errors.Add(c); };
         }
         Errors.Clear();
+        EngineLoop.ClearKeys();
         EngineLoop.PersistentDataPath = dir;
         Time.timeScale = 1;
+        EngineLoop.Quit = false;
         State.states.Clear();
         typeof(State).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        foreach (var f in typeof(UserSettings).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
+            f.SetValue(null, f.Name == "vsyncCount" ? -1 : f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+        typeof(Translator).GetField("_lang", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Translator.Language.Empty);
+        typeof(Translator).GetField("asset", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ((Action<Translator.Language>)typeof(Translator).GetField("ChangeLanguage", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Invoke(Translator.Lang);
+        if (typeof(InputManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) is InputManager im && im)
+            foreach (var input in im.inputs.Values) input.Init();
+        InputManager.usePreviousConfig = false;
+        FModMusicPlayer.Stop();
         Host.Program.Start(scene);
         State.LoadStates();
         return dir;
     }
 
     // Boots and runs until the "Menus" scene is up.
-    public static string ToMenus(string name)
+    public static string ToMenus(string name, string dir = null)
     {
-        var dir = Boot(name);
-        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Menus", 600, "the Menus scene");
+        dir = Boot(name, "Loader", dir);
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Menus" && MenuManager.instance != null, 600, "the Menus scene");
+        return dir;
+    }
+
+    // Boots to the menus, picks slot 0 and starts the given level of a chapter the way the chapter page does.
+    public static string ToGame(string name, int chapter = 0, int level = 0)
+    {
+        var dir = ToMenus(name);
+        State.SelectState(0);
+        State.Current.ChapterIndex = chapter;
+        State.Current.chapter.LevelIndex = level;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game" && UnityEngine.Object.FindObjectOfType<Miremex.LevelManager>() != null, 10, "the Game scene");
+        Frames(3);
         return dir;
     }
 

@@ -150,6 +150,6 @@ public class MyStopwatch : Stopwatch
 
 	public new long ElapsedTicks
 	{
-		get { return base.ElapsedTicks + StartOffset.Ticks; }
+		get { return base.Elapsed.Ticks + StartOffset.Ticks; }
 	}
 }

@@ -35,7 +35,7 @@ public static class FModMusicPlayer {
     }
     public static void PlaySong(int id, int sectionID = 0) {
         if (id >= 0) {
-            if (sectionID < FModMusicPlayer.sectionID) {
+            if (sectionID < FModMusicPlayer.sectionID && currentlyPlaying != -1) {
                 songs[currentlyPlaying].stop(STOP_MODE.ALLOWFADEOUT);
                 currentlyPlaying = -1;
             }

@@ -73,6 +73,7 @@ void Update() {
 	if (timer <= 0) {
 		Hide();
 		callback(false);
+		return;
 	}
 
 	if (inputDelay > 0) {

@@ -144,6 +144,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 		}
 
 		scroll = Mathf.Clamp(scroll, 0, 37+37+37+37);
+		content.anchoredPosition = new Vector2(content.anchoredPosition.x, scroll);
 	}
 
 	internal void ShowMax() {

@@ -1191,10 +1191,10 @@ namespace TELMEVIO {
 				retryDashOnDirectionChange = false;
 				actor.dashedThisFrame = true;
 				actor.lastDashFrame = Utilities.frameCount;
-				CameraManager.instance.Rumble(dir * 0.1f, 0.1f);
 				actor.states.regular.velocity = Vector2.zero;
 				actor.states.regular.extraVelocity = Vector2.zero;
 				dir = actor.direction;
+				CameraManager.instance.Rumble(dir * 0.1f, 0.1f);
 				timer = 0;
 				TimeManager.FreezeTime(2);
 				ShockwaveManager.instance.DoShockWave("Dash", actor.transform.position);

@@ -24,6 +24,7 @@ public class SettingsWidgetResolutionsPageItem : MonoBehaviour {
         int width = Screen.currentResolution.width;
         int height = Screen.currentResolution.height;
         int refreshRate = Screen.currentResolution.refreshRate;
+        FullScreenMode mode = Screen.fullScreenMode;
         Screen.SetResolution(resolution.width, resolution.height, true, resolution.refreshRate);
         ButtonModal.Confirm(Translator.TranslateUI("confirm_resolution", "Confirm Resolution"), Translator.TranslateUI("confirm_resolution_text", "Do you want to keep this resolution?"), 1, (result) => {
             if (result) {
@@ -32,7 +33,7 @@ public class SettingsWidgetResolutionsPageItem : MonoBehaviour {
                 page.SetChecked(this);
 
             } else {
-                Screen.SetResolution(width, height, FullScreenMode.ExclusiveFullScreen, 60);
+                Screen.SetResolution(width, height, mode, refreshRate);
             }
             page.selectionGroup.active = true;
         }, 5);

@@ -11,6 +11,7 @@ public class SettingsWidgetVideoPage : SettingsWidgetPage {
     public Toggler togglerBlood;
     public Toggler togglerFullScreenMode;
     public Toggler cameraShake;
+    public Toggler togglerScaleMode;
 
     [FormerlySerializedAs("togglerFlashes")]
     public Toggler togglerFlickering;
@@ -31,6 +32,7 @@ public class SettingsWidgetVideoPage : SettingsWidgetPage {
         cameraShake.isChecked = UserSettings.cameraShake;
         togglerFlickering.isChecked = UserSettings.flickering;
         togglerFullScreenMode.isChecked = UserSettings.fullscreenExclusive;
+        togglerScaleMode.isChecked = UserSettings.scaleMode == UserSettings.ScaleMode.Stretched;
         initializing = false;
     }
 

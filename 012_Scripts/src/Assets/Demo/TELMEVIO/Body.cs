@@ -345,7 +345,7 @@ namespace TELMEVIO
             bool hitWall = false;
             if (moveAmount < 1)
             {
-                remainder = axisDir * moveAmount * sign;
+                remainder = axis == Axes.Horizontal ? new Vector2(rem, remainder.y) : new Vector2(remainder.x, rem);
                 if (collisions != null) collisions.Clear();
                 return 0;
             }
@@ -408,7 +408,7 @@ namespace TELMEVIO
                                 var other = collisions[i];
                                 other.ResetRemainder(axis);
                                 ridingActors.Remove(other);
-                                var stepAmount = GetEdge(axis, sign, other.boundingBox, true) + (stepSize * sign) - other.GetEdge(axis, -sign, other.boundingBox, true);
+                                var stepAmount = GetEdge(axis, sign, other.boundingBox, true) + (axis == Axes.Horizontal ? moveTo.x - pixelPosition.x : moveTo.y - pixelPosition.y) - other.GetEdge(axis, -sign, other.boundingBox, true);
                                 var movedAmount = other.MoveDirPixelGrid(axis, stepAmount, pushCollisions);
                                 if (movedAmount != stepAmount)
                                 {
@@ -461,7 +461,7 @@ namespace TELMEVIO
                             }
                             // Round to closest pixel, and adjust for pixel offset and size
                             var edgeRounded = collisions[0].GetEdge(axis, -sign, boundingBox, true) - otherOffset - (halfSize * sign);
-                            moveAmount -= edgeRounded - (axis == Axes.Horizontal ? moveTo.x : moveTo.y);
+                            moveAmount -= (edgeRounded - (axis == Axes.Horizontal ? moveTo.x : moveTo.y)) * sign;
                             if (anySolid)
                             {
                                 moveAmount = 0;
@@ -540,7 +540,7 @@ namespace TELMEVIO
             var actualAmount = axis == Axes.Horizontal ? actual.x : actual.y;
 
             // Commit movement
-            remainder = axisDir * moveAmount * sign;
+            remainder = axis == Axes.Horizontal ? new Vector2(rem - Mathf.Round(rem), remainder.y) : new Vector2(remainder.x, rem - Mathf.Round(rem));
             pixelPosition = moveTo;
 
             if (actualAmount != 0)

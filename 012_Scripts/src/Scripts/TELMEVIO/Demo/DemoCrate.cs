@@ -14,7 +14,7 @@ namespace TELMEVIO.Demo {
 		}
 		void Update() {
 			velocity.y += gravity;
-			velocity.y = Mathf.Min(terminalVelocity, velocity.y);
+			velocity.y = Mathf.Max(terminalVelocity, velocity.y);
 			body.Move(velocity, this.collisionsHorizontal, this.collisionsVertical);
 			if (collisionsVertical.Count > 0) {
 				velocity.y = 0;

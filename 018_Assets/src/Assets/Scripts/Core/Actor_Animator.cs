@@ -394,6 +394,7 @@ namespace TELMEVIO {
 			public override void Enter(PlatformActorAnimator.StateBase prev) {
 				if (prev == actor.states.crouchIdle) {
 					base.Enter(prev);
+					this.transitionCompleted = true;
 					return;
 				}
 
