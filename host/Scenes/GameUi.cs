@@ -23,11 +23,19 @@ namespace Host
             var flash = AddUi<FlashTransition>("FlashTransition", c);
             flash.image = flash.gameObject.AddComponent<Image>();
 
-            // Pause menu: the main page and the level select (its items are built from a template per level)
+            // Pause menu (the pause key opens it): the main page and the level select, its items built from a template
+            Add<PauseInitiator>("PauseInitiator");
             var pause = AddUi<PauseMenu>("PauseMenu", c);
             pause.gameObject.AddComponent<CanvasGroup>();
-            pause.mainSelectionGroup = Group("Main", pause.transform);
-            pause.devSelectionGroup = Group("Dev", pause.transform);
+            var main = AddUi<PauseMenuMainPage>("Main", pause.transform);
+            main.selectionGroup = pause.mainSelectionGroup = Group("Buttons", main.transform);
+            MenuButton("Resume", main.selectionGroup.transform, main.Resume);
+            MenuButton("Retry", main.selectionGroup.transform, main.Retry);
+            MenuButton("LevelSelect", main.selectionGroup.transform, () => pause.ShowPage("LevelSelect"), "Level Select");
+            MenuButton("RestartChapter", main.selectionGroup.transform, main.RestartChapter, "Restart Chapter");
+            MenuButton("BackToMenu", main.selectionGroup.transform, main.BackToMenu, "Back to Menu");
+            main.devTools = Ui("DevTools", main.transform);
+            pause.devSelectionGroup = Group("Dev", main.devTools.transform, activateOnEnable: false);
             var select = AddUi<PauseMenuLevelSelect>("LevelSelect", pause.transform);
             select.container = Ui("Container", select.transform).GetComponent<RectTransform>();
             select.cam = cam;
@@ -67,6 +75,13 @@ namespace Host
             skip.bubble = skip.transform;
 
             // HUD and popups
+            var clocks = AddUi<Clocks>("Clocks", c);
+            clocks.lblGame = Text("Game", clocks.transform);
+            clocks.lblChapter = Text("Chapter", clocks.transform);
+            clocks.bg = clocks.gameObject.AddComponent<Image>();
+            clocks.spacer = Ui("Spacer", clocks.transform);
+            clocks.regularFontMaterial = new Material();
+            clocks.redFontMaterial = new Material();
             var cubes = AddUi<CubeCollectionWidget>("Cubes", c);
             cubes.canvasGroup = cubes.gameObject.AddComponent<CanvasGroup>();
             cubes.container = cubes.GetComponent<RectTransform>();

@@ -1,7 +1,6 @@
 // The settings widget as the Menus scene and the pause menu hold it: the pages the code finds by name
 // ("Main", "Audio", "Video", "Resolutions", "Keyboard", "Controller", "Languages", "Other"), their items,
 // steppers and togglers with the listeners the scene sets, and the key listener popup.
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -74,8 +73,8 @@ namespace Host
             popup.title = SwText("Title", popup.transform);
             popup.label = SwText("Label", popup.transform);
             popup.timerLabel = SwText("Timer", popup.transform);
-            var keyboard = SwInputPage("Keyboard", r, "keyboard", InputAsset.Input.ConfigurationMode.Keyboard, popup);
-            var controller = SwInputPage("Controller", r, "controller", InputAsset.Input.ConfigurationMode.Controller, popup);
+            SwInputPage("Keyboard", r, "keyboard", InputAsset.Input.ConfigurationMode.Keyboard, popup);
+            SwInputPage("Controller", r, "controller", InputAsset.Input.ConfigurationMode.Controller, popup);
 
             var langs = SwPage<SettingsWidgetLanguagesPage>("Languages", r, null, out var langGroup);
             langs.title = SwLabel("Title", langs.transform, "language").GetComponent<Translator>();
@@ -84,6 +83,7 @@ namespace Host
             var langItem = SwButton("Item", langList, null, null).gameObject.AddComponent<SettingsWidgetLanguagesPageItem>();
             langItem.GetComponent<Button>().onClick.AddListener(langItem.Select);
             langItem.label = Text("Label", langItem.transform);
+            langItem.label.font = BaseFont;
             langItem.check = Ui("Check", langItem.transform);
             langs.template = langItem;
             SwButton("Back", langGroup.transform, "back", () => w.ShowPage("Main"), FmodSoundPlayer.ButtonSounds.Back);
@@ -138,7 +138,7 @@ namespace Host
 
         static readonly TMP_FontAsset BaseFont = new TMP_FontAsset { name = "Base" };
 
-        // A selectable row: SelectionItem with its highlight; a Button when it is clicked.
+        // A selectable row: SelectionItem with its highlight, its label; a button also takes clicks.
         static SelectionItem SwItem(string name, Transform parent, string key)
         {
             var g = Ui(name, parent);
@@ -150,12 +150,9 @@ namespace Host
 
         static SelectionItem SwButton(string name, Transform parent, string key, UnityAction click, FmodSoundPlayer.ButtonSounds sound = FmodSoundPlayer.ButtonSounds.Click)
         {
-            var g = Ui(name, parent);
-            var b = g.AddComponent<Button>();
+            var s = SwItem(name, parent, key);
+            var b = s.gameObject.AddComponent<Button>();
             if (click != null) b.onClick.AddListener(click);
-            if (key != null) SwLabel("Label", g.transform, key);
-            var s = g.AddComponent<SelectionItem>();
-            s.selection = Ui("Selection", g.transform);
             s.buttonSound = sound;
             return s;
         }

@@ -39,7 +39,7 @@ public class SettingsRulesTests
         Assert.Equal((3 / 12f, 1f, true), (RuntimeManager.GetBus("bus:/SFX").Volume, RuntimeManager.StudioSystem.Parameters["MasterTreble"], Application.runInBackground));
     }
 
-    // Opens the keyboard page; Bind shows the key listener for an input and presses the key.
+    // Opens the settings and their keyboard page.
     static (SettingsWidget, SettingsWidgetInputPage, SettingsWidgetInputListenerPopup) Keyboard(string name)
     {
         var w = OpenSettings(name);
