@@ -76,6 +76,11 @@ namespace Host
 
             GamePlayer(lm);
             GameEntities(lm);
+            HazardEntities(lm);
+            BlockEntities(lm);
+            SpecialEntities(lm);
+            BossEntities(lm);
+            StoryEntities(lm);
             GameUi(lm, cam);
         }
 
