@@ -128,8 +128,6 @@ namespace LightsOut
 
             if (Manager != null)
             {
-                Manager.AddLightSource(this);
-
                 gameObject.layer = Manager.BufferLayer.LayerIndex;
                 projection.gameObject.layer = Manager.BufferLayer.LayerIndex;
             }

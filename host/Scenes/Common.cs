@@ -66,6 +66,9 @@ namespace Host
             w.backGroup = AddUi<CanvasGroup>("Back", w.transform);
             w.backContainer = w.backGroup.gameObject;
             w.speedrunGroup = AddUi<CanvasGroup>("Speedrun", w.transform);
+            KeyDisplay(w.confirmGroup.transform, InputAsset.Input.Type.MenuConfirm);
+            KeyDisplay(w.backGroup.transform, InputAsset.Input.Type.MenuBack);
+            KeyDisplay(w.speedrunGroup.transform, InputAsset.Input.Type.OpenSpeedrunMenu);
             return w;
         }
 

@@ -33,6 +33,8 @@ namespace Host
             MenuButton("Retry", main.selectionGroup.transform, main.Retry);
             MenuButton("LevelSelect", main.selectionGroup.transform, () => pause.ShowPage("LevelSelect"), "Level Select");
             MenuButton("RestartChapter", main.selectionGroup.transform, main.RestartChapter, "Restart Chapter");
+            PauseSettings(pause, main.selectionGroup);
+            PauseAccessibility(pause, main.selectionGroup);
             MenuButton("BackToMenu", main.selectionGroup.transform, main.BackToMenu, "Back to Menu");
             main.devTools = Ui("DevTools", main.transform);
             pause.devSelectionGroup = Group("Dev", main.devTools.transform, activateOnEnable: false);
@@ -73,6 +75,7 @@ namespace Host
             var skip = AddUi<SkipWidget>("SkipWidget", c);
             skip.fill = AddUi<Image>("Fill", skip.transform);
             skip.bubble = skip.transform;
+            KeyDisplay(skip.transform, InputAsset.Input.Type.Skip);
 
             // HUD and popups
             var clocks = AddUi<Clocks>("Clocks", c);
@@ -86,6 +89,14 @@ namespace Host
             cubes.canvasGroup = cubes.gameObject.AddComponent<CanvasGroup>();
             cubes.container = cubes.GetComponent<RectTransform>();
             cubes.label = Text("Label", cubes.transform);
+            var deaths = AddUi<DeathsWidget>("Deaths", c);
+            deaths.canvasGroup = deaths.gameObject.AddComponent<CanvasGroup>();
+            deaths.container = Ui("Container", deaths.transform).GetComponent<RectTransform>();
+            deaths.lblDeaths = Text("Label", deaths.container);
+            var level = AddUi<LevelWidget>("Level", c);
+            level.canvasGroup = level.gameObject.AddComponent<CanvasGroup>();
+            level.container = Ui("Container", level.transform).GetComponent<RectTransform>();
+            level.lblLevel = Text("Label", level.container);
             var toast = AddUi<Toast>("Toast", c);
             toast.label = Text("Label", toast.transform);
             Clips(toast.gameObject, ("Toast", 2f, new[] { Event(2f, "Hide") }));
@@ -93,10 +104,37 @@ namespace Host
             ending.dissipation = cam.gameObject.AddComponent<CameraFilterPack_Distortion_Dissipation>();
             ending.distortion = cam.gameObject.AddComponent<CameraFilterPack_FX_DigitalMatrixDistortion>();
             var credits = AddUi<Credits>("Credits", c);
-            credits.animator = Clips(credits.gameObject);
+            credits.animator = Clips(credits.gameObject, ("Credits", 30f, null));
+            credits.animator.unscaledTime = true; // rolls while the game stands still
             credits.rectTransforms = new List<RectTransform>();
             ChapterCompletePopup(c);
             DevTools.Game(c);
+        }
+
+        // The pause menu's assists: a main-page button opens the page; its togglers set the assists in the save.
+        static void PauseAccessibility(PauseMenu pause, SelectionGroup mainButtons)
+        {
+            MenuButton("Accessibility", mainButtons.transform, () => pause.ShowPage("Accessibility"), "Accessibility");
+            var page = AddUi<PauseMenuAccessibilityPage>("Accessibility", pause.transform);
+            var g = (page.selectionGroup = Group("Items", page.transform)).transform;
+            UnityEngine.Events.UnityAction<bool> toggle = on => page.Toggle();
+            page.invincibility = SwToggler("Invincibility", g, "Invincibility", toggle);
+            page.infiniteDashes = SwToggler("InfiniteDashes", g, "Infinite Dashes", toggle);
+            page.infiniteJumps = SwToggler("InfiniteJumps", g, "Infinite Jumps", toggle);
+            page.breakGlassByTouching = SwToggler("BreakGlassByTouching", g, "Break Glass by Touching", toggle);
+            page.higherJumps = SwToggler("HigherJumps", g, "Higher Jumps", toggle);
+            page.higherDoubleJumps = SwToggler("HigherDoubleJumps", g, "Higher Double Jumps", toggle);
+        }
+
+        // The key (or its icon) of an input, as the instructions show it.
+        public static InputDisplay KeyDisplay(Transform parent, InputAsset.Input.Type input)
+        {
+            var d = AddUi<InputDisplay>("Key", parent);
+            d.inputType = input;
+            d.labelContainer = Ui("Label", d.transform);
+            d.label = Text("Text", d.labelContainer.transform);
+            d.icon = AddUi<Image>("Icon", d.transform);
+            return d;
         }
 
         // The chapter-complete popup (J14's screen), with the labels and buttons its Show fills in.
@@ -118,9 +156,11 @@ namespace Host
             done.flawless = Ui("Flawless", d);
             done.animator = Clips(done.gameObject, ("PopupShow", 0.5f, null));
             done.popup = Ui("Popup", d).transform;
-            done.nextChapter = Ui("NextChapter", done.selectionGroup.transform);
-            done.backToMenu = Ui("BackToMenu", done.selectionGroup.transform);
-            done.continueButton = Ui("Continue", done.selectionGroup.transform);
+            var b = done.selectionGroup.transform; // the code selects them by index: next, continue (credits), menus
+            done.nextChapter = MenuButton("NextChapter", b, done.NextChapter, "Next Chapter").gameObject;
+            done.continueButton = MenuButton("Continue", b, done.Continue, "continue").gameObject;
+            done.backToMenu = MenuButton("BackToMenu", b, done.BackToMenu, "Back to Menu").gameObject;
+            MenuButton("Restart", b, done.RestartChapter, "Restart Chapter");
             done.collectibles = Ui("Collectibles", d);
             done.lblCollectibles = Text("Count", done.collectibles.transform);
             done.lblCollectiblesPlus = Text("Plus", done.collectibles.transform);

@@ -28,7 +28,7 @@ namespace Host
             EasyModePage(pages, m);
             ChaptersPage(pages, uiCam);
             RecordingsPage(pages, m);
-            var settings = Page<MenuPage>("Settings", pages, () => m.ShowPage("Home"));
+            var settings = Page<MenuPage>("Settings", pages);
             SettingsWidget(settings.transform).OnClose.AddListener(() => m.ShowPage("Home"));
 
             InstructionsUi(canvas.transform);

@@ -107,6 +107,21 @@ namespace Host
             return w;
         }
 
+        // The pause menu's settings: a button among the main page's opens the page holding the widget in game mode
+        // (its audio page lifts the pause snapshot); closing the widget returns to the main page.
+        public static PauseMenuSettingsPage PauseSettings(PauseMenu pause, SelectionGroup mainButtons)
+        {
+            MenuButton("Settings", mainButtons.transform, () => pause.ShowPage("Settings"), "settings");
+            var page = AddUi<PauseMenuSettingsPage>("Settings", pause.transform);
+            var w = SettingsWidget(page.transform);
+            w.gameMode = true;
+            w.OnClose.AddListener(() => pause.ShowPage("Main"));
+            var rebinding = w.GetComponentsInChildren<SettingsWidgetInputPage>(true);
+            page.keyboardConfig = rebinding[0];
+            page.controllerConfig = rebinding[1];
+            return page;
+        }
+
         // A page: its title and a vertical selection group that takes the keys when the page shows.
         static T SwPage<T>(string name, Transform parent, string title, out SelectionGroup group) where T : SettingsWidgetPage
         {

@@ -127,7 +127,15 @@ public class SettingsTests
         int pauses = FmodSoundPlayer.pause.Starts;
         Keys(KeyCode.Escape);
         Assert.Equal((PLAYBACK_STATE.PLAYING, pauses + 1, 0f), (FModMusicPlayer.snapshotPaused.PlaybackState, FmodSoundPlayer.pause.Starts, Time.timeScale));
-        Keys(Ok); // Resume
+        var pause = PauseMenu.instance;
+        Choose(pause.mainSelectionGroup, "Settings");
+        var w = pause.GetComponentInChildren<SettingsWidget>();
+        Choose(w.mainSelectionGroup, "Audio"); // heard unfiltered while the volumes change
+        Assert.Equal(PLAYBACK_STATE.STOPPED, FModMusicPlayer.snapshotPaused.PlaybackState);
+        Choose(Page<SettingsWidgetAudioPage>(w).selectionGroup, "Back");
+        Assert.Equal(PLAYBACK_STATE.PLAYING, FModMusicPlayer.snapshotPaused.PlaybackState);
+        Choose(w.mainSelectionGroup, "Back");
+        Choose(pause.mainSelectionGroup, "Resume");
         Assert.Equal((PLAYBACK_STATE.STOPPED, 1f), (FModMusicPlayer.snapshotPaused.PlaybackState, Time.timeScale));
         Assert.Empty(Play.Errors);
     }

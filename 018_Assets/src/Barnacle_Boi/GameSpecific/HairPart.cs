@@ -27,6 +27,7 @@ public class HairPart : MonoBehaviour
 
     internal void Init(HairManager hairManager, int index)
     {
+        this.hairManager = hairManager;
         this.index = index;
         if (follow != null)
         {
