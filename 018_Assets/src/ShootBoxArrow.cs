@@ -12,8 +12,8 @@ public class ShootBoxArrow : MonoBehaviour
         {
             arrowLeft.color = Color.Lerp(arrowLeft.color, colorMoving, Utilities.deltaTime * 15f);
             arrowLeftAlt.color = Color.Lerp(arrowLeftAlt.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
-            arrowRight.color = Color.Lerp(arrowLeft.color, colorMoving, Utilities.deltaTime * 15f);
-            arrowRightAlt.color = Color.Lerp(arrowLeftAlt.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
+            arrowRight.color = Color.Lerp(arrowRight.color, colorMoving, Utilities.deltaTime * 15f);
+            arrowRightAlt.color = Color.Lerp(arrowRightAlt.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
             Color color = arrowLeft.color;
             color.a = altAlpha;
             arrowLeftAlt.color = color;

@@ -15,7 +15,7 @@ namespace Host
         {
             var t = lm.transform;
             Block<MovingBlock>("MovingBlock", t, BlockBody.Solid).useLight = true;
-            Block<JumpThroughTile>("JumpThroughTile", t, BlockBody.Solid).body.edgeMode = Body.EdgeModes.Top;
+            SetField(Block<JumpThroughTile>("JumpThroughTile", t, BlockBody.Solid).GetComponent<Body>(), "_edgeMode", Body.EdgeModes.Top);
             Block<Chapter6Rail>("Chapter6Rail", t, BlockBody.None);
             var thwompRail = Block<ThwompRail>("ThwompRail", t, BlockBody.None);
             thwompRail.regular = new Material();
@@ -71,18 +71,20 @@ namespace Host
             target.fullGlow = Add<SpriteRenderer>("FullGlow", target.transform);
 
             // A deflector turns lasers by its open sides (its body) and, given a path, slides along it when touched.
-            foreach (var (v, h) in new[] { ("Up", 1), ("Down", -1) }.SelectMany(v => new[] { (v, -1), (v, 1) }))
+            foreach (int v in new[] { 1, -1 })
+            foreach (int h in new[] { -1, 1 })
             {
-                var deflector = Add<Deflector>("Deflector" + v.Item1 + (h < 0 ? "Left" : "Right"), t, false);
+                var deflector = Add<Deflector>("Deflector" + (v > 0 ? "Up" : "Down") + (h < 0 ? "Left" : "Right"), t, false);
                 var body = deflector.gameObject.AddComponent<DeflectingBody>();
                 body.size = new Vector2(0.16f, 0.16f);
                 SetField(body, "_type", Body.Types.Solid);
                 body.deflector = deflector;
-                body.verticalDirection = v.Item2;
+                body.verticalDirection = v;
                 body.horizontalDirection = h;
                 deflector.sprite = Add<SpriteRenderer>("Sprite", deflector.transform);
                 deflector.hit = Add<SpriteRenderer>("Hit", deflector.transform);
                 deflector.onSprite = Add<SpriteRenderer>("On", deflector.transform);
+                deflector.poolSize = 2;
             }
 
             var spring = Add<SpringUp>("SpringUp", t, false);
@@ -90,6 +92,7 @@ namespace Host
             spring.sprite = Add<SpriteRenderer>("Sprite", spring.transform);
             spring.animator = Clips(spring.sprite.gameObject, ("Idle", 0.1f, null), ("Spring", 0.25f, null));
             spring.dust = Add<ParticleSystem>("Dust", spring.transform);
+            spring.poolSize = 2;
 
             // Background rails: the line is a child turned along the rail, the connectors sit at its ends.
             foreach (BackgroundRail.Mode m in Enum.GetValues(typeof(BackgroundRail.Mode)))
@@ -97,6 +100,7 @@ namespace Host
                 var rail = Add<BackgroundRail>("BackgroundRail" + m, t, false);
                 rail.mode = m;
                 rail.sortedBack = true;
+                rail.poolSize = 2;
                 rail.sprite = Add<SpriteRenderer>("Line", rail.transform);
                 rail.sprite.drawMode = SpriteDrawMode.Tiled;
                 rail.sprite.transform.localEulerAngles = new Vector3(0f, 0f, new[] { 0f, 90f, 45f, -45f }[(int)m]);
@@ -114,7 +118,7 @@ namespace Host
             tele.frames = new List<Sprite> { new Sprite(), new Sprite(), new Sprite(), new Sprite() };
             tele.framesExit = new List<Sprite> { new Sprite(), new Sprite(), new Sprite(), new Sprite() };
             tele.materials = new List<Material> { new Material(), new Material(), new Material() };
-            tele.glowColors = new List<Color> { Color.cyan, Color.magenta, Color.yellow };
+            tele.glowColors = new List<Color> { Color.cyan, Color.magenta, Color.green };
             tele.poolSize = 2;
         }
 
@@ -128,7 +132,7 @@ namespace Host
             var g = block.gameObject;
             SetField(g.AddComponent<BoxSpriteRenderer2>(), "boxSprite", BoxSlices());
             block.outlineSprite = new Sprite();
-            block.poolSize = 3;
+            block.poolSize = 2;
             if (kind == BlockBody.Box) g.AddComponent<Box>();
             else if (kind == BlockBody.Solid) PixelBody(g, Vector2.one * 0.16f);
             else if (kind == BlockBody.Wrecking) SetField(g.AddComponent<WreckingBody>(), "_type", Body.Types.Solid);

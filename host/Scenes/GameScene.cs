@@ -17,6 +17,7 @@ namespace Host
         {
             SetField(Add<TELMEVIO.Environment>("Environment"), "_isDefault", true);
             var cam = GameCamera();
+            Add<InputRecorder>("InputRecorder"); // wakes before LevelManager, which readies the replay's save it selects
             var lm = Add<LevelManager>("LevelManager");
             var t = lm.transform;
             lm.lightingManager = cam.GetComponent<CameraManager>().lightingManager;
@@ -72,7 +73,6 @@ namespace Host
             shock.shockwaves = new List<ParticleSystem> { Add<ParticleSystem>("Dash", shock.transform) };
             Add<MultiSpriteTrail>("MultiSpriteTrail").material = new Material();
             Add<ImpactManager>("ImpactManager").impactPool = new ImpactPool { template = Add<Impact>("Impact", null, false) };
-            Add<InputRecorder>("InputRecorder");
 
             GamePlayer(lm);
             GameEntities(lm);
@@ -82,17 +82,27 @@ namespace Host
             BossEntities(lm);
             StoryEntities(lm);
             GameUi(lm, cam);
+            GameEffects(lm, cam);
         }
 
-        // One theme of the theme asset (one per Level.Theme): placeholder art, blood shown, tiles with shadows.
-        static ThemeManager.Theme GameTheme(string name) => new ThemeManager.Theme
+        // One theme of the theme asset (one per Level.Theme): placeholder art, blood shown, tiles with shadows; its
+        // colours run from warm (Home) to cold, a blank LUT grades every theme but Home.
+        static ThemeManager.Theme GameTheme(string name) => GameTheme(name, (int)System.Enum.Parse(typeof(Level.Theme), name));
+
+        static ThemeManager.Theme GameTheme(string name, int i) => new ThemeManager.Theme
         {
+            lightColor = Color.Lerp(new Color(1f, 0.8f, 0.5f, 1f), new Color(0.5f, 0.8f, 1f, 1f), i / 17f),
+            fogColor = Color.Lerp(new Color(1f, 0.8f, 0.5f, 0.5f), new Color(0.5f, 0.8f, 1f, 0.5f), i / 17f),
+            letterBoxColor = Color.black,
+            overlayGradient = new ThemeManager.Gradient { colorTop = new Color(0f, 0f, 0f, 0f), colorBottom = new Color(0f, 0f, 0f, i / 34f) },
+            lut = i == 0 ? null : new Texture2D(1, 1, TextureFormat.RGB24, false), lutAmount = i == 0 ? 0f : 1f,
             name = name, background = new Sprite(), showBlood = true, tileShadows = true, spikeBoxHeight = 0.08f,
             tileSettings = new ThemeManager.HSBESettings(), bgSettings = new ThemeManager.HSBESettings(),
             spikesUp = new Sprite(), spikesUpBlood = new Sprite(), spikesLeft = new Sprite(), spikesLeftBlood = new Sprite(),
             spikesRight = new Sprite(), spikesRightBlood = new Sprite(), spikeEdgeLeft = new Sprite(), spikeEdgeRight = new Sprite(),
             trapBrickSprite = new Sprite(), tileDecoration = new Sprite(), fallingBoxMaterial = new Material(),
             railMateral = new Material(), bgRailMateral = new Material(), vineMaterial = new Material(),
+            fallingBox = BoxSlices(), startBlock = BoxSlices(), bridgeBox = BoxSlices(),
         };
 
         static Camera GameCamera()
@@ -107,7 +117,7 @@ namespace Host
             cm.syncCams = new List<Camera>();
             cm.uiCam = Camera("UI Camera");
             cm.creditsCam = Camera("Credits Camera");
-            cm.lightingManager = Add<LightsOut.LightingManager>("Lighting");
+            cm.lightingManager = Add<LightsOut.LightingManager>("Lighting", cam.transform);
             SetField(cm.lightingManager, "_followCamera", cam);
             return cam;
         }
@@ -148,6 +158,7 @@ namespace Host
         {
             var light = Add<LightsOut.LightSource>("Light", parent);
             light.sprite = Add<SpriteRenderer>("Sprite", light.transform);
+            light.sprite.sprite = Sprite.Create(null, new Rect(0f, 0f, 128f, 128f), new Vector2(0.5f, 0.5f), 100f, 0, SpriteMeshType.FullRect);
             light.mask = Add<SpriteRenderer>("Mask", light.transform);
             SetField(light, "_manager", manager);
             return light;

@@ -18,8 +18,8 @@ namespace Host
 
             lm.transition = TransitionUi(c);
             lm.firstFrameBlocker = FirstFrameBlockerUi(c);
+            StoryUi(c);
             InstructionsUi(c);
-            ModalUi(c);
             var flash = AddUi<FlashTransition>("FlashTransition", c);
             flash.image = flash.gameObject.AddComponent<Image>();
 
@@ -53,6 +53,7 @@ namespace Host
             item.collected = AddUi<Image>("Collected", it);
             item.quickRestartPoint = AddUi<Image>("QuickRestart", it);
             select.template = item;
+            ModalUi(c); // after the pause pages: the key that closes a popup is not seen again by the page under it
 
             // Script bubbles and instructions
             var dialog = AddUi<Dialog>("Dialog", c);

@@ -43,7 +43,8 @@ namespace UnityEngine.StandIn
                 try { m.Invoke(null, null); } catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
-        // One frame: Start, Update, coroutines, animators, LateUpdate, end-of-frame destroys, then a pending scene load.
+        // One frame: Start, Update, coroutines, Start of those enabled meanwhile, animators, LateUpdate, end-of-frame destroys,
+        // then a pending scene load.
         public static void Step()
         {
             Time.Tick();
@@ -54,6 +55,7 @@ namespace UnityEngine.StandIn
                 foreach (var r in m.routines.ToArray())
                     if (!r.done && !m.dead && r.lastFrame < Time.frameCount && Time.now + 1e-6 >= r.resumeAt && (r.waitFor == null || r.waitFor.done))
                         Resume(r);
+            RunStarts(); // as Unity's delayed Start calls: one enabled during Update gets Start and LateUpdate that frame
             foreach (var a in components.OfType<Animator>().ToArray()) if (!a.dead && a.isActiveAndEnabled) a.Tick();
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled && !m.dead) Send(m, "LateUpdate");
             EndOfFrame();

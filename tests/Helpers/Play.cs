@@ -38,6 +38,7 @@ public static class Play
         if (typeof(InputManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) is InputManager im && im)
             foreach (var input in im.inputs.Values) input.Init();
         InputManager.usePreviousConfig = false;
+        InputRecorder.playback = null;
         FModMusicPlayer.Stop();
         Host.Program.Start(scene);
         State.LoadStates();
@@ -53,9 +54,9 @@ public static class Play
     }
 
     // Boots to the menus, picks slot 0 and starts the given level of a chapter the way the chapter page does.
-    public static string ToGame(string name, int chapter = 0, int level = 0)
+    public static string ToGame(string name, int chapter = 0, int level = 0, string dir = null)
     {
-        var dir = ToMenus(name);
+        dir = ToMenus(name, dir);
         State.SelectState(0);
         State.Current.ChapterIndex = chapter;
         State.Current.chapter.LevelIndex = level;

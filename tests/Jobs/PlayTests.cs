@@ -48,7 +48,7 @@ public class PlayTests
     }
 
     [Fact]
-    public void TheExitLeadsToTheNextLevelInPlaceKeepingTheGemAndTheLastOneEndsTheChapter()
+    public void TheExitLeadsToTheNextLevelInPlaceKeepingTheGemAndTheCoursesLastExitFlashesOn()
     {
         Play.ToGame("j6-exit", 0, 0);
         string gem = LevelData.chapters[0].gems[0];
@@ -61,14 +61,14 @@ public class PlayTests
         Play.Frames(60);
         Assert.Equal(1, Level.levelIndex);
 
+        // The course's last exit flashes and reloads into the story levels (the chapter's last level: StoryTests)
         Play.ToGame("j6-last", 0, 3);
         Hold(KeyCode.LeftArrow, 300);
         Play.Until(() => At.x <= 400, 100, "before the spikes");
         Tap(KeyCode.Z);
-        Play.Until(() => Object.FindObjectOfType<ChapterComplete>() != null, 300, "the chapter complete screen");
-        Assert.Equal(1, State.Current.chapters[0].timesCompleted);
-        Assert.Equal(1, State.Current.ChapterIndex);                      // on to chapter two
-        Assert.True(State.Current.chapters[1].unlocked);
+        Play.Until(() => FlashTransition.instance.gameObject.activeSelf, 300, "the exit's flash");
+        Play.Until(() => Level.levelIndex == 4, 100, "the next level");
+        Assert.Equal(4, State.Current.LevelIndex);
         Assert.Empty(Play.Errors);
     }
 

@@ -103,7 +103,7 @@ public class InputRecorder : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		frameCount += 1;
 
-		if(!UserSettings.debugMode)
+		if(!UserSettings.debugMode && !Application.isEditor)
 		{
 			playback = null;
 			return;

@@ -74,7 +74,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 	{
 		for (int i = 0; i < this.items.Count; i++)
 		{
-			if (i % 3 == 6)
+			if (i % 6 == 5)
 			{
 				yield return null;
 			}
@@ -339,7 +339,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			{
 				this.cursorAt += 6;
 			}
-			else if (Mathf.FloorToInt((float)this.cursorAt / 6f) != Mathf.FloorToInt((float)this.items.Count / 6f))
+			else if (Mathf.FloorToInt((float)this.cursorAt / 6f) != Mathf.FloorToInt((float)(this.items.Count - 1) / 6f))
 			{
 				this.cursorAt = this.items.Count - 1;
 			}
@@ -353,7 +353,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			{
 				this.cursorAt += 6;
 			}
-			else if (Mathf.FloorToInt((float)this.cursorAt / 6f) != Mathf.FloorToInt((float)this.items.Count / 6f))
+			else if (Mathf.FloorToInt((float)this.cursorAt / 6f) != Mathf.FloorToInt((float)(this.items.Count - 1) / 6f))
 			{
 				this.cursorAt = this.items.Count - 1;
 			}

@@ -207,16 +207,16 @@ public class Bomber : EntityBase, ISquishNegator
 
         BoundingBox overlap = body.boundingBox;
 
-        int playerBottom = player.body.GetEdge(Axes.Horizontal, -1, overlap, false);
-        int bodyTop = body.GetEdge(Axes.Horizontal, 1, overlap, false);
+        int playerBottom = player.body.GetEdge(Axes.Vertical, -1, overlap, false);
+        int bodyTop = body.GetEdge(Axes.Vertical, 1, overlap, false);
 
         if (playerBottom < bodyTop || playerBottom > bodyTop + 2)
             return false;
 
-        if (player.body.GetEdge(Axes.Vertical, -1, overlap, false) >= body.GetEdge(Axes.Vertical, 1, overlap, false))
+        if (player.body.GetEdge(Axes.Horizontal, -1, overlap, false) >= body.GetEdge(Axes.Horizontal, 1, overlap, false))
             return false;
 
-        if (player.body.GetEdge(Axes.Vertical, 1, overlap, false) <= body.GetEdge(Axes.Vertical, -1, overlap, false))
+        if (player.body.GetEdge(Axes.Horizontal, 1, overlap, false) <= body.GetEdge(Axes.Horizontal, -1, overlap, false))
             return false;
 
         return true;
@@ -661,7 +661,7 @@ public class Bomber : EntityBase, ISquishNegator
                     if (results[i] != powerCell.body)
                     {
                         powerCellInvolved = false;
-                        int edgeTemp = results[i].boundingBox.GetEdge(Axes.Horizontal, 1);
+                        int edgeTemp = results[i].boundingBox.GetEdge(Axes.Vertical, 1);
                         if (edgeTemp > edge)
                         {
                             edge = edgeTemp;
@@ -677,7 +677,7 @@ public class Bomber : EntityBase, ISquishNegator
                     ImpactManager.instance.Impact(body, ImpactManager.Side.Bottom);
                     LevelManager.instance.Boom(body, 66, 1);
 
-                    speedY = (edge - this.body.boundingBox.GetEdge(Axes.Horizontal, -1)) / 100f;
+                    speedY = (edge - this.body.boundingBox.GetEdge(Axes.Vertical, -1)) / 100f;
 
                     LevelManager.instance.debrisBurst.Emit(20);
 

@@ -91,6 +91,7 @@ public class Chapter2Ending : MonoBehaviour, ISerializationCallbackReceiver
 				dissipation.enabled = false;
 				distortion.enabled = false;
 				callback();
+				base.gameObject.SetActive(false);
 			}
 		}
 	}

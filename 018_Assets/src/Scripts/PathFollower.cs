@@ -191,6 +191,9 @@ public class PathFollower : MonoBehaviour
 			case LerpMode.SmootherStep:
 				num3 = SmootherStep(num3);
 				break;
+			case LerpMode.InOutCircular:
+				num3 = InOutCircular(num3);
+				break;
 			}
 			vector += Vector2.Lerp(keyframe.startPosition, keyframe.endPosition, num3);
 			waiting = keyframe.isStop;
@@ -225,6 +228,11 @@ public class PathFollower : MonoBehaviour
 	private float SmootherStep(float t)
 	{
 		return t * t * t * (t * (6f * t - 15f) + 10f);
+	}
+
+	private float InOutCircular(float t)
+	{
+		return (t < 0.5f) ? ((1f - Mathf.Sqrt(1f - 4f * t * t)) / 2f) : ((Mathf.Sqrt(1f - (2f - 2f * t) * (2f - 2f * t)) + 1f) / 2f);
 	}
 
 	public static Vector2 NextPoint(List<Vector2> points, int i)

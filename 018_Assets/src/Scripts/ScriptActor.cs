@@ -85,9 +85,11 @@ public class ScriptActor : MonoBehaviour
 
 	internal static void Say(string target, string key, Script.IntrinsicCallback callback)
 	{
+		target = target.ToLower();
 		if (!actors.ContainsKey(target))
 		{
 			Debug.LogError(target);
+			return;
 		}
 		Dialog.Say(actors[target], key, callback);
 	}
@@ -255,7 +257,7 @@ public class ScriptActor : MonoBehaviour
 
 					int direction = targetPosition.x >= currentPosition.x ? 1 : -1;
 					walkSpeed = Utilities.Approach(walkSpeed, platformActor.walkSpeed, 0.01f * Time.timeScale);
-					currentPosition.x = Utilities.Approach(currentPosition.x, targetPosition.x, platformActor.walkSpeed * Time.timeScale);
+					currentPosition.x = Utilities.Approach(currentPosition.x, targetPosition.x, walkSpeed * Time.timeScale);
 					body.position = currentPosition;
 
 					platformActor.SetDirection(direction);

@@ -73,7 +73,7 @@ public class TargetShape : BoxEntity2
 
         if (showFullGlow)
         {
-            fullGlow.color = Color.Lerp(glow.color, new Color(1, 1, 1, 1), Utilities.deltaTime * 10);
+            fullGlow.color = Color.Lerp(fullGlow.color, new Color(1, 1, 1, 1), Utilities.deltaTime * 10);
         }
 
     }

@@ -176,7 +176,7 @@ public static class LevelData
 					if (allButThisAreCompleted)
 					{
 						state.unlocked = true;
-						res.Add(new Unlock(chapter, gemCount, State.Current.gems.Count));
+						res.Add(new Unlock(chapter, State.Current.gems.Count, gemCount));
 					}
 				}
 				continue;

@@ -59,7 +59,7 @@ public class Trypoplasma : Miremex.EntityBase, IThreat
 		{
 			SpriteRenderer spriteRenderer3 = spriteFront;
 			SpriteRenderer spriteRenderer4 = sprite;
-			Color color = Color.Lerp(color2, new Color(1f, 1f, 1f, 1f), 0f - num);
+			Color color = Color.Lerp(color2, new Color(1f, 1f, 1f, 1f), num);
 			spriteRenderer3.color = color;
 			spriteRenderer4.color = color;
 		}

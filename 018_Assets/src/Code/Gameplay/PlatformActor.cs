@@ -2027,7 +2027,7 @@ namespace TELMEVIO {
 						actor.states.regular.velocity.y = actor.JumpStrengthAssist;
 						actor.jumpedThisFrame = true;
 					} else {
-						actor.states.regular.velocity.y = actor.doubleJumpStrength;
+						actor.states.regular.velocity.y = actor.DoubleJumpStrengthAssist;
 						actor.doubleJumpedThisFrame = true;
 						actor.states.regular.doubleJumped = true;
 					}

@@ -66,6 +66,7 @@ public class ClimbInstructions : MonoBehaviour, ISerializationCallbackReceiver
 		if (levelIndex != LevelManager.instance.levelIndex)
 		{
 			gameObject.SetActive(false);
+			visible = false;
 		}
 	}
 }

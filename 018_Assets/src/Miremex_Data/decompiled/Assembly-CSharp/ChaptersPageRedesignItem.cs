@@ -849,6 +849,7 @@ public class RecordingsPage : MenuPage
         base.Show();
 
         this.ShowFolderButtons();
+        selectionGroup.ReInit();
 
         Debug.Log(recordingsFolder);
     }
@@ -857,13 +858,13 @@ public class RecordingsPage : MenuPage
     {
         foreach (GameObject item in folderButtons)
         {
-            Destroy(item);
+            DestroyImmediate(item);
         }
         folderButtons.Clear();
 
         foreach (GameObject item in fileButtons)
         {
-            Destroy(item);
+            DestroyImmediate(item);
         }
         fileButtons.Clear();
 
@@ -895,7 +896,7 @@ public class RecordingsPage : MenuPage
     {
         foreach (GameObject item in fileButtons)
         {
-            Destroy(item);
+            DestroyImmediate(item);
         }
         fileButtons.Clear();
 
@@ -938,6 +939,7 @@ public class RecordingsPage : MenuPage
             }
         }
         fileButtonTemplate.SetActive(false);
+        selectionGroup.ReInit();
     }
 }
 public class SaveGamePage : MenuPage, UnityEngine.ISerializationCallbackReceiver

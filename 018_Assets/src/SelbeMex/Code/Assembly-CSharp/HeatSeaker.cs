@@ -100,7 +100,7 @@ public class HeatSeaker : EntityBase
 		{
 			transform.position = thisPos;
 		}
-		return thisPos;
+		return transform.position;
 	}
 
 	public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)

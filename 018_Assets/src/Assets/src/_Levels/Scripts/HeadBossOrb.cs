@@ -67,7 +67,7 @@ public class HeadBossOrb : MonoBehaviour
         {
             Return();
         }
-        if (box.boundingBox.Overlaps(LevelManager.instance.player.body.boundingBox))
+        else if (box.boundingBox.Overlaps(LevelManager.instance.player.body.boundingBox))
         {
             LevelManager.instance.player.Die(PlatformActor.DeathMode.ElectricBlue, false);
             Return();

@@ -131,8 +131,8 @@ public class CatController : PlatformActor {
 
                         if (player.downButton) {
                             player.states.petting.cat = this;
-                            if (!State.Current.catPetLocations.Contains (script.chapterIndex * 100 + script.chapterIndex))
-                                State.Current.catPetLocations.Add (script.chapterIndex * 100 + script.chapterIndex);
+                            if (!State.Current.catPetLocations.Contains (script.chapterIndex * 100 + script.levelIndex))
+                                State.Current.catPetLocations.Add (script.chapterIndex * 100 + script.levelIndex);
                             player.SetState (player.states.petting);
                         }
                     }

@@ -1,0 +1,67 @@
+using Miremex;
+using UnityEngine;
+using Xunit;
+using static BossTests;
+
+// The rules the boss fights rest on: what breaks a power cell, what a hit sets going, how a phase repeats, easy mode.
+public class BossRulesTests
+{
+    [Fact]
+    public void AHeadCellBreaksOnlyToADashAndAHitHeadShootsOrbsThatKillAfterWhichTheFightStartsOver()
+    {
+        Play.ToGame("rules-head", 5, 3);
+        var head = Find<HeadBoss>();
+        var p = PlayTests.Player;
+        PlayTests.Hold(KeyCode.RightArrow, 60);
+        Play.Until(() => p.states.regular.pushing, 120, "walking into the first cell");
+        Play.Frames(20);
+        Assert.Equal(4, F<int>(head, "hp"));
+        PlayTests.Tap(KeyCode.X);
+        Play.Until(() => F<int>(head, "hp") == 3, 10, "the cell dashed into");
+        Assert.Empty(HeadBossOrb.orbs);
+        Play.Until(() => HeadBossOrb.orbs.Count == 2, 130, "an orb from each eye two seconds after the hit");
+        Play.Until(() => p.state == p.states.death, 200, "an orb reaching the player");
+        Play.Until(() => p.state == p.states.regular && Find<HeadBoss>() != head, 200, "the respawn");
+        Assert.Equal(4, F<int>(Find<HeadBoss>(), "hp"));
+        Assert.Empty(HeadBossOrb.orbs);
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void ASpiderPhaseWithoutAHitStartsOverAndItsHiddenCellHarmsNobody()
+    {
+        Play.ToGame("rules-spider", 5, 2);
+        var spider = SpiderBoss.instance;
+        var p = PlayTests.Player;
+        WalkTo(252);
+        Play.Until(() => spider.phaseIndex == 2, 200, "the first main phase");
+        Dash();                                                           // across where the cell comes up
+        Play.Frames(20);
+        Assert.True(PlayTests.At.x > 330 && p.state == p.states.regular, "dashed across at " + PlayTests.At);
+        Play.Until(() => spider.phase.state is SpiderBoss.StateDown, 900, "the spider down");
+        Play.Until(() => spider.phase.stateIndex == 0, 300, "the phase over");
+        Assert.Equal(2, spider.phaseIndex);
+        Assert.Equal(3, spider.HP);
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void InEasyModeOneDashAtTheSpiderEndsItsFight()
+    {
+        Play.ToMenus("rules-easy");
+        State.SelectState(4);
+        State.Current.ChapterIndex = 5;
+        State.Current.chapter.LevelIndex = 2;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+        Play.Until(() => SpiderBoss.instance != null && SpiderBoss.instance.isActiveAndEnabled, 20, "the easy spider level");
+        var spider = SpiderBoss.instance;
+        Assert.Equal(1, spider.HP);
+        Assert.False(PlayTests.Level.boomer.gameObject.activeSelf);      // Boomer is gone in chapter six
+        WalkTo(252);
+        Play.Until(() => spider.powercell.gameObject.activeSelf && spider.powercell.body.size.y > 0.4f, 1500, "the spider down, its cell out");
+        Dash();
+        Play.Until(() => spider.HP == 0, 30, "the one hit");
+        Play.Until(() => PlayTests.Level.levelIndex == 3, 300, "the next level");
+        Assert.Empty(Play.Errors);
+    }
+}
