@@ -75,9 +75,7 @@ namespace Host
             foreach (int h in new[] { -1, 1 })
             {
                 var deflector = Add<Deflector>("Deflector" + (v > 0 ? "Up" : "Down") + (h < 0 ? "Left" : "Right"), t, false);
-                var body = deflector.gameObject.AddComponent<DeflectingBody>();
-                body.size = new Vector2(0.16f, 0.16f);
-                SetField(body, "_type", Body.Types.Solid);
+                var body = PixelBody<DeflectingBody>(deflector.gameObject, new Vector2(0.16f, 0.16f));
                 body.deflector = deflector;
                 body.verticalDirection = v;
                 body.horizontalDirection = h;
@@ -135,7 +133,7 @@ namespace Host
             block.poolSize = 2;
             if (kind == BlockBody.Box) g.AddComponent<Box>();
             else if (kind == BlockBody.Solid) PixelBody(g, Vector2.one * 0.16f);
-            else if (kind == BlockBody.Wrecking) SetField(g.AddComponent<WreckingBody>(), "_type", Body.Types.Solid);
+            else if (kind == BlockBody.Wrecking) PixelBody<WreckingBody>(g, Vector2.one);
             return block;
         }
 

@@ -170,9 +170,7 @@ namespace Host
             var b = bomber.transform;
             bomber.poolSize = 1;
             bomber.destroyAfterUsing = true;
-            var body = bomber.gameObject.AddComponent<BomberBody>();
-            body.size = new Vector2(0.48f, 0.32f);
-            SetField(body, "_type", Body.Types.Solid);
+            var body = PixelBody<BomberBody>(bomber.gameObject, new Vector2(0.48f, 0.32f));
             bomber.sprite = Add<SpriteRenderer>("Sprite", b);
             bomber.sprites = BossFrames(3);
             bomber.spritesLid = BossFrames(3);

@@ -165,9 +165,11 @@ namespace Host
         }
 
         // A body of the given type; the type is a serialized private field, as the scene file holds it.
-        static Body PixelBody(GameObject g, Vector2 size, Body.Types type = Body.Types.Solid)
+        static Body PixelBody(GameObject g, Vector2 size, Body.Types type = Body.Types.Solid) => PixelBody<Body>(g, size, type);
+
+        static T PixelBody<T>(GameObject g, Vector2 size, Body.Types type = Body.Types.Solid) where T : Body
         {
-            var body = g.AddComponent<Body>();
+            var body = g.AddComponent<T>();
             body.size = size;
             SetField(body, "_type", type);
             return body;

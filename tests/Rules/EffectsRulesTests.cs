@@ -1,16 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LightsOut;
 using Miremex;
 using UnityEngine;
 using Xunit;
+using static BossTests;
 
 // LightsOut's rules: the shadow a light projects from a box's edges, and the surfaces a level's tiles set up.
 public class EffectsRulesTests
 {
-    static T F<T>(object o, string n) => (T)o.GetType().GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-
     // A light of radius 0.64 at the given place, listed with the manager as the scene holds it.
     static LightSource Light(LightingManager manager, float x, float y)
     {
