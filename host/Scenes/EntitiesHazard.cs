@@ -103,6 +103,7 @@ namespace Host
                 var shooter = Add<BulletShooter>("BulletShooter" + d, t, false);
                 shooter.gameObject.AddComponent<SpriteRenderer>();
                 shooter.shootDirection = d;
+                shooter.gameObject.AddComponent<PathFollower>();             // carried by a parent (the bomber's missile launcher)
                 shooter.topSprite = Add<SpriteRenderer>("Top", shooter.transform);
                 Clips(shooter.gameObject, ("BulletShooterIdle", 0.1f, null), ("BulletShooterShoot", 0.3f, null));
                 shooter.poolSize = 2;

@@ -46,6 +46,30 @@ public class BossRulesTests
     }
 
     [Fact]
+    public void TheBombersMissilesBlowUpBesideItsPitButRidingItDisarmsThem()
+    {
+        Play.ToGame("rules-bomber", 4, 2);
+        var bomber = Bomber.instance;
+        var p = PlayTests.Player;
+        Play.Until(() => bomber.state == Bomber.BomberState.Idle && bomber.transform.position.x < 2f, 1500, "the bomber over the left pit");
+        p.body.pixelPosition = new Vector2Int(136, 64);                   // on the pit's edge
+        Play.Until(() => bomber.missileLed.color.a > 0.5f, 400, "the missile telegraphed");
+        Play.Until(() => p.state == p.states.death, 60, "the missile's blast in the pit");
+
+        Play.Until(() => p.state == p.states.regular, 200, "the respawn");
+        bomber = Bomber.instance;
+        Play.Until(() => Bullet.bullets.Exists(b => b.explosive) && bomber.transform.position.x < 2f, 900, "a missile on its way down into the pit");
+        int blasts = Explosion.explosions.Count;
+        p.body.pixelPosition = new Vector2Int(160, 130);                  // onto the bomber
+        Play.Until(() => bomber.state == Bomber.BomberState.Falling, 10, "riding it");
+        Play.Until(() => !Bullet.bullets.Exists(b => b.explosive), 60, "the missile landed");
+        Play.Frames(6);                                                   // a blast goes off five frames after
+        Assert.Equal(blasts, Explosion.explosions.Count);
+        Assert.NotEqual(p.states.death, p.state);
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
     public void InEasyModeOneDashAtTheSpiderEndsItsFight()
     {
         Play.ToMenus("rules-easy");
