@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static BossTests;
 
-// The rules the boss fights rest on: what breaks a power cell, what a hit sets going, how a phase repeats, easy mode.
+// The rules the boss fights rest on: what breaks a power cell, what a hit sets going, how a phase repeats, the bomber's missiles and squish, easy mode.
 public class BossRulesTests
 {
     [Fact]
@@ -66,6 +66,28 @@ public class BossRulesTests
         Play.Frames(6);                                                   // a blast goes off five frames after
         Assert.Equal(blasts, Explosion.explosions.Count);
         Assert.NotEqual(p.states.death, p.state);
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void TheBomberSquishesAPlayerInItsPitUnlessInvincibleWhenItBlowsUpInstead()
+    {
+        Play.ToGame("rules-squish", 4, 2);
+        var p = PlayTests.Player;
+        foreach (bool invincible in new[] { false, true })
+        {
+            State.Current.invincibility = invincible;
+            var bomber = Bomber.instance;
+            Play.Until(() => bomber.state == Bomber.BomberState.Idle && bomber.transform.position.x < 2f, 1500, "the bomber over the left pit");
+            p.body.pixelPosition = new Vector2Int(168, 32);                // down in the pit
+            bomber.state = Bomber.BomberState.Falling;
+            Play.Until(() => p.state == p.states.death || !bomber.gameObject.activeSelf, 60, "the bomber down on the player");
+            Assert.Equal(invincible, !bomber.gameObject.activeSelf);
+            Assert.Equal(invincible, p.state != p.states.death);
+            if (!invincible) Play.Until(() => p.state == p.states.regular && Bomber.instance != bomber, 200, "the respawn");
+        }
+        Play.Frames(3);
+        Assert.Equal(Sandworm.State.Withdrawing, Sandworm.instance.state);   // the bomber's script, as after the fight
         Assert.Empty(Play.Errors);
     }
 
