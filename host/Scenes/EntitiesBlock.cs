@@ -138,11 +138,6 @@ namespace Host
         }
 
         // A 9-slice box sprite of blank slices.
-        static BoxSprite BoxSlices()
-        {
-            var slices = new BoxSprite { sprites = new List<Sprite>() };
-            for (int i = 0; i < 9; i++) slices.sprites.Add(new Sprite());
-            return slices;
-        }
+        static BoxSprite BoxSlices() => new BoxSprite { sprites = Frames(9) };
     }
 }

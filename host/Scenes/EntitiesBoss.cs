@@ -135,9 +135,9 @@ namespace Host
             cell.body.enabled = false;
             cell.sprite = Add<SpriteRenderer>("Sprite", cell.transform);
             cell.spider = spider;
-            cell.framesNormal = BossFrames(2);
-            cell.framesDamaged = BossFrames(2);
-            cell.framesVeryDamaged = BossFrames(2);
+            cell.framesNormal = Frames(2);
+            cell.framesDamaged = Frames(2);
+            cell.framesVeryDamaged = Frames(2);
             spider.powercell = cell;
 
             (float, string, object) Sound(float at, SpiderBoss.Sound sound) => Event(at, "TriggerSound", sound);
@@ -172,8 +172,8 @@ namespace Host
             bomber.destroyAfterUsing = true;
             var body = PixelBody<BomberBody>(bomber.gameObject, new Vector2(0.48f, 0.32f));
             bomber.sprite = Add<SpriteRenderer>("Sprite", b);
-            bomber.sprites = BossFrames(3);
-            bomber.spritesLid = BossFrames(3);
+            bomber.sprites = Frames(3);
+            bomber.spritesLid = Frames(3);
             bomber.positions = new List<Vector2>();
             bomber.results = new List<Body>();
             Clips(bomber.gameObject, ("BomberIdle", 1f, null), ("BomberHit", 0.3f, null));
@@ -201,9 +201,9 @@ namespace Host
             cell.sprite = cell.gameObject.AddComponent<SpriteRenderer>();
             cell.hitSprite = Add<SpriteRenderer>("Hit", cell.transform);
             cell.bomber = bomber;
-            cell.framesNormal = BossFrames(2);
-            cell.framesDamaged = BossFrames(2);
-            cell.framesVeryDamaged = BossFrames(2);
+            cell.framesNormal = Frames(2);
+            cell.framesDamaged = Frames(2);
+            cell.framesVeryDamaged = Frames(2);
             bomber.powerCell = cell;
         }
 
@@ -246,13 +246,6 @@ namespace Host
         {
             var list = new List<SpriteRenderer>();
             for (int i = 0; i < n; i++) list.Add(Add<SpriteRenderer>(name + i, parent));
-            return list;
-        }
-
-        static List<Sprite> BossFrames(int n)
-        {
-            var list = new List<Sprite>();
-            for (int i = 0; i < n; i++) list.Add(new Sprite());
             return list;
         }
     }

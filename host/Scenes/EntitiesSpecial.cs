@@ -16,7 +16,7 @@ namespace Host
             slime.sprite = Add<SpriteRenderer>("Sprite", slime.transform);
             slime.outline = Add<SpriteRenderer>("Outline", slime.transform);
             slime.particles = Add<ParticleSystem>("Particles", slime.transform);
-            slime.frames = SpecialSprites(4);
+            slime.frames = Frames(4);
 
             var bubble = SpecialTouch<DirectionalBubble>("DirectionalBubble", t, new Vector2(0.16f, 0.16f));
             bubble.sprite = bubble.gameObject.AddComponent<SpriteRenderer>();
@@ -39,8 +39,8 @@ namespace Host
             var ball = SpecialTouch<GlassBall>("GlassBall", t, new Vector2(0.12f, 0.12f));
             ball.sprite = ball.gameObject.AddComponent<SpriteRenderer>();
             ball.blood = Add<SpriteRenderer>("Blood", ball.transform);
-            ball.sprites = SpecialSprites(4);
-            ball.bloodSprites = SpecialSprites(4);
+            ball.sprites = Frames(4);
+            ball.bloodSprites = Frames(4);
             ball.particles = Go("Particles", ball.transform);
             ball.poolSize = 12;
 
@@ -59,8 +59,8 @@ namespace Host
             var breaker = Add<BreakerBox>("BreakerBox", t, false);
             PixelBody(breaker.gameObject, new Vector2(0.16f, 0.32f));
             breaker.sprite = breaker.gameObject.AddComponent<SpriteRenderer>();
-            breaker.frames = SpecialSprites(4);
-            breaker.framesBroken = SpecialSprites(4);
+            breaker.frames = Frames(4);
+            breaker.framesBroken = Frames(4);
             breaker.particles = Add<ParticleSystem>("Particles", breaker.transform);
 
             var placeholder = Add<Placeholder>("Placeholder", t, false);
@@ -88,7 +88,7 @@ namespace Host
             var decoration = Add<EntityBase>("Decoration", t, false);
             decoration.sprite = decoration.gameObject.AddComponent<SpriteRenderer>();
             var attachment = decoration.gameObject.AddComponent<Decoration>();
-            attachment.frames = SpecialSprites(4);
+            attachment.frames = Frames(4);
             attachment.fps = 8f;
 
             var drifter = Add<EntityBase>("SpriteDrifter", t, false);
@@ -120,7 +120,7 @@ namespace Host
             var e = Add<T>(name, parent, false);
             PixelBody(e.gameObject, new Vector2(0.16f, 0.16f));
             e.gameObject.AddComponent<SpriteRenderer>();
-            e.gameObject.AddComponent<BoxSpriteRenderer>().boxSprite = SpecialSlices();
+            e.gameObject.AddComponent<BoxSpriteRenderer>().boxSprite = BoxSlices();
             e.useLight = true;
             return e;
         }
@@ -130,19 +130,10 @@ namespace Host
         {
             var e = Add<T>(name, parent, false);
             PixelBody(e.gameObject, new Vector2(0.16f, 0.16f));
-            SetField(e.gameObject.AddComponent<BoxSpriteRenderer2>(), "boxSprite", SpecialSlices());
+            SetField(e.gameObject.AddComponent<BoxSpriteRenderer2>(), "boxSprite", BoxSlices());
             e.outlineSprite = new Sprite();
             e.useLight = true;
             return e;
-        }
-
-        static BoxSprite SpecialSlices() => new BoxSprite { sprites = SpecialSprites(9) };
-
-        static List<Sprite> SpecialSprites(int n)
-        {
-            var list = new List<Sprite>();
-            for (int i = 0; i < n; i++) list.Add(new Sprite());
-            return list;
         }
     }
 }
