@@ -1,5 +1,4 @@
 using System.IO;
-using Tangent;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -11,7 +10,8 @@ public class LevelProjectTests
     public void ShippedProjectLoadsSetsMapsLayersAndEntities()
     {
         EngineLoop.PersistentDataPath = Directory.CreateTempSubdirectory("levelproject").FullName;
-        var project = Project.Load("SidekickChapter1");
+        LevelData.LoadProject();   // the one project the game loads: maps are cached by set and path for the process
+        var project = LevelData.project;
 
         var sets = project.GetSetNames();
         Assert.True(sets.Count >= 12);
