@@ -19,7 +19,7 @@ namespace Host
         }
 
         // A button as the prefab holds it: Button (click listener), SelectionItem with its selection frame, a label
-        // (translated when a key is given).
+        // (translated when a key is given; none for an empty key, where the caller adds its own labels).
         public static SelectionItem MenuButton(string name, Transform parent, UnityAction onClick, string key = null, bool active = true)
         {
             var go = Ui(name, parent, active);
@@ -28,7 +28,7 @@ namespace Host
             go.AddComponent<Image>();
             var item = go.AddComponent<SelectionItem>();
             item.selection = Ui("Selection", go.transform);
-            if (key != null) Label("Label", go.transform, key); else Text("Label", go.transform, name);
+            if (key == null) Text("Label", go.transform, name); else if (key != "") Label("Label", go.transform, key);
             return item;
         }
 

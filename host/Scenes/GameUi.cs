@@ -29,13 +29,13 @@ namespace Host
             pause.gameObject.AddComponent<CanvasGroup>();
             var main = AddUi<PauseMenuMainPage>("Main", pause.transform);
             main.selectionGroup = pause.mainSelectionGroup = Group("Buttons", main.transform);
-            MenuButton("Resume", main.selectionGroup.transform, main.Resume);
-            MenuButton("Retry", main.selectionGroup.transform, main.Retry);
-            MenuButton("LevelSelect", main.selectionGroup.transform, () => pause.ShowPage("LevelSelect"), "Level Select");
-            MenuButton("RestartChapter", main.selectionGroup.transform, main.RestartChapter, "Restart Chapter");
+            MenuButton("Resume", main.selectionGroup.transform, main.Resume, "resume");
+            MenuButton("Retry", main.selectionGroup.transform, main.Retry, "retry");
+            MenuButton("LevelSelect", main.selectionGroup.transform, () => pause.ShowPage("LevelSelect"), "level_select");
+            MenuButton("RestartChapter", main.selectionGroup.transform, main.RestartChapter, "restart_chapter");
             PauseSettings(pause, main.selectionGroup);
             PauseAccessibility(pause, main.selectionGroup);
-            MenuButton("BackToMenu", main.selectionGroup.transform, main.BackToMenu, "Back to Menu");
+            MenuButton("BackToMenu", main.selectionGroup.transform, main.BackToMenu, "back_to_menu");
             main.devTools = Ui("DevTools", main.transform);
             pause.devSelectionGroup = Group("Dev", main.devTools.transform, activateOnEnable: false);
             var select = AddUi<PauseMenuLevelSelect>("LevelSelect", pause.transform);
@@ -69,10 +69,10 @@ namespace Host
             censor.sprite = censor.gameObject.AddComponent<SpriteRenderer>();
             var dash = AddUi<DashInstructions>("DashInstructions", c);
             dash.bubble = dash.GetComponent<RectTransform>();
-            dash.label = Text("Label", dash.transform);
+            dash.label = Label("Label", dash.transform, "dash_instructions");
             var pet = AddUi<PetInstructions>("PetInstructions", c);
             pet.bubble = pet.GetComponent<RectTransform>();
-            pet.label = Text("Label", pet.transform);
+            pet.label = Label("Label", pet.transform, "pet_instructions");
             var skip = AddUi<SkipWidget>("SkipWidget", c);
             skip.fill = AddUi<Image>("Fill", skip.transform);
             skip.bubble = skip.transform;
@@ -115,16 +115,16 @@ namespace Host
         // The pause menu's assists: a main-page button opens the page; its togglers set the assists in the save.
         static void PauseAccessibility(PauseMenu pause, SelectionGroup mainButtons)
         {
-            MenuButton("Accessibility", mainButtons.transform, () => pause.ShowPage("Accessibility"), "Accessibility");
+            MenuButton("Accessibility", mainButtons.transform, () => pause.ShowPage("Accessibility"), "accessibility");
             var page = AddUi<PauseMenuAccessibilityPage>("Accessibility", pause.transform);
             var g = (page.selectionGroup = Group("Items", page.transform)).transform;
             UnityEngine.Events.UnityAction<bool> toggle = on => page.Toggle();
-            page.invincibility = SwToggler("Invincibility", g, "Invincibility", toggle);
-            page.infiniteDashes = SwToggler("InfiniteDashes", g, "Infinite Dashes", toggle);
-            page.infiniteJumps = SwToggler("InfiniteJumps", g, "Infinite Jumps", toggle);
-            page.breakGlassByTouching = SwToggler("BreakGlassByTouching", g, "Break Glass by Touching", toggle);
-            page.higherJumps = SwToggler("HigherJumps", g, "Higher Jumps", toggle);
-            page.higherDoubleJumps = SwToggler("HigherDoubleJumps", g, "Higher Double Jumps", toggle);
+            page.invincibility = SwToggler("Invincibility", g, "invincibility", toggle);
+            page.infiniteDashes = SwToggler("InfiniteDashes", g, "infinite_dashes", toggle);
+            page.infiniteJumps = SwToggler("InfiniteJumps", g, "infinite_jumps", toggle);
+            page.breakGlassByTouching = SwToggler("BreakGlassByTouching", g, "break_glass_by_touching", toggle);
+            page.higherJumps = SwToggler("HigherJumps", g, "higher_jumps", toggle);
+            page.higherDoubleJumps = SwToggler("HigherDoubleJumps", g, "higher_double_jumps", toggle);
         }
 
         // The key (or its icon) of an input, as the instructions show it.
@@ -158,10 +158,10 @@ namespace Host
             done.animator = Clips(done.gameObject, ("PopupShow", 0.5f, null));
             done.popup = Ui("Popup", d).transform;
             var b = done.selectionGroup.transform; // the code selects them by index: next, continue (credits), menus
-            done.nextChapter = MenuButton("NextChapter", b, done.NextChapter, "Next Chapter").gameObject;
+            done.nextChapter = MenuButton("NextChapter", b, done.NextChapter, "next_chapter").gameObject;
             done.continueButton = MenuButton("Continue", b, done.Continue, "continue").gameObject;
-            done.backToMenu = MenuButton("BackToMenu", b, done.BackToMenu, "Back to Menu").gameObject;
-            MenuButton("Restart", b, done.RestartChapter, "Restart Chapter");
+            done.backToMenu = MenuButton("BackToMenu", b, done.BackToMenu, "back_to_menu").gameObject;
+            MenuButton("Restart", b, done.RestartChapter, "restart_chapter");
             done.collectibles = Ui("Collectibles", d);
             done.lblCollectibles = Text("Count", done.collectibles.transform);
             done.lblCollectiblesPlus = Text("Plus", done.collectibles.transform);

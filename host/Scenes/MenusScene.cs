@@ -160,11 +160,11 @@ namespace Host
             // Up/down choose the normal or the hard variant; both start the chosen chapter.
             it.selectionGroup = it.buttonContainer.AddComponent<SelectionGroup>();
             it.selectionGroup.direction = SelectionGroup.Axes.Vertical;
-            var normal = MenuButton("Start", it.buttonContainer.transform, it.ClickedStart).transform;
+            var normal = MenuButton("Start", it.buttonContainer.transform, it.ClickedStart, "").transform;
             it.labelStart = Label("LabelStart", normal, "start").gameObject;
             it.labelContinue = Label("LabelContinue", normal, "continue").gameObject;
             it.extraHard = Ui("ExtraHard", it.buttonContainer.transform);
-            var hard = MenuButton("Hard", it.extraHard.transform, it.ClickedStart).transform;
+            var hard = MenuButton("Hard", it.extraHard.transform, it.ClickedStart, "").transform;
             it.labelStartHard = Label("LabelStartHard", hard, "start_hard").gameObject;
             it.labelContinueHard = Label("LabelContinueHard", hard, "continue_hard").gameObject;
             return it;

@@ -112,6 +112,26 @@ public class SettingsTests
     }
 
     [Fact]
+    public void InAnotherLanguageTheChapterCardThePauseMenuAndTheDashBubbleReadInIt()
+    {
+        Play.ToMenus("settings-language-screens");
+        Translator.Lang = Translator.Language.Spanish;
+        MenuTests.ToSlots();
+        Play.Press(KeyCode.Return);
+        var card = MenuTests.WaitFor<ChaptersPageRedesign>().GetComponentsInChildren<ChaptersPageRedesignItem>().Single(c => c.buttonContainer.activeSelf);
+        string[] Read(Component c) => c.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
+        Assert.Equal(new[] { "[Spanish] Start" }, Read(card.buttonContainer.transform));
+        Play.Press(KeyCode.Return);
+        Play.Until(() => PlayTests.Level != null, 300, "the Game scene");
+        Play.Frames(10);
+        Keys(KeyCode.Escape);
+        Assert.Equal(new[] { "Resume", "Retry", "Level Select", "Restart Chapter", "Settings", "Accessibility", "Back to Menu" }.Select(t => "[Spanish] " + t), Read(PauseMenu.instance.mainSelectionGroup));
+        Keys(KeyCode.Escape);
+        DashInstructions.Show(false);
+        Assert.Equal("[Spanish] Press Dash to dash", DashInstructions.instance.label.text);
+    }
+
+    [Fact]
     public void TheLevelPlaysItsSongAndSectionEventsPlayTheirSoundsAndPausingRunsTheSnapshot()
     {
         var songs = FModMusicPlayer.songs;

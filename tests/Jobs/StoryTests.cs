@@ -57,7 +57,8 @@ public class StoryTests
         Play.Until(() => Lm.levelIndex == Index("Chapter1_Glitch"), 100, "the fall into the next level");
         Assert.Equal(Index("Chapter1_Glitch"), State.Current.LevelIndex);
         Play.Until(() => Showing(Dialog.instance), 200, "the next level's first line");
-        Assert.Equal("A unicorn?", Dialog.instance.label.text);
+        Assert.Equal("And where am I now?", Dialog.instance.label.text);
+        Assert.False(ScriptActor.actors["unicorn"].gameObject.activeSelf); // hidden from the level's start until its line
         Assert.Empty(Play.Errors);
     }
 

@@ -121,6 +121,6 @@ public class ScriptRulesTests
         var registered = ((System.Collections.IDictionary)typeof(Intrinsic).GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Keys
             .Cast<string>().Where(n => n != "print" && !n.StartsWith("probe"));
         Assert.Equal(61, registered.Count());
-        Assert.Empty(registered.Where(n => !called.Contains(n)));
+        Assert.Equal(new[] { "waitForLevelEnd" }, registered.Where(n => !called.Contains(n))); // each level's script ends in its level
     }
 }
