@@ -1,5 +1,5 @@
 // Builders for the objects both the Menus and the Game scene hold: selection groups and buttons, the screen
-// transition, the first-frame blocker, the instruction widget, the modal popup, the cursor manager.
+// transition, the toast, the first-frame blocker, the instruction widget, the modal popup, the cursor manager.
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -48,6 +48,15 @@ namespace Host
             t.loadingGroup = AddUi<CanvasGroup>("Loading", t.transform);
             Text("Label", t.loadingGroup.transform, "Loading");
             return t;
+        }
+
+        // The toast (Toast.Show): its clip hides it after two seconds.
+        public static Toast ToastUi(Transform canvas)
+        {
+            var toast = AddUi<Toast>("Toast", canvas);
+            toast.label = Text("Label", toast.transform);
+            Clips(toast.gameObject, ("Toast", 2f, new[] { Event(2f, "Hide") }));
+            return toast;
         }
 
         public static FirstFrameBlocker FirstFrameBlockerUi(Transform canvas)

@@ -98,9 +98,7 @@ namespace Host
             level.canvasGroup = level.gameObject.AddComponent<CanvasGroup>();
             level.container = Ui("Container", level.transform).GetComponent<RectTransform>();
             level.lblLevel = Text("Label", level.container);
-            var toast = AddUi<Toast>("Toast", c);
-            toast.label = Text("Label", toast.transform);
-            Clips(toast.gameObject, ("Toast", 2f, new[] { Event(2f, "Hide") }));
+            ToastUi(c);
             var ending = Add<Chapter2Ending>("Chapter2Ending", c);
             ending.dissipation = cam.gameObject.AddComponent<CameraFilterPack_Distortion_Dissipation>();
             ending.distortion = cam.gameObject.AddComponent<CameraFilterPack_FX_DigitalMatrixDistortion>();

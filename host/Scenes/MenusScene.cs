@@ -33,10 +33,28 @@ namespace Host
 
             InstructionsUi(canvas.transform);
             ModalUi(canvas.transform);
+            EmailCaptureUi(canvas.transform);
+            ToastUi(canvas.transform);
             m.transition = TransitionUi(canvas.transform);
             m.firstFrameBlocker = FirstFrameBlockerUi(canvas.transform);
             DevTools.Menus(canvas.transform);
             CursorUi();
+        }
+
+        // The G.Round build's popup: the player's address goes to the log collector. A G.Round build opens it when
+        // the menus start (Init, then Show); any other store leaves it hidden.
+        static void EmailCaptureUi(Transform canvas)
+        {
+            var e = AddUi<EmailCapture>("EmailCapture", canvas);
+            e.inputField = AddUi<TMP_InputField>("Input", e.transform);
+            var confirm = AddUi<Button>("Confirm", e.transform);
+            confirm.onClick.AddListener(e.Submit);
+            Label("Label", confirm.transform, "ok");
+            e.storageCoreManager = Add<StorageCoreManager>("StorageCoreManager", null, false);
+            if (BuildManager.instance.activePreset.store != BuildManager.Store.GRound) return;
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.Scene> open = null;
+            open = (prev, next) => { UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= open; e.Init(); e.Show(); };
+            UnityEngine.SceneManagement.SceneManager.activeSceneChanged += open;
         }
 
         static T Page<T>(string name, Transform parent, UnityEngine.Events.UnityAction onBack = null) where T : MenuPage

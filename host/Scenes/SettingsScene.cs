@@ -4,6 +4,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -29,6 +30,9 @@ namespace Host
             SwButton("Other", mg, "other", () => w.ShowPage("Other"));
             SwButton("Back", mg, "back", w.Close, FmodSoundPlayer.ButtonSounds.None);
             main.lblVersion = SwText("Version", main.transform);
+            var debugClick = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick }; // five clicks: debug mode
+            debugClick.callback.AddListener(main.DebugClick);
+            main.lblVersion.gameObject.AddComponent<EventTrigger>().triggers.Add(debugClick);
 
             var audio = SwPage<SettingsWidgetAudioPage>("Audio", r, "audio", out var audioGroup);
             audio.selectionGroup = audioGroup;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine (the engine API this project calls), written for this build.
-// Debug writes to the console and raises Application's log events; Gizmos and ScreenCapture do nothing.
+// Debug writes to the console and raises Application's log events with the stack of the call; Gizmos and
+// ScreenCapture do nothing.
 using System;
 using UnityEngine.StandIn;
 
@@ -18,7 +19,7 @@ namespace UnityEngine
         public static void Break() { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
 
-        static void Write(object message, LogType type) => Emit(message?.ToString() ?? "Null", "", type);
+        static void Write(object message, LogType type) => Emit(message?.ToString() ?? "Null", new System.Diagnostics.StackTrace(2, true).ToString(), type);
 
         static bool inHandler;
         static void Emit(string text, string stack, LogType type)

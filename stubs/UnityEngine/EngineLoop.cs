@@ -43,11 +43,12 @@ namespace UnityEngine.StandIn
                 try { m.Invoke(null, null); } catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
-        // One frame: Start, Update, coroutines, Start of those enabled meanwhile, animators, LateUpdate, end-of-frame destroys,
+        // One frame: the pointer's events (Input.Process), Start, Update, coroutines, Start of those enabled meanwhile, animators, LateUpdate, end-of-frame destroys,
         // then a pending scene load.
         public static void Step()
         {
             Time.Tick();
+            Input.Process();
             RunStarts();
             // As Unity's behaviour lists: one enabled during the Update pass gets its first Update the next frame.
             foreach (var m in Behaviours().Where(b => b.started && b.isActiveAndEnabled).ToArray()) if (m.isActiveAndEnabled && !m.dead) Send(m, "Update");

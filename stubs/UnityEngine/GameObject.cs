@@ -93,6 +93,13 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => EngineLoop.AllObjects(false).OfType<GameObject>()
-            .FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            .FirstOrDefault(g => g.activeInHierarchy && Named(g.transform, name));
+
+        // "a/b/c": an object named c whose parent is b, whose parent is a, as Unity's Find takes a path.
+        static bool Named(Transform t, string path)
+        {
+            int i = path.LastIndexOf('/');
+            return t != null && t.name == path.Substring(i + 1) && (i < 0 || Named(t.parent, path.Substring(0, i)));
+        }
     }
 }

@@ -1,19 +1,27 @@
 // Stand-in for Unity's UnityEngine (the engine API this project calls), written for this build.
-// Input: the keyboard plays a file of timed key presses; there is no mouse button, the mouse sits at (0,0).
+// Input: the keyboard and the mouse play a file of timed presses. Without layout there is no screen position to
+// hit, so a click names the object under the pointer; the mouse sits at a screen point made from that name.
 // Keys file (EngineLoop.LoadKeys): one press a line, "<frame> <KeyCode> [<hold frames>]", e.g. "120 Return 2".
 //   <frame> is Time.frameCount of the first frame the key is down (the first Step() is frame 1);
 //   <KeyCode> is a KeyCode name (case-insensitive) or number; <hold frames> defaults to 1.
 //   GetKeyDown is true on <frame>, GetKey on <frame> .. <frame>+<hold>-1, GetKeyUp on <frame>+<hold>.
+//   "<frame> Click <object path> [<hold frames>]": the pointer moves onto the active object of that path
+//   ("Canvas/Pages/Home/Buttons/Start") on <frame>; the left button goes down the frame after and is held as a key.
+//   "<frame> Type <text>": the rest of the line goes into the input field the last click focused.
 //   Blank lines and lines starting with '#' are ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
     public static class Input
     {
         static readonly List<(int frame, KeyCode key, int hold)> presses = new List<(int, KeyCode, int)>();
+        static readonly List<(int frame, string path, int hold)> clicks = new List<(int, string, int)>();
+        static readonly List<(int frame, string text)> typed = new List<(int, string)>();
 
         internal static void Load(string file)
         {
@@ -22,18 +30,35 @@ namespace UnityEngine
                 var line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 var p = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                Add(int.Parse(p[0]), (KeyCode)Enum.Parse(typeof(KeyCode), p[1], true), p.Length > 2 ? int.Parse(p[2]) : 1);
+                if (p[1] == "Type") typed.Add((int.Parse(p[0]), raw.Substring(Math.Min(raw.Length, raw.IndexOf("Type") + 5))));
+                else if (p[1] == "Click") clicks.Add((int.Parse(p[0]), p[2], p.Length > 3 ? Math.Max(1, int.Parse(p[3])) : 1));
+                else Add(int.Parse(p[0]), (KeyCode)Enum.Parse(typeof(KeyCode), p[1], true), p.Length > 2 ? int.Parse(p[2]) : 1);
             }
         }
         internal static void Add(int frame, KeyCode key, int hold) => presses.Add((frame, key, Math.Max(1, hold)));
-        internal static void Clear() => presses.Clear();
+        internal static void Clear() { presses.Clear(); clicks.Clear(); typed.Clear(); Pointer.Reset(); }
+
+        // The event system's turn at the start of each frame: the pointer's moves, presses and releases, the typing.
+        internal static void Process()
+        {
+            foreach (var c in clicks.Where(c => Time.frameCount == c.frame))
+            {
+                Pointer.MoveTo(GameObject.Find(c.path));
+                int h = c.path.Aggregate(7, (a, ch) => a * 31 + ch) & 0x7FFFFFFF;
+                mousePosition = new Vector3(h % 1280, h / 1280 % 720, 0);
+            }
+            if (GetMouseButtonDown(0)) Pointer.Down();
+            if (GetMouseButtonUp(0)) Pointer.Up();
+            foreach (var t in typed.Where(t => Time.frameCount == t.frame)) Pointer.Type(t.text);
+        }
 
         public static bool GetKey(KeyCode key) => presses.Exists(p => p.key == key && Time.frameCount >= p.frame && Time.frameCount < p.frame + p.hold);
         public static bool GetKeyDown(KeyCode key) => presses.Exists(p => p.key == key && Time.frameCount == p.frame);
         public static bool GetKeyUp(KeyCode key) => presses.Exists(p => p.key == key && Time.frameCount == p.frame + p.hold);
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static Vector3 mousePosition => new Vector3(0, 0, 0);
+        public static bool GetMouseButton(int button) => button == 0 && clicks.Exists(c => Time.frameCount > c.frame && Time.frameCount <= c.frame + c.hold);
+        public static bool GetMouseButtonDown(int button) => button == 0 && clicks.Exists(c => Time.frameCount == c.frame + 1);
+        public static bool GetMouseButtonUp(int button) => button == 0 && clicks.Exists(c => Time.frameCount == c.frame + 1 + c.hold);
+        public static Vector3 mousePosition { get; private set; }
         public static float GetAxis(string axisName) => 0f;
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine (the part of the engine API this project calls), written for this build:
-// canvases and uGUI components keep the values the game sets; nothing is laid out or drawn.
+// canvases and uGUI components keep the values the game sets; nothing is laid out or drawn. A button clicked
+// with the pointer calls onClick.
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -44,10 +45,11 @@ namespace UnityEngine.UI
         public void MoveTextStart(bool shift) { }
     }
 
-    public class Button : Behaviour
+    public class Button : Behaviour, EventSystems.IPointerClickHandler
     {
         public bool interactable { get; set; } = true;
         public UnityEvent onClick { get; set; } = new UnityEvent();
+        public void OnPointerClick(EventSystems.PointerEventData eventData) { if (interactable) onClick.Invoke(); }
     }
 
     public class VerticalLayoutGroup : Behaviour { }

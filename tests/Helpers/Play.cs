@@ -85,4 +85,14 @@ public static class Play
         EngineLoop.PressKey(key, Time.frameCount + 1, hold);
         Frames(hold + after);
     }
+
+    // Feeds keys-file lines ("<frame> Click <path>", "<frame> Type <text>", ...) whose frames count from now, then
+    // runs past the last of them.
+    public static void Keys(params string[] lines)
+    {
+        var file = Path.Combine(EngineLoop.PersistentDataPath, "keys.txt");
+        File.WriteAllLines(file, lines.Select(l => Time.frameCount + int.Parse(l.Split(' ')[0]) + l.Substring(l.IndexOf(' '))));
+        EngineLoop.LoadKeys(file);
+        Frames(lines.Max(l => int.Parse(l.Split(' ')[0])) + 5);
+    }
 }

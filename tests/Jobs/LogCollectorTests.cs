@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -37,6 +36,22 @@ public class LogCollectorTests
     }
 
     [Fact]
+    public void TestGUIIsTypedIntoAndClickedFromTheKeysAndTheErrorPanelClosesWithItsButton()
+    {
+        var dir = Play.Boot("testgui-keys", "TestGUI");
+        Play.Keys("1 Click Canvas/ServerIP", "3 Type 127.0.0.1:8080", "4 Click Canvas/AuthKey", "6 Type key-1", "7 Click Canvas/InitSDK", "10 Click Canvas/Login");
+        Assert.Equal(("127.0.0.1:8080", "key-1"), (Gui.ServerIP.text, Gui.AuthKey.text));
+        Assert.Equal("Login", JsonDocument.Parse(Records(dir, "127.0.0.1_8080.log").Single()).RootElement.GetProperty("data").GetProperty("connectDetail").GetString());
+
+        Play.ToMenus("error-panel");
+        Debug.LogError("something broke");
+        var panel = Object.FindObjectOfType<Debugger>();
+        Assert.Contains(nameof(TestGUIIsTypedIntoAndClickedFromTheKeysAndTheErrorPanelClosesWithItsButton), panel.label.text); // the stack of the call
+        Play.Keys("1 Click Canvas/Debugger/Close");
+        Assert.False(panel.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TestGUISendsNothingUntilInitSDKHasTheTypedAddressAndKey()
     {
         var dir = Play.Boot("testgui-rules", "TestGUI");
@@ -54,34 +69,28 @@ public class LogCollectorTests
     }
 
     [Fact]
-    public void EmailCaptureGivesTheAddressToTheSdkAndAgainOnTheNextLaunch()
+    public void AGRoundBuildAsksForTheAddressInTheMenusAndHandsItToTheSdkAgainAtTheNextStart()
     {
-        Play.Boot("email", "TestGUI");
-        (EmailCapture, StorageCoreManager) build()
+        var preset = BuildManager.instance.activePreset;
+        preset.store = BuildManager.Store.GRound;
+        try
         {
-            var sdk = Host.Scenes.Add<StorageCoreManager>("StorageCoreManager", null, false);
-            sdk.serverIp = "10.1.2.3:8080";
-            sdk.authKey = "key-1";
-            var popup = Host.Scenes.AddUi<EmailCapture>("EmailCapture");
-            popup.inputField = Host.Scenes.AddUi<TMP_InputField>("Input", popup.transform);
-            popup.storageCoreManager = sdk;
-            return (popup, sdk);
-        }
-        var (capture, sdk1) = build();
-        capture.inputField.text = "  ";
-        capture.Submit();
-        Assert.False(PlayerPrefs.HasKey("ground_email") || sdk1.gameObject.activeSelf);
-        capture.inputField.text = " player@example.com ";
-        capture.Submit();
-        Assert.Equal("player@example.com", PlayerPrefs.GetString("ground_email"));
-        Assert.True(sdk1.gameObject.activeSelf && !capture.gameObject.activeSelf);
-        Assert.Equal(("player@example.com", PlayerPrefs.GetString("ground_char_id")), (sdk1.memberID, sdk1.charID));
-        capture.Show();
-        Assert.False(capture.gameObject.activeSelf);
+            var dir = Play.ToMenus("email");
+            var popup = EmailCapture.instance;
+            Assert.True(popup.gameObject.activeSelf);
+            Play.Keys("1 Click Canvas/EmailCapture/Input", "3 Type   ", "4 Click Canvas/EmailCapture/Confirm");
+            Assert.True(popup.gameObject.activeSelf && !PlayerPrefs.HasKey("ground_email"));   // a blank address is not taken
+            Play.Keys("1 Click Canvas/EmailCapture/Input", "3 Type player@example.com ", "4 Click Canvas/EmailCapture/Confirm");
+            var sdk = popup.storageCoreManager;
+            Assert.True(sdk.gameObject.activeSelf && !popup.gameObject.activeSelf);
+            Assert.Equal(("player@example.com", PlayerPrefs.GetString("ground_char_id")), (sdk.memberID, sdk.charID));
 
-        var (next, sdk2) = build();
-        next.Init();
-        Assert.True(sdk2.gameObject.activeSelf);
-        Assert.Equal((sdk1.memberID, sdk1.charID), (sdk2.memberID, sdk2.charID));
+            PlayerPrefs.Save();                                                         // written at quit
+            Play.ToMenus("email", dir);
+            Assert.False(EmailCapture.instance.gameObject.activeSelf);
+            Assert.Equal((sdk.memberID, sdk.charID), (EmailCapture.instance.storageCoreManager.memberID, EmailCapture.instance.storageCoreManager.charID));
+            Assert.True(EmailCapture.instance.storageCoreManager.gameObject.activeSelf);
+        }
+        finally { preset.store = BuildManager.Store.GOG; }
     }
 }

@@ -130,4 +130,33 @@ public class MenuTests
         Assert.Equal(1, State.Current.ChapterIndex);
         Assert.Equal(1, State.Current.LevelIndex);
     }
+
+    [Fact]
+    public void ThePointerSelectsAHomeButtonAndItsClickOpensThePage()
+    {
+        Play.ToMenus("menu-pointer");
+        Play.Frames(120);
+        Play.Press(KeyCode.Return);
+        var home = WaitFor<HomePage>();
+        Assert.Equal("Start", home.selectionGroup.selectedItem.name);
+        Play.Keys("1 Click Canvas/Pages/Home/Buttons/Settings");
+        Assert.Equal("Settings", home.selectionGroup.selectedItem.name);
+        Assert.True(Shown<SettingsWidget>() != null);
+    }
+
+    [Fact]
+    public void FiveQuickClicksOnTheVersionTurnDebugModeOnAndHomeThenOffersTheRecordings()
+    {
+        var w = SettingsTests.OpenSettings("menu-debug-clicks");
+        const string version = " Click Canvas/Pages/Settings/Settings/Main/Version";
+        Play.Keys("1" + version, "5" + version, "9" + version, "13" + version);
+        Assert.False(UserSettings.debugMode);
+        Play.Keys("1" + version);
+        Assert.True(UserSettings.debugMode);
+        Assert.Equal("Debug Mode Enabled", Toast.instance.label.text);
+        SettingsTests.Choose(w.mainSelectionGroup, "Back");
+        WaitFor<HomePage>();
+        Play.Keys("1 Click Canvas/Pages/Home/Buttons/Recordings");
+        Assert.True(WaitFor<RecordingsPage>().isActiveAndEnabled);
+    }
 }
