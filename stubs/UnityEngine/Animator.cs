@@ -2,9 +2,12 @@
 // Animator: clips are art and missing, so the host hands each Animator its states in their plainest form with AddClip:
 // a state name, a length, looping or not, and the clip's events (time in seconds, method name, optional argument).
 // When a state plays, each event calls its method by name on the GameObject's MonoBehaviours at its time.
-// SetTrigger(t) plays the state named t when one was added, otherwise it is only remembered.
+// SetTrigger(t) plays the state AddTransition named for (current state, t), else the state named t when one was added,
+// otherwise it is only remembered.
 // SetSprites(state, frames) gives a clip sprite keys spread evenly over its length: while the state plays, each
 // evaluation (Tick, Update) sets the frame of its time on the GameObject's SpriteRenderer, as a sprite clip does.
+// AddKeys(state, child, keys) keys a child's active flag (bool, stepped) or local position (Vector3, linear between
+// keys; two keys at one time make a step), set on each evaluation as the clip plays.
 // A state without a clip counts as a one-second clip with no events. Nothing else of animation is played.
 using System;
 using System.Collections.Generic;
@@ -22,9 +25,10 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        sealed class Clip { public float length; public bool loop; public (float time, string method, object arg)[] events; public Sprite[] sprites; }
+        sealed class Clip { public float length; public bool loop; public (float time, string method, object arg)[] events; public Sprite[] sprites; public List<(string child, float time, object value)> keys = new List<(string, float, object)>(); }
 
         Dictionary<int, Clip> clips = new Dictionary<int, Clip>();
+        Dictionary<(int, string), int> transitions = new Dictionary<(int, string), int>();
         List<string> triggers = new List<string>();
         Clip clip;
         int stateHash, version;
@@ -41,6 +45,11 @@ namespace UnityEngine
             if (!clips.ContainsKey(StringToHash(state))) AddClip(state, 1f, false);
             clips[StringToHash(state)].sprites = frames;
         }
+
+        public void AddKeys(string state, string child, params (float time, object value)[] keys)
+            => clips[StringToHash(state)].keys.AddRange(keys.Select(k => (child, k.time, k.value)));
+
+        public void AddTransition(string state, string trigger, string to) => transitions[(StringToHash(state), trigger)] = StringToHash(to);
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
         public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
@@ -60,7 +69,8 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            if (clips.ContainsKey(StringToHash(name))) Play(StringToHash(name), -1, 0); else if (!triggers.Contains(name)) triggers.Add(name);
+            if (!transitions.TryGetValue((stateHash, name), out int to)) to = StringToHash(name);
+            if (clips.ContainsKey(to)) Play(to, -1, 0); else if (!triggers.Contains(name)) triggers.Add(name);
         }
         public void ResetTrigger(string name) => triggers.Remove(name);
         public void StopPlayback() { }
@@ -74,7 +84,7 @@ namespace UnityEngine
         void Advance(float dt)
         {
             if (version == 0) return;
-            if (dt <= 0) { ApplySprite(); return; }
+            if (dt <= 0) { Evaluate(); return; }
             double prev = seconds, cur = seconds + dt;
             seconds = cur;
             if (clip == null) return;
@@ -88,13 +98,22 @@ namespace UnityEngine
                 }
                 if (!clip.loop) break;
             }
-            ApplySprite();
+            Evaluate();
         }
 
-        void ApplySprite()
+        void Evaluate()
         {
-            if (clip?.sprites == null || clip.sprites.Length == 0 || dead) return;
+            if (clip == null || dead) return;
             double t = clip.loop ? seconds % clip.length : Math.Min(seconds, clip.length);
+            foreach (var g in clip.keys.GroupBy(k => k.child))
+            {
+                var a = g.Where(k => k.time <= t).DefaultIfEmpty(g.First()).Last();
+                var b = g.FirstOrDefault(k => k.time > t);
+                var c = transform.children.Find(x => x.name == g.Key);
+                if (a.value is bool on) c.gameObject.SetActive(on);
+                else c.localPosition = b.child == null ? (Vector3)a.value : Vector3.Lerp((Vector3)a.value, (Vector3)b.value, (float)((t - a.time) / (b.time - a.time)));
+            }
+            if (clip.sprites == null || clip.sprites.Length == 0) return;
             int i = Math.Min((int)(t / clip.length * clip.sprites.Length), clip.sprites.Length - 1);
             var r = gameObject.GetComponent<SpriteRenderer>();
             if (r != null) r.sprite = clip.sprites[i];
