@@ -105,16 +105,17 @@ namespace Host
             spider.followEyes = BossEyes("Eyes", s);
             spider.followEyesSmall = BossEyes("EyesSmall", s);
 
-            // The body and the legs on the walls are deadly; the player's collider follows the player (layer 8).
+            // The body, low over where the cell comes up, and the legs on the walls are deadly; the player's collider
+            // follows the player (layer 8).
             spider.playerCollider = Add<BoxCollider2D>("PlayerCollider", s);
             spider.playerCollider.gameObject.layer = 8;
             spider.deadlyColliders = new List<Collider2D>
             {
-                BossCollider("Body", s, Vector2.zero, new Vector2(1.28f, 0.64f)),
+                BossCollider("Body", s, new Vector2(0f, -1.2f), new Vector2(1.28f, 0.64f)),
                 BossCollider("LegLeft", s, new Vector2(-2.8f, 0f), new Vector2(0.16f, 0.96f)),
                 BossCollider("LegRight", s, new Vector2(2.8f, 0f), new Vector2(0.16f, 0.96f)),
             };
-            // The lasers under its body, off: a laser clip switches one on by an object curve, which no clip here plays.
+            // The lasers under its body when it is up, off until a laser clip switches one on.
             foreach (var side in new[] { "LaserLeft", "LaserRight" })
             {
                 var laser = Add<SpiderBossLaser>(side, s, false);
@@ -145,6 +146,9 @@ namespace Host
             spider.animator = Clips(spider.gameObject,
                 ("SpiderAppear", 1.5f, new[] { Sound(0f, SpiderBoss.Sound.LegsAppear), Sound(0.4f, SpiderBoss.Sound.LegWallLeft), Sound(0.6f, SpiderBoss.Sound.LegWallRight), Event(0.8f, "ShowImpactParticles"), Done(1.5f) }),
                 ("Idle", 1f, null),
+                ("UpIdle", 1f, null),
+                ("LaserAttackLeft", 1.25f, new[] { Done(1.25f) }),
+                ("LaserAttackRight", 1.25f, new[] { Done(1.25f) }),
                 ("AttackLeft", 0.75f, new[] { Sound(0f, SpiderBoss.Sound.PreSingleBladeAttack), Sound(0.4f, SpiderBoss.Sound.SingleBladeAttack), Done(0.75f) }),
                 ("AttackRight", 0.75f, new[] { Sound(0f, SpiderBoss.Sound.PreSingleBladeAttack), Sound(0.4f, SpiderBoss.Sound.SingleBladeAttack), Done(0.75f) }),
                 ("AttackBoth", 0.9f, new[] { Sound(0f, SpiderBoss.Sound.PreDualBladeAttack), Sound(0.5f, SpiderBoss.Sound.DualBladeAttack), Done(0.9f) }),
@@ -152,6 +156,28 @@ namespace Host
                 ("MoveDown", 0.6f, new[] { Sound(0.2f, SpiderBoss.Sound.FallDown), Event(0.4f, "ShowImpactParticles"), Done(0.6f) }),
                 ("Hit", 0.4f, new[] { Sound(0f, SpiderBoss.Sound.HitPowerCell), Sound(0.2f, SpiderBoss.Sound.ShakeFree) }),
                 ("Dead", 1.5f, new[] { Sound(0f, SpiderBoss.Sound.Death), Event(0.4f, "DisappearEyes"), Sound(1f, SpiderBoss.Sound.DeathFlash), Event(1.5f, "DeathAnimComplete") }));
+
+            // A blade strikes the floor on its side and goes back to the wall; the body rises for the lasers and comes
+            // back down; up, the attack triggers fire the laser on their side past the code's 1 s blocker time.
+            void Blade(string state, float side, float at, float end)
+            {
+                Vector3 wall = new Vector3(2.8f * side, 0f), floor = new Vector3(1.6f * side, -2f);
+                spider.animator.AddKeys(state, side < 0 ? "LegLeft" : "LegRight", (at - 0.1f, wall), (at, floor), (at + 0.2f, floor), (end, wall));
+            }
+            Blade("AttackLeft", -1f, 0.4f, 0.75f);
+            Blade("AttackRight", 1f, 0.4f, 0.75f);
+            Blade("AttackBoth", -1f, 0.5f, 0.9f);
+            Blade("AttackBoth", 1f, 0.5f, 0.9f);
+            Vector3 up = Vector3.zero, down = new Vector3(0f, -1.2f);
+            spider.animator.AddKeys("MoveUp", "Body", (0f, down), (0.4f, up));
+            spider.animator.AddKeys("MoveDown", "Body", (0.2f, up), (0.4f, down));
+            spider.animator.AddTransition("MoveUp", "Idle", "UpIdle");
+            foreach (var side in new[] { "Left", "Right" })
+            {
+                spider.animator.AddKeys("LaserAttack" + side, "Laser" + side, (0f, true), (1.25f, false));
+                spider.animator.AddTransition("UpIdle", "Attack" + side, "LaserAttack" + side);
+                spider.animator.AddTransition("LaserAttack" + side, "Idle", "UpIdle");
+            }
         }
 
         static Eyes BossEyes(string name, Transform parent)
