@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static BossTests;
 
-// The rules the boss fights rest on: what breaks a power cell, what a hit sets going, how a phase repeats, the bomber's missiles and squish, easy mode.
+// The rules the boss fights rest on: what breaks a power cell, what a hit sets going, how a phase repeats, what the spider's blades and lasers kill, the bomber's missiles and squish, easy mode.
 public class BossRulesTests
 {
     [Fact]
@@ -42,6 +42,25 @@ public class BossRulesTests
         Play.Until(() => spider.phase.stateIndex == 0, 300, "the phase over");
         Assert.Equal(2, spider.phaseIndex);
         Assert.Equal(3, spider.HP);
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void ASpiderBladeKillsAPlayerUnderItsSideButNotOnTheOtherAndALaserOneUnderItsBeam()
+    {
+        Play.ToGame("rules-blades", 5, 2);
+        var p = PlayTests.Player;
+        foreach (var (x, laser) in new[] { (472, false), (152, false), (272, true) })   // under the right blade, left of it, under the left laser
+        {
+            var spider = SpiderBoss.instance;
+            WalkTo(252);
+            Play.Until(() => laser ? spider.phase.state is SpiderBoss.StateLaserAttack : spider.phase.state is SpiderBoss.StateAttack, 900, "the attack");
+            var attack = spider.phase.state;
+            p.body.pixelPosition = new Vector2Int(x, 24);
+            Play.Until(() => spider.phase.state != attack || p.state == p.states.death, 80, "its end");
+            Assert.Equal(x != 152, p.state == p.states.death);
+            if (x == 472) Play.Until(() => p.state == p.states.regular && SpiderBoss.instance != spider, 200, "the respawn");
+        }
         Assert.Empty(Play.Errors);
     }
 
