@@ -103,7 +103,7 @@ public class SettingsWidgetVideoPage : SettingsWidgetPage {
     public void ToggleFullscreenExclusive(bool exclusive) {
         if (initializing) return;
         UserSettings.fullscreenExclusive = exclusive;
-        if (UserSettings.fullscreen) {
+        if (Screen.fullScreen) {
             if (exclusive)
                 Screen.fullScreenMode = FullScreenMode.ExclusiveFullScreen;
             else
