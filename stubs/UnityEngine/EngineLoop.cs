@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine (the engine API this project calls), written for this build.
 // The engine loop that plays Unity's part: scene loads, the component lifecycle, the frame loop.
 // The host program drives it: RegisterScene(name, build) for each scene, Start(firstScene), then Step()/Run(n).
+// While QualitySettings.vSyncCount > 0 a frame waits for the display's refresh, as a display holds it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace UnityEngine.StandIn
         static readonly List<(string name, AsyncOperation op)> loads = new List<(string, AsyncOperation)>();
         static List<Component> buildPending;
         static bool shutDown, initDone;
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        static double vblank;
 
         // ---- host API ----
         public static bool Quit { get; set; }
@@ -44,7 +47,7 @@ namespace UnityEngine.StandIn
         }
 
         // One frame: Start, Update, coroutines, Start of those enabled meanwhile, animators, LateUpdate, end-of-frame destroys,
-        // then a pending scene load.
+        // the wait for vsync, then a pending scene load.
         public static void Step()
         {
             Time.Tick();
@@ -59,6 +62,7 @@ namespace UnityEngine.StandIn
             foreach (var a in components.OfType<Animator>().ToArray()) if (!a.dead && a.isActiveAndEnabled) a.Tick();
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled && !m.dead) Send(m, "LateUpdate");
             EndOfFrame();
+            WaitForVBlank();
             if (loads.Count > 0 && (loads[0].op == null || loads[0].op.allowSceneActivation))
             {
                 var l = loads[0];
@@ -66,6 +70,15 @@ namespace UnityEngine.StandIn
                 LoadNow(l.name);
                 if (l.op != null) l.op.isDone = true;
             }
+        }
+
+        // vSyncCount refreshes of the display after the last frame was shown (at once if that refresh has passed).
+        static void WaitForVBlank()
+        {
+            if (QualitySettings.vSyncCount <= 0) return;
+            double now = clock.Elapsed.TotalSeconds;
+            vblank = Math.Max(vblank + (double)QualitySettings.vSyncCount / Screen.currentResolution.refreshRate, now);
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(vblank - now));
         }
 
         // Steps until Application.Quit is called or maxFrames have run; on quit, shuts down. Returns the frames run.

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine (the engine API this project calls), written for this build.
-// Time: every frame is 1/60 s of game time (scaled by timeScale); the loop runs as fast as it can.
+// Time: every frame is 1/60 s of game time (scaled by timeScale); the loop runs as fast as it can unless vsync holds it.
 namespace UnityEngine
 {
     public static class Time

@@ -27,6 +27,7 @@ public static class Play
         EngineLoop.ClearKeys();
         EngineLoop.PersistentDataPath = dir;
         Time.timeScale = 1;
+        QualitySettings.vSyncCount = 0; // no frame waits for the display until the game turns vsync on
         EngineLoop.Quit = false;
         State.states.Clear();
         typeof(State).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

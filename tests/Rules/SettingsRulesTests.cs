@@ -116,7 +116,22 @@ public class SettingsRulesTests
     }
 
     [Fact]
-    public void VSyncIsReportedFailingAndAChosenResolutionIsKeptWhenConfirmedOrTheOldSizeAndModeComeBack()
+    public void VSyncOnStaysOnAsEachFrameWaitsForTheDisplayAndIsReportedFailingWhileF11FailsTheCheck()
+    {
+        var w = OpenSettings("rules-vsync");
+        Choose(w.mainSelectionGroup, "Video");
+        var video = Page<SettingsWidgetVideoPage>(w);
+        Choose(video.selectionGroup, "VSync"); // the checker times 40 frames at 60 a second
+        Play.Frames(60);
+        Assert.Equal((1, 1, false), (PlayerPrefs.GetInt("v_sync"), QualitySettings.vSyncCount, UserSettings.vSyncFailed));
+        EngineLoop.PressKey(KeyCode.F11, Time.frameCount + 1, 200); // a dev build's key to fail the check
+        Play.Until(() => video.vsyncFailed1.activeSelf, 600, "vsync reported failing");
+        Assert.Equal((1, 0, false), (PlayerPrefs.GetInt("v_sync"), QualitySettings.vSyncCount, video.vsyncFailed2.activeSelf));
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void AChosenResolutionIsKeptWhenConfirmedOrTheOldSizeAndModeComeBack()
     {
         Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
         var w = OpenSettings("rules-resolution");
@@ -124,9 +139,6 @@ public class SettingsRulesTests
         var video = Page<SettingsWidgetVideoPage>(w);
         Choose(video.selectionGroup, "FullscreenMode"); // borderless
         Assert.Equal(("1920x1080", FullScreenMode.FullScreenWindow), (video.resolutionLabel.text, Screen.fullScreenMode));
-        Choose(video.selectionGroup, "VSync"); // the stand-in runs unsynced: the checker finds vsync failing
-        Play.Until(() => video.vsyncFailed2.activeSelf, 600, "vsync reported failing");
-        Assert.Equal((1, 0, false), (PlayerPrefs.GetInt("v_sync"), QualitySettings.vSyncCount, video.vsyncFailed1.activeSelf));
         Choose(video.selectionGroup, "Resolution");
         var res = Page<SettingsWidgetResolutionsPage>(w);
         string label(SelectionItem s) => s.GetComponent<SettingsWidgetResolutionsPageItem>()?.label.text.Replace("<color=#ffffff99>x</color>", "x");
