@@ -30,7 +30,6 @@ namespace Host
             lm.debrisLoop = Add<ParticleSystem>("DebrisLoop", t);
             lm.debrisBurst = Add<ParticleSystem>("DebrisBurst", t);
             lm.forceRenderRate = Add<ForceRenderRate>("ForceRenderRate", t);
-            lm.forceRenderRate.frameRate = 0;
             lm.thankyouSprite = new Sprite();
 
             var block = new TileAsset { name = "Block", bodyEnabled = true, lightsEnabled = true, sprites = new List<Sprite> { new Sprite() } };

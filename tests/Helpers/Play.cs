@@ -22,6 +22,8 @@ public static class Play
             hooked = true;
             EngineLoop.LogToConsole = false;
             Application.logMessageReceived += (c, s, t) => { if (t == LogType.Error || t == LogType.Exception) Errors.Add(c); };
+            // Levels run as fast as they can: the Game scene's ForceRenderRate would hold each frame to 1/60 s of real time.
+            UnityEngine.SceneManagement.SceneManager.activeSceneChanged += (p, n) => { if (UnityEngine.Object.FindObjectOfType<ForceRenderRate>() is ForceRenderRate f) f.frameRate = 0; };
         }
         Errors.Clear();
         EngineLoop.ClearKeys();
