@@ -39,6 +39,7 @@ namespace UnityEngine.StandIn
         public static void Start(string firstScene)
         {
             loads.Clear(); // a new start drops the loads the last one left pending
+            Screen.Load();
             LoadNow(firstScene);
             if (initDone) return;
             initDone = true;

@@ -131,10 +131,10 @@ public class SettingsRulesTests
     }
 
     [Fact]
-    public void AChosenResolutionIsKeptWhenConfirmedOrTheOldSizeAndModeComeBack()
+    public void AChosenResolutionIsKeptWhenConfirmedOrTheOldSizeAndModeComeBackAndTheSizeAndWindowedModeAreThereAtTheNextStart()
     {
-        Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
         var w = OpenSettings("rules-resolution");
+        var dir = EngineLoop.PersistentDataPath;
         Choose(w.mainSelectionGroup, "Video");
         var video = Page<SettingsWidgetVideoPage>(w);
         Choose(video.selectionGroup, "FullscreenMode"); // borderless
@@ -153,7 +153,15 @@ public class SettingsRulesTests
         Keys(Left, Ok);
         Assert.Equal((1280, 720), (PlayerPrefs.GetInt("fullscreen_width"), PlayerPrefs.GetInt("fullscreen_height")));
         Assert.Equal(new[] { "1280x720" }, res.selectionGroup.selectionItems.Where(s => s.GetComponent<SettingsWidgetResolutionsPageItem>()?.check.activeSelf == true).Select(label));
+        Choose(res.selectionGroup, "Back");
+        Choose(video.selectionGroup, "Fullscreen");
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+
+        PlayerPrefs.Save(); // the next start: prefs written at quit, a fresh player's screen
         Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
+        w = OpenSettings("rules-resolution", dir);
+        Choose(w.mainSelectionGroup, "Video");
+        Assert.Equal(("Off", FullScreenMode.Windowed, 1280, 720), (Page<SettingsWidgetVideoPage>(w).togglerFullscreen.label.text, Screen.fullScreenMode, Screen.width, Screen.height));
         Assert.Empty(Play.Errors);
     }
 
