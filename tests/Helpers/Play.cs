@@ -22,11 +22,14 @@ public static class Play
             hooked = true;
             EngineLoop.LogToConsole = false;
             Application.logMessageReceived += (c, s, t) => { if (t == LogType.Error || t == LogType.Exception) Errors.Add(c); };
+            // Levels run as fast as they can: the Game scene's ForceRenderRate would hold each frame to 1/60 s of real time.
+            UnityEngine.SceneManagement.SceneManager.activeSceneChanged += (p, n) => { if (UnityEngine.Object.FindObjectOfType<ForceRenderRate>() is ForceRenderRate f) f.frameRate = 0; };
         }
         Errors.Clear();
         EngineLoop.ClearKeys();
         EngineLoop.PersistentDataPath = dir;
         Time.timeScale = 1;
+        QualitySettings.vSyncCount = 0; // no frame waits for the display until the game turns vsync on
         EngineLoop.Quit = false;
         State.states.Clear();
         typeof(State).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

@@ -116,17 +116,29 @@ public class SettingsRulesTests
     }
 
     [Fact]
-    public void VSyncIsReportedFailingAndAChosenResolutionIsKeptWhenConfirmedOrTheOldSizeAndModeComeBack()
+    public void VSyncOnStaysOnAsEachFrameWaitsForTheDisplayAndIsReportedFailingWhileF11FailsTheCheck()
     {
-        Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
+        var w = OpenSettings("rules-vsync");
+        Choose(w.mainSelectionGroup, "Video");
+        var video = Page<SettingsWidgetVideoPage>(w);
+        Choose(video.selectionGroup, "VSync"); // the checker times 40 frames at 60 a second
+        Play.Frames(60);
+        Assert.Equal((1, 1, false), (PlayerPrefs.GetInt("v_sync"), QualitySettings.vSyncCount, UserSettings.vSyncFailed));
+        EngineLoop.PressKey(KeyCode.F11, Time.frameCount + 1, 200); // a dev build's key to fail the check
+        Play.Until(() => video.vsyncFailed1.activeSelf, 600, "vsync reported failing");
+        Assert.Equal((1, 0, false), (PlayerPrefs.GetInt("v_sync"), QualitySettings.vSyncCount, video.vsyncFailed2.activeSelf));
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void AChosenResolutionIsKeptWhenConfirmedOrTheOldSizeAndModeComeBackAndTheSizeAndWindowedModeAreThereAtTheNextStart()
+    {
         var w = OpenSettings("rules-resolution");
+        var dir = EngineLoop.PersistentDataPath;
         Choose(w.mainSelectionGroup, "Video");
         var video = Page<SettingsWidgetVideoPage>(w);
         Choose(video.selectionGroup, "FullscreenMode"); // borderless
         Assert.Equal(("1920x1080", FullScreenMode.FullScreenWindow), (video.resolutionLabel.text, Screen.fullScreenMode));
-        Choose(video.selectionGroup, "VSync"); // the stand-in runs unsynced: the checker finds vsync failing
-        Play.Until(() => video.vsyncFailed2.activeSelf, 600, "vsync reported failing");
-        Assert.Equal((1, 0, false), (PlayerPrefs.GetInt("v_sync"), QualitySettings.vSyncCount, video.vsyncFailed1.activeSelf));
         Choose(video.selectionGroup, "Resolution");
         var res = Page<SettingsWidgetResolutionsPage>(w);
         string label(SelectionItem s) => s.GetComponent<SettingsWidgetResolutionsPageItem>()?.label.text.Replace("<color=#ffffff99>x</color>", "x");
@@ -141,7 +153,15 @@ public class SettingsRulesTests
         Keys(Left, Ok);
         Assert.Equal((1280, 720), (PlayerPrefs.GetInt("fullscreen_width"), PlayerPrefs.GetInt("fullscreen_height")));
         Assert.Equal(new[] { "1280x720" }, res.selectionGroup.selectionItems.Where(s => s.GetComponent<SettingsWidgetResolutionsPageItem>()?.check.activeSelf == true).Select(label));
+        Choose(res.selectionGroup, "Back");
+        Choose(video.selectionGroup, "Fullscreen");
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+
+        PlayerPrefs.Save(); // the next start: prefs written at quit, a fresh player's screen
         Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
+        w = OpenSettings("rules-resolution", dir);
+        Choose(w.mainSelectionGroup, "Video");
+        Assert.Equal(("Off", FullScreenMode.Windowed, 1280, 720), (Page<SettingsWidgetVideoPage>(w).togglerFullscreen.label.text, Screen.fullScreenMode, Screen.width, Screen.height));
         Assert.Empty(Play.Errors);
     }
 
