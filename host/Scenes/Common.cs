@@ -46,7 +46,7 @@ namespace Host
             t.image = t.gameObject.AddComponent<Image>();
             t.image.color = Color.black;
             t.loadingGroup = AddUi<CanvasGroup>("Loading", t.transform);
-            Text("Label", t.loadingGroup.transform, "Loading");
+            Label("Label", t.loadingGroup.transform, "loading");
             return t;
         }
 

@@ -112,7 +112,7 @@ public class SettingsTests
     }
 
     [Fact]
-    public void InAnotherLanguageTheChapterCardThePauseMenuAndTheDashBubbleReadInIt()
+    public void InAnotherLanguageTheChapterCardTheTransitionThePauseMenuAndTheDashBubbleReadInIt()
     {
         Play.ToMenus("settings-language-screens");
         Translator.Lang = Translator.Language.Spanish;
@@ -122,6 +122,7 @@ public class SettingsTests
         string[] Read(Component c) => c.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
         Assert.Equal(new[] { "[Spanish] Start" }, Read(card.buttonContainer.transform));
         Play.Press(KeyCode.Return);
+        Assert.Equal(new[] { "[Spanish] Loading" }, Read(Transition.instance.loadingGroup));
         Play.Until(() => PlayTests.Level != null, 300, "the Game scene");
         Play.Frames(10);
         Keys(KeyCode.Escape);
