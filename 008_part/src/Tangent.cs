@@ -116,7 +116,7 @@ public class Project
         List<string> list = new();
         foreach (var it in sets)
         {
-            list.Add(it);
+            list.Add(Path.GetFileNameWithoutExtension(it));
         }
 
         return list;

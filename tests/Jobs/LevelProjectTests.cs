@@ -19,6 +19,7 @@ public class LevelProjectTests
         var map = set.LoadMap(set.GetMapNames()[0]);
         Assert.Equal(40, map.Width);
         Assert.Equal(23, map.Height);
+        Assert.NotNull(project.LoadMap(sets[0], set.GetMapNames()[0]));
         Assert.NotEmpty(map.Layers);
         Assert.NotNull(project.GetEntityByName("Entrance"));
         Assert.NotNull(project.GetEntityByName("Exit"));
