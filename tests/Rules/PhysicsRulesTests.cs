@@ -96,4 +96,23 @@ public class PhysicsRulesTests
         for (int i = 0; i < 10; i++) body.Move(new Vector2(0.003f, 0.007f));
         Assert.Equal((3, 7), At(body));
     }
+
+    [Fact]
+    public void EdgesOfAnOddBoxAndTheHeightOfASlopeUnderANarrowerBody()
+    {
+        var box = new BoundingBox(-3, 4, -5, 0);
+        Assert.Equal((-3, 4, -5, 0), (box.GetEdge(Axes.Horizontal, -1), box.GetEdge(Axes.Horizontal), box.GetEdge(Axes.Vertical, -1), box.GetEdge(Axes.Vertical)));
+        var slope = Host.Scenes.Go("Slope", null, false).AddComponent<Slope>();
+        slope.size = new Vector2(0.64f, 0.32f);
+        Assert.Equal(0, slope.GetEdge(Axes.Vertical, 1, new BoundingBox(-16, 0, 16, 48)));
+    }
+
+    [Fact]
+    public void APathsStraightStretchBetweenCornersIsSampledAtItsMiddle()
+    {
+        var path = PathFollower.CreateCorners(new List<Vector2> { new(0, 0), new(1, 0), new(1, 1), new(0, 1) }, 4, 0.1f);
+        Assert.Equal(24, path.Count);
+        Assert.Equal(0.1f, path[4].x, 4);
+        Assert.Equal(0.5f, path[5].x, 4);
+    }
 }

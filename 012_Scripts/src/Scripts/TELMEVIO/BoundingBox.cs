@@ -32,9 +32,9 @@ namespace TELMEVIO {
 		// Returns edge position if the object bounceAxis was pushed in bounceDir from bb
 		public int GetEdge(Axes axis, float dir = 1) {
 			if (axis == Axes.Horizontal) {
-				return dir < 0 ? position.x - halfSize.x : position.x + halfSize.x;
+				return dir < 0 ? left : right;
 			} else {
-				return dir < 0 ? position.y - halfSize.y : position.y + halfSize.y;
+				return dir < 0 ? bottom : top;
 			}
 		}
 		public bool Overlaps(BoundingBox other) {

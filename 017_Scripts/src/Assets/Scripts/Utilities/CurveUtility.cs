@@ -80,10 +80,10 @@ namespace TorviTix.UniWorld.Utilities
                     resolution = segments;
                 }
 
-                float step = 1f / resolution;
-
                 if (curPointRightHandle == curPointPoint && nextPointLeftHandle == nextPointPoint)
                     resolution = 2;
+
+                float step = 1f / resolution;
                 
                 for (int j = 0; j < resolution; j++)
                 {
