@@ -133,7 +133,7 @@ namespace Host
             block.poolSize = 2;
             if (kind == BlockBody.Box) g.AddComponent<Box>();
             else if (kind == BlockBody.Solid) PixelBody(g, Vector2.one * 0.16f);
-            else if (kind == BlockBody.Wrecking) PixelBody<WreckingBody>(g, Vector2.one);
+            else if (kind == BlockBody.Wrecking) PixelBody<WreckingBody>(g, Vector2.one * 0.16f);
             return block;
         }
 
