@@ -106,7 +106,7 @@ namespace LightsOut
 
         public void Update()
         {
-            if (IsOnScreen())
+            if (Manager == null || IsOnScreen())
             {
                 dimAlpha = UnityEngine.Mathf.Lerp(dimAlpha, dim ? 0 : 1, Utilities.deltaTime * (dim ? 10f : 2f));
 

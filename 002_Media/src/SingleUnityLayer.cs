@@ -15,7 +15,7 @@ public class SingleUnityLayer
     #region Methods
     public void Set(int _layerIndex)
     {
-        if (_layerIndex > 0 && _layerIndex < 32)
+        if (_layerIndex >= 0 && _layerIndex < 32)
         {
             m_LayerIndex = _layerIndex;
         }

@@ -156,7 +156,7 @@ public class Script
     interpreter.RunUntilDone(int.MaxValue, true);
     running = !interpreter.done;
     // If the script hasn't finished yet, add it to the scripts the helper keeps track of
-    if (!interpreter.done)
+    if (!interpreter.done && !helper.scripts.Contains(this))
     {
       helper.scripts.Add(this);
     }
@@ -173,7 +173,10 @@ public class Script
     internal void CleanUp()
     {
       for (int i = 0; i < scripts.Count; i++)
+      {
         scripts[i].interpreter.Stop();
+        scripts[i].running = false;
+      }
       scripts.Clear();
     }
 

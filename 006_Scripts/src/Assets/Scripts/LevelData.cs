@@ -259,6 +259,7 @@ public static class LevelData
 					if (levelDict.TryGetValue(level.symLink, out var linkedLevel))
 					{
 						level = new Level(linkedLevel.name, linkedLevel.map, pos);
+						level.chapterIndex = chapterIdx;
 					}
 					else
 					{

@@ -102,7 +102,7 @@ namespace TELMEVIO {
 
 		private void OnValidate() {
 			isDefault = _isDefault;
-			if (sectorSize < 0) {
+			if (sectorSize < 0.01f) {
 				sectorSize = 0.01f;
 			}
 		}

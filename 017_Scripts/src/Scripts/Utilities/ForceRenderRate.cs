@@ -32,5 +32,9 @@ public class ForceRenderRate : MonoBehaviour
         {
             Thread.Sleep((int)(wait * 1000 / Stopwatch.Frequency));
         }
+        else
+        {
+            nextFrame = stopwatch.ElapsedTicks;
+        }
     }
 }

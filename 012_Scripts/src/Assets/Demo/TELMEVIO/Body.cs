@@ -580,11 +580,13 @@ namespace TELMEVIO
             if (ToPixelGrid(MoveX(FromPixelGrid(moveX))) != moveX)
             {
                 pixelPosition = origPosition;
+                Register();
                 return false;
             }
             if (ToPixelGrid(MoveY(FromPixelGrid(moveY))) != moveY)
             {
                 pixelPosition = origPosition;
+                Register();
                 return false;
             }
             return true;
@@ -597,11 +599,13 @@ namespace TELMEVIO
             if (ToPixelGrid(MoveY(FromPixelGrid(moveY))) != moveY)
             {
                 pixelPosition = origPosition;
+                Register();
                 return false;
             }
             if (ToPixelGrid(MoveX(FromPixelGrid(moveX))) != moveX)
             {
                 pixelPosition = origPosition;
+                Register();
                 return false;
             }
             return true;
