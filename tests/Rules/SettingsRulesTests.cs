@@ -116,6 +116,24 @@ public class SettingsRulesTests
     }
 
     [Fact]
+    public void AnActionBoundOnTheControllerAloneNeedsNoKeyToLeaveTheKeyboardPage()
+    {
+        var w = OpenSettings("rules-controller-only");
+        var skip = InputManager.instance.inputs[Type.Skip];
+        var was = skip.mode;
+        skip.mode = InputAsset.Input.ConfigurationMode.Controller;
+        skip.config.keyCodes.Clear();
+        try
+        {
+            Choose(w.mainSelectionGroup, "Keyboard");
+            Keys(KeyCode.Escape);
+            Assert.False(ButtonModal.instance.visible);
+            Assert.True(Page<SettingsWidgetMainPage>(w).isActiveAndEnabled);
+        }
+        finally { skip.mode = was; }
+    }
+
+    [Fact]
     public void VSyncOnStaysOnAsEachFrameWaitsForTheDisplayAndIsReportedFailingWhileF11FailsTheCheck()
     {
         var w = OpenSettings("rules-vsync");

@@ -74,7 +74,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 	public void Back() {
 		foreach (var keyvalue in InputManager.instance.inputs) {
 			InputAsset.Input input = keyvalue.Value;
-			if (mode == InputAsset.Input.ConfigurationMode.Keyboard && input.config.keyCodes.Count == 0) {
+			if (mode == InputAsset.Input.ConfigurationMode.Keyboard && input.mode != InputAsset.Input.ConfigurationMode.Controller && input.config.keyCodes.Count == 0) {
 				if (!input.optional) {
 					ButtonModal.Alert(
 						Translator.TranslateUI("oops", "Oops"),
@@ -86,7 +86,7 @@ public class SettingsWidgetInputPage : SettingsWidgetPage {
 					return;
 				}
 			} else {
-				if (mode == InputAsset.Input.ConfigurationMode.Controller && input.config.controllerElements.Count == 0) {
+				if (mode == InputAsset.Input.ConfigurationMode.Controller && input.mode != InputAsset.Input.ConfigurationMode.Keyboard && input.config.controllerElements.Count == 0) {
 					if (!input.optional) {
 						ButtonModal.Alert(
 							Translator.TranslateUI("oops", "Oops"),
