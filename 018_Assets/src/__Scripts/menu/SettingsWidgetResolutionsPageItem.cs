@@ -25,7 +25,7 @@ public class SettingsWidgetResolutionsPageItem : MonoBehaviour {
         int height = Screen.currentResolution.height;
         int refreshRate = Screen.currentResolution.refreshRate;
         FullScreenMode mode = Screen.fullScreenMode;
-        Screen.SetResolution(resolution.width, resolution.height, true, resolution.refreshRate);
+        Screen.SetResolution(resolution.width, resolution.height, mode, resolution.refreshRate);
         ButtonModal.Confirm(Translator.TranslateUI("confirm_resolution", "Confirm Resolution"), Translator.TranslateUI("confirm_resolution_text", "Do you want to keep this resolution?"), 1, (result) => {
             if (result) {
                 PlayerPrefs.SetInt("fullscreen_width", resolution.width);

@@ -39,7 +39,7 @@ public class SettingsWidgetVideoPage : SettingsWidgetPage {
     void OnEnable() {
         Resolution current = FullscreenManager.GetFullScreenResolution();
         resolutionLabel.text = current.width + "x" + current.height;
-        btnResolutions.SetActive(FullscreenManager.resolutions.Count > 1 && togglerFullscreen.isChecked);
+        btnResolutions.SetActive(FullscreenManager.resolutions.Count > 1 && Screen.fullScreen);
         selectionGroup.selectedIndex = 0;
         togglerFullscreen.isChecked = Screen.fullScreen;
         prevFullscreen = Screen.fullScreen;
