@@ -175,7 +175,7 @@ public static class UserSettings {
             return _vSync == NBool.True;
         }
         set {
-            if (value != (_vSync == NBool.True)) {
+            if (value != (_vSync == NBool.True) || _vSync == NBool.Null) {
                 _vSync = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("v_sync", value ? 1 : 0);
             }
@@ -191,7 +191,7 @@ public static class UserSettings {
             return _blood == NBool.True;
         }
         set {
-            if (value != (_blood == NBool.True)) {
+            if (value != (_blood == NBool.True) || _blood == NBool.Null) {
                 _blood = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("blood", value ? 1 : 0);
             }
@@ -206,7 +206,7 @@ public static class UserSettings {
             return _cameraShake == NBool.True;
         }
         set {
-            if (value != (_cameraShake == NBool.True)) {
+            if (value != (_cameraShake == NBool.True) || _cameraShake == NBool.Null) {
                 _cameraShake = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("camera_shake", value ? 1 : 0);
             }
@@ -221,7 +221,7 @@ public static class UserSettings {
             return _flickering == NBool.True;
         }
         set {
-            if (value != (_flickering == NBool.True)) {
+            if (value != (_flickering == NBool.True) || _flickering == NBool.Null) {
                 _flickering = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("flickering", value ? 1 : 0);
             }
@@ -236,7 +236,7 @@ public static class UserSettings {
             return _chapterClock == NBool.True;
         }
         set {
-            if (value != (_chapterClock == NBool.True)) {
+            if (value != (_chapterClock == NBool.True) || _chapterClock == NBool.Null) {
                 _chapterClock = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("chapter_clock", value ? 1 : 0);
             }
@@ -251,7 +251,7 @@ public static class UserSettings {
             return _gameClock == NBool.True;
         }
         set {
-            if (value != (_gameClock == NBool.True)) {
+            if (value != (_gameClock == NBool.True) || _gameClock == NBool.Null) {
                 _gameClock = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("game_clock", value ? 1 : 0);
             }
@@ -266,7 +266,7 @@ public static class UserSettings {
             return _quickSkip == NBool.True;
         }
         set {
-            if (value != (_quickSkip == NBool.True)) {
+            if (value != (_quickSkip == NBool.True) || _quickSkip == NBool.Null) {
                 _quickSkip = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("quick_skip", value ? 1 : 0);
             }
@@ -281,7 +281,7 @@ public static class UserSettings {
             return _deathCounter == NBool.True;
         }
         set {
-            if (value != (_deathCounter == NBool.True)) {
+            if (value != (_deathCounter == NBool.True) || _deathCounter == NBool.Null) {
                 _deathCounter = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("death_counter", value ? 1 : 0);
             }
@@ -314,7 +314,7 @@ public static class UserSettings {
             return _debugMode == NBool.True;
         }
         set {
-            if (value != (_debugMode == NBool.True)) {
+            if (value != (_debugMode == NBool.True) || _debugMode == NBool.Null) {
                 _debugMode = value ? NBool.True : NBool.False;
                 PlayerPrefs.SetInt("debug_mode", value ? 1 : 0);
             }
