@@ -1451,7 +1451,7 @@ namespace TELMEVIO {
 				}
 				safetyDelay = 0;
 				lastHangFrame = Time.frameCount;
-				canClimbIntoSpikes = actor.direction != -1 || !actor.leftButton || (actor.direction == 1 && actor.rightButton);
+				canClimbIntoSpikes = (actor.direction != -1 || !actor.leftButton) && !(actor.direction == 1 && actor.rightButton);
 			}
 
 			internal int safetyDelay;
@@ -1482,7 +1482,7 @@ namespace TELMEVIO {
 					safetyDelay = 0;
 				}
 
-				if(actor.direction != -1 || !actor.leftButton || (actor.direction == 1 && actor.rightButton)) {
+				if((actor.direction != -1 || !actor.leftButton) && !(actor.direction == 1 && actor.rightButton)) {
 					canClimbIntoSpikes = true;
 				}
 
@@ -1680,8 +1680,7 @@ namespace TELMEVIO {
 					actor.states.regular.grounded = false;
 					actor.states.regular.velocity.y = actor.JumpStrengthAssist;
 					actor.jumpedThisFrame = true;
-				}
-				if(actor.downButton && !actor.requireDownRelease) {
+				} else if(actor.downButton && !actor.requireDownRelease) {
 					lastRailHangFrame = 0;
 					actor.SetState(actor.states.regular);
 					actor.railHangDisabled = 0.2f;
@@ -2139,7 +2138,7 @@ namespace TELMEVIO {
 				this.zone = zone;
 				if(zone.axis == Axes.Horizontal) {
 					if(Mathf.Sign(actor.body.delta.x) == zone.direction) {
-						speed = Mathf.Max(actor.body.delta.x * 0.01f, 0.1f);
+						speed = Mathf.Max(Mathf.Abs(actor.body.delta.x) * 0.01f, 0.1f);
 					}
 				} else {
 					Update();
