@@ -93,7 +93,7 @@ public class ColorSwapper : MonoBehaviour
 				Color pixel = src.GetPixel(i, j);
 				if (pixel.a == 1f)
 				{
-					int key = Mathf.FloorToInt(pixel.r * 256f);
+					int key = Mathf.Min(Mathf.FloorToInt(pixel.r * 256f), 255);
 					if (!colors.ContainsKey(key))
 					{
 						Color targetColor = dest.GetPixel(i, j);
@@ -115,6 +115,13 @@ public class ColorSwapper : MonoBehaviour
 	private void GenerateSwaps()
 	{
 		material = sprite.sharedMaterial;
+		foreach (Texture2D old in new[] { normalTexture, dashTexture, dashlessTexture, flashTexture })
+		{
+			if (old != null)
+			{
+				DestroyImmediate(old);
+			}
+		}
 		normalTexture = new Texture2D(256, 1, TextureFormat.ARGB32, false, false);
 		normalTexture.filterMode = FilterMode.Point;
 		for (int i = 0; i < normalTexture.width; i++)

@@ -205,8 +205,8 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 				}
 				vector3.x = Mathf.Clamp(vector3.x, 0f, width - 1);
 				vector3.y = Mathf.Clamp(vector3.y, 0f, height - 1);
-				vector4.x = Mathf.Clamp(vector4.x, 0f, width - 1);
-				vector4.y = Mathf.Clamp(vector4.y, 0f, height - 1);
+				vector4.x = Mathf.Clamp(vector4.x, 0f, width);
+				vector4.y = Mathf.Clamp(vector4.y, 0f, height);
 				for (int j = Mathf.FloorToInt(vector3.x + 0.01f); j < Mathf.FloorToInt(vector4.x + 0.01f); j++)
 				{
 					for (int k = Mathf.FloorToInt(vector3.y + 0.01f); k < Mathf.FloorToInt(vector4.y + 0.01f); k++)

@@ -207,8 +207,8 @@ public class HairRenderer : MonoBehaviour {
             triList.Add(index + 2);
             colorList.Add(color);
             colorList.Add(color);
-            uvList.Add(new Vector2(0, 1 - i * (1f / curvedLeft.Count)));
-            uvList.Add(new Vector2(1, 1 - i * (1f / curvedLeft.Count)));
+            uvList.Add(new Vector2(0, 1 - i * (1f / (curvedLeft.Count - 1))));
+            uvList.Add(new Vector2(1, 1 - i * (1f / (curvedLeft.Count - 1))));
 
             index += 2;
 

@@ -92,7 +92,7 @@ namespace Miremex
                     if (targetGrid[pos.x, pos.y] != null)
                     {
                         var tile = targetGrid[pos.x, pos.y];
-                        for (int i = pos.y - 1; i > Mathf.Max(0, pos.y - 10); i--)
+                        for (int i = pos.y - 1; i > Mathf.Max(-1, pos.y - 10); i--)
                         {
                             var currentPosition = new Vector2Int(pos.x, i);
                             if (calculatedGrid[currentPosition.x, currentPosition.y] != null)
