@@ -15,6 +15,7 @@ public class LUTColorGrading : MonoBehaviour
         
         if (mat == null)
         {
+            Graphics.Blit(src, dest);
             return;
         }
 
