@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LightsOut;
 using Miremex;
 using UnityEngine;
@@ -93,5 +94,28 @@ public class EffectsRulesTests
         Play.Frames(60);
         Check(1);
         Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
+    public void BloodSplattersShowOnlyWhileTheSettingAndTheLevelsThemeAllowIt()
+    {
+        Play.ToGame("rules-blood", 0, 0);
+        var blood = BloodManager.instance;
+        var theme = ThemeManager.instance.GetTheme(ThemeManager.instance.GetThemeIndex());
+        theme.showBlood = false;                                          // a theme that hides blood
+        Play.Frames(1);
+        blood.AddSplatter(new State.BloodSplatter { position = new Vector2(1f, 1f) }, 1);
+        Assert.False(blood.splatters.Last().enabled);
+        theme.showBlood = true;
+        Play.Frames(1);
+        Assert.True(blood.splatters.Last().enabled);
+
+        // Shown with the setting off, then the setting back on before the next frame: the splatters come back
+        State.Current.AddBloodSplatter(new Vector2(1f, 1f));
+        UserSettings.blood = false;
+        typeof(BloodManager).GetMethod("ShowSplatters", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(blood, null);
+        UserSettings.blood = true;
+        Play.Frames(1);
+        Assert.All(blood.splatters, s => Assert.True(s.enabled));
     }
 }

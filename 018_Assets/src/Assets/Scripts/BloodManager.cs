@@ -28,6 +28,7 @@ public class BloodManager : MonoBehaviour, ISerializationCallbackReceiver {
     {
         //gets splatter info from state
         var sp = State.Current.bloodSplatters;
+        bloodVisible = true;
         for (int i = 0; i < sp.Count; i++)
         {
             var s = sp[i];
@@ -37,8 +38,6 @@ public class BloodManager : MonoBehaviour, ISerializationCallbackReceiver {
         if (!UserSettings.blood) {
             ToggleBlood(false);
         }
-
-        bloodVisible = true;
     }
 
     private void ToggleBlood(bool enabled) {
@@ -62,7 +61,7 @@ public class BloodManager : MonoBehaviour, ISerializationCallbackReceiver {
         s.sprite = sprites[splatter.index % sprites.Count];
         s.gameObject.SetActive(true);
 
-        if (!UserSettings.blood) {
+        if (!bloodVisible) {
             s.enabled = false;
         }
         splatters.Add(s);
