@@ -118,4 +118,12 @@ public class EffectsRulesTests
         Play.Frames(1);
         Assert.All(blood.splatters, s => Assert.True(s.enabled));
     }
+
+    [Fact]
+    public void CurveLengthsRunFromTheFirstPointToTheLast()
+    {
+        var getLengths = typeof(Curver).GetMethod("GetLengths", BindingFlags.NonPublic | BindingFlags.Static);
+        var lengths = (List<float>)getLengths.Invoke(null, new object[] { new List<Vector2> { new Vector2(0f, 0f), new Vector2(3f, 4f), new Vector2(3f, 5f) } });
+        Assert.Equal(new[] { 0f, 5f, 6f }, lengths);
+    }
 }

@@ -51,7 +51,7 @@ public static class Curver
 	{
 		List<float> lengths = new List<float>();
 		lengths.Add(0f);
-		for (int i = 1; i < points.Count - 1; i++)
+		for (int i = 1; i < points.Count; i++)
 		{
 			lengths.Add(Vector2.Distance(points[i], points[i - 1]) + lengths[i - 1]);
 		}
