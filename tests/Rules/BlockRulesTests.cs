@@ -140,4 +140,17 @@ public class BlockRulesTests
             Play.Until(() => lift.pixelPosition.y == start, 60, "back");
         }
     }
+
+    [Fact]
+    public void ABlockMadeWithoutAnOutlineTurnsSolidAgainAfterGivingWay()
+    {
+        Play.ToGame("rules-outline", 2, 0);
+        var block = UnityEngine.Object.FindObjectOfType<MovingBlock>();
+        block.outline = null;                                                    // as Prepare leaves it without an outline sprite
+        block.NegateSquish();                                                    // as it gives way to a player it would crush
+        Assert.Equal(Body.Types.Actor, block.GetComponent<Body>().type);
+        Play.Frames(2);
+        Assert.Equal(Body.Types.Solid, block.GetComponent<Body>().type);
+        Assert.Empty(Play.Errors);
+    }
 }

@@ -141,7 +141,10 @@ public class BoxEntity2 : EntityBase, ISquishNegator
                         if(reenableTimer <= 0)
                         {
                             body.type = TELMEVIO.Body.Types.Solid;
-                            outline.gameObject.SetActive(false);
+                            if(outline)
+                            {
+                                outline.gameObject.SetActive(false);
+                            }
                         }
                         else
                         {
@@ -155,7 +158,10 @@ public class BoxEntity2 : EntityBase, ISquishNegator
                 }
                 else
                 {
-                    outline.gameObject.SetActive(false);
+                    if(outline)
+                    {
+                        outline.gameObject.SetActive(false);
+                    }
                     body.type = TELMEVIO.Body.Types.Solid;
                 }
             }
