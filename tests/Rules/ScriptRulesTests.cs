@@ -97,6 +97,11 @@ public class ScriptRulesTests
         Play.Frames(2);
         Assert.False(Dialog.instance.gameObject.activeSelf);
         Assert.False(level.executingScript || level.skippingScript);
+
+        // An actor a script disables is still known by name, so a later line shows it again
+        level.ExecuteScript(new Script("disable \"cat\"\nshow \"cat\""));
+        Play.Frames(2);
+        Assert.True(ScriptActor.actors["cat"].gameObject.activeSelf);
         Assert.Empty(Play.Errors);
     }
 

@@ -130,7 +130,9 @@ public class ScriptActor : MonoBehaviour
 
 	internal static void Disable(string target)
 	{
-		actors[target.ToLower()].gameObject.SetActive(false);
+		var actor = actors[target.ToLower()];
+		actor.gameObject.SetActive(false);
+		actor.OnEnable();
 	}
 
 	internal static void Enable(string target)
