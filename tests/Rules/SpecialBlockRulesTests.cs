@@ -91,6 +91,22 @@ public class SpecialBlockRulesTests
     }
 
     [Fact]
+    public void AJumpStraightUpIntoALanternSwingsIt()
+    {
+        Play.ToGame("rules-lantern", 3, 1);
+        var p = PlayTests.Player;
+        Play.Until(() => !PlayTests.Level.executingScript, 200, "the level's script");
+        var lantern = Entities.OfType<Lantern>().OrderByDescending(l => l.transform.position.x).First();
+        p.body.pixelPosition = new Vector2Int(448, 24);                   // on the floor under the lantern
+        Play.Frames(20);
+        Assert.Equal(270f, lantern.pendulum.pivot.eulerAngles.z);
+        Tap(KeyCode.Z);
+        Play.Frames(20);
+        Assert.True(Mathf.Abs(lantern.pendulum.pivot.eulerAngles.z - 270f) > 1f);
+        Assert.Empty(Play.Errors);
+    }
+
+    [Fact]
     public void TheBrokenFakeCeilingDropsItsPartsAndWhatHangsFromItAndIsWholeAgainOnRetry()
     {
         Play.ToGame("rules-ceiling", 3, 3);

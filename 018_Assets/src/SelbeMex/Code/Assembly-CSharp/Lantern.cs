@@ -49,7 +49,7 @@ public class Lantern : EntityBase
 				{
 					forceSign = -1;
 				}
-				this.React(player.body.position, 0.65f, forceSign, 0);
+				this.React(player.body.position, 0.65f, 2f, forceSign);
 				break;
 			}
 
@@ -64,7 +64,7 @@ public class Lantern : EntityBase
 				{
 					forceSign = -1;
 				}
-				this.React(Bomber.instance.body.position, 0.65f, forceSign, 0);
+				this.React(Bomber.instance.body.position, 0.65f, 2f, forceSign);
 				break;
 			}
 		}
