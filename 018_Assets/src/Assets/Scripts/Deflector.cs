@@ -209,6 +209,11 @@ public class Deflector : EntityBase, IActivateWhenJumpedAbove
             return;
         }
 
+        if (entityData.path.Count < 2)
+        {
+            return;
+        }
+
         var difference = entityData.path[1] - entityData.path[0];
 
         var v = difference.normalized;
