@@ -45,6 +45,7 @@ public class Goal : MonoBehaviour {
             // Play some particles.
             particles.transform.position = transform.position;
             particles.transform.parent = null;
+            particles.SetActive (true);
 
             // Play a goal collected sound.
             FmodSoundPlayer.goal.start ();
