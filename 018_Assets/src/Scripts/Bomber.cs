@@ -569,6 +569,7 @@ public class Bomber : EntityBase, ISquishNegator
 
                 state = BomberState.Falling;
                 PauseChildren();
+                dropSpeed = 0f;
                 sprite.transform.localPosition = Vector2.zero;
             }
         }
