@@ -116,7 +116,7 @@ public class BotDialog : MonoBehaviour, ISerializationCallbackReceiver
 			if (Input.GetMouseButtonDown(0) ||
 				InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump].pressedThisFrame ||
 				InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame ||
-				InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame
+				InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame
 				)
 			{
 				gameObject.SetActive(false);
