@@ -88,7 +88,7 @@ public class Bullet : Trigger
         if (activator == LevelManager.instance.player.hitbox && LevelManager.instance.player.state != LevelManager.instance.player.states.death)
         {
             activator.Hit(null, TELMEVIO.PlatformActor.DeathMode.Normal);
-            if (explosive)
+            if (explosive && !disarmed)
             {
                 var blastRadius = LevelManager.instance.blastRadiusPool.Get();
                 blastRadius.transform.position = transform.position;
