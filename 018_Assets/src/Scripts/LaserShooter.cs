@@ -118,22 +118,23 @@ public class LaserShooterNew : Miremex.EntityBase
         float lerpVal = Mathf.Sin(Time.time * 8f) * 0.4f + 0.6f;
         lerpVal *= 0.6f;
 
+        if (shooting)
+        {
+            maxLength += LevelManager.instance.immediateLasers ? 8 * 16 : 16;
+        }
+        else
+        {
+            maxLength -= 2 * 16;
+            if (maxLength < 0)
+            {
+                maxLength = 0;
+            }
+        }
+
         int flash = 0;
         while (true)
         {
             if (loops++ > 100) break;
-            if (shooting)
-            {
-                maxLength += LevelManager.instance.immediateLasers ? 8 * 16 : 16;
-            }
-            else
-            {
-                maxLength -= 2 * 16;
-                if (maxLength < 0)
-                {
-                    maxLength = 0;
-                }
-            }
             Vector2Int hit = Cast(origin, nextAxis, nextDirection, maxLength - totalLength);
             if (nextAxis == Axes.Vertical)
             {
