@@ -66,7 +66,7 @@ public class MovingBlock : BoxEntity2
     {
         if (pathFollower != null)
         {
-            Destroy(pathFollower);
+            Destroy(pathFollower.gameObject);
         }
     }
 }
