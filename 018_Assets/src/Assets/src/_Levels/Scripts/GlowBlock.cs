@@ -139,6 +139,7 @@ public class GlowBlock : BoxEntity2, IActivateWhenJumpedAbove
         if (state == States.Off)
         {
             state = States.TurningOn;
+            sound.start();
         }
     }
 }
