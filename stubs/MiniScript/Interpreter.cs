@@ -1,5 +1,5 @@
 // Stand-in for the MiniScript interpreter (namespace Miniscript), written for this build from the way
-// 014_Other/src/Other/Script.cs and LevelManager.RegisterScripts use it. It runs command scripts only:
+// Assets/Scripts/Script.cs and LevelManager.RegisterScripts use it. It runs command scripts only:
 // one call per statement, `name arg, arg` or `name(arg, arg)`, arguments being string/number/true/false/null literals.
 using System;
 using System.Collections.Generic;
