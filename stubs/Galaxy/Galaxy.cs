@@ -1,5 +1,5 @@
 // Stand-in for the GOG Galaxy SDK (namespace Galaxy.Api), written for this build from the way
-// 016_GameServices/.../GOGGameServicesAdaptor.cs uses it: a local sign-in and an in-memory achievement store,
+// Assets/Scripts/GameServices/GOGGameServicesAdaptor.cs uses it: a local sign-in and an in-memory achievement store,
 // no network. Listener callbacks are queued and delivered only from GalaxyInstance.ProcessData().
 using System;
 using System.Collections.Generic;
