@@ -1,5 +1,5 @@
 // Stand-in for the CoreLogCollector SDK (log collector client), written for this build: the enums that
-// 018_Assets/src/Assets/Scripts/TestGUI.cs passes to the api; the Korean identifiers are the SDK's member names.
+// Assets/Scripts/TestGUI.cs passes to the api; the Korean identifiers are the SDK's member names.
 namespace CoreLogCollector.DataModel.Models.Enums
 {
     public enum ConnectType { Client }

@@ -1,5 +1,5 @@
 // Stand-in for the CoreLogCollector SDK, written for this build: the info records that StorageCoreManager's
-// Add… methods collect (018_Assets/src/Assets/Scripts/TestGUI.cs) and its api writes out.
+// Add… methods collect (Assets/Scripts/TestGUI.cs) and its api writes out.
 using System.Collections.Generic;
 using CoreLogCollector.DataModel.Models.Enums;
 using CoreLogCollector.DataModel.Models.NestedObject;

@@ -1,5 +1,5 @@
-// Stand-in for the CoreLogCollector SDK, written for this build from its callers (018_Assets/src/Assets/Scripts/TestGUI.cs,
-// 018_Assets/src/Assets/Scripts/menus/EmailCapture.cs). The collector server can't be reached here: the api appends each
+// Stand-in for the CoreLogCollector SDK, written for this build from its callers (Assets/Scripts/TestGUI.cs,
+// Assets/Scripts/menus/EmailCapture.cs). The collector server can't be reached here: the api appends each
 // record as one JSON line to <persistentDataPath>/logcollector/<serverIp>.log, with the address and key given to InitApi.
 using System;
 using System.Collections.Generic;
