@@ -675,12 +675,12 @@ namespace TELMEVIO {
             }
 
 			var state = this.actor.state;
-			var ss = this.actor.states;
+			var actorStates = this.actor.states;
 			bool isFastFallStateActivated = false;
 
             #region Fire effect
-            fireballEffect.Blend = Mathf.Lerp(fireballEffect.Blend, state == ss.fireball ? 0.65f : 0f, Utilities.deltaTime * (state == ss.fireball ? 3f : 1f));
-            fireballAnomaly.Intensity = Mathf.Lerp(fireballAnomaly.Intensity, state == ss.fireball ? 0.2f : 0f, Utilities.deltaTime * (state == ss.fireball ? 5f : 1f));
+            fireballEffect.Blend = Mathf.Lerp(fireballEffect.Blend, state == actorStates.fireball ? 0.65f : 0f, Utilities.deltaTime * (state == actorStates.fireball ? 3f : 1f));
+            fireballAnomaly.Intensity = Mathf.Lerp(fireballAnomaly.Intensity, state == actorStates.fireball ? 0.2f : 0f, Utilities.deltaTime * (state == actorStates.fireball ? 5f : 1f));
 			fireballEffect.enabled = fireballAnomaly.enabled = fireballEffect.Blend > 0.01f;
 			#endregion
 
@@ -694,17 +694,17 @@ namespace TELMEVIO {
 			#endregion
 
 			#region 
-			fireball.gameObject.SetActive(state == ss.fireball || state == ss.fromFireball);
+			fireball.gameObject.SetActive(state == actorStates.fireball || state == actorStates.fromFireball);
 			var em = this.fireballParticles.emission;
-			em.enabled = state == ss.fireball;
+			em.enabled = state == actorStates.fireball;
 			em = this.fireballParticles2.emission;
-			em.enabled = state == ss.fireball;
+			em.enabled = state == actorStates.fireball;
 			fireballParticleContainer.localEulerAngles = this.fireball.transform.localEulerAngles;
 			fireballParticleContainer.localScale = this.fireball.transform.localScale;
 			#endregion
 
 			#region State animations
-			if (state == ss.death && forceAnim != null) {
+			if (state == actorStates.death && forceAnim != null) {
 				forceAnim = null;
 			}
 
@@ -718,52 +718,52 @@ namespace TELMEVIO {
 					}
 				}
 				sprite.enabled = true;
-			} else if (state == ss.fireball) {
+			} else if (state == actorStates.fireball) {
 				Anim(states.fireball);
-				HandleFireballRotation(ss.fireball);
-			} else if (state == ss.petting) {
-				if (ss.petting.moving) {
+				HandleFireballRotation(actorStates.fireball);
+			} else if (state == actorStates.petting) {
+				if (actorStates.petting.moving) {
 					Anim(states.run);
 				} else {
 					Anim(states.pet);
 				}
-				HandleFireballRotation(ss.fireball);
-			} else if (state == ss.slimed) {
+				HandleFireballRotation(actorStates.fireball);
+			} else if (state == actorStates.slimed) {
 				Anim(states.slimed);
-			} else if (state == ss.teleporting) {
+			} else if (state == actorStates.teleporting) {
 				Anim(states.teleporting);
-			} else if (state == ss.reappearing) {
+			} else if (state == actorStates.reappearing) {
 				Anim(states.reapparing);
-			} else if (state == ss.fromFireball) {
+			} else if (state == actorStates.fromFireball) {
 				Anim(states.fromFireball);
-				HandleFireballRotation(ss.fireball);
-			} else if (state == ss.regular) {
+				HandleFireballRotation(actorStates.fireball);
+			} else if (state == actorStates.regular) {
 				sprite.enabled = true;
-				if (ss.regular.modifier == ss.regular.modifiers.dash || Mathf.Abs(ss.regular.extraVelocity.x) > 0.07f) {
+				if (actorStates.regular.modifier == actorStates.regular.modifiers.dash || Mathf.Abs(actorStates.regular.extraVelocity.x) > 0.07f) {
 					Anim(states.dash);
-				} else if (Mathf.Abs(ss.regular.extraVelocity.x) > 0.01f && ss.regular.grounded) {
+				} else if (Mathf.Abs(actorStates.regular.extraVelocity.x) > 0.01f && actorStates.regular.grounded) {
 					Anim(states.run);
-				} else if (ss.regular.grounded) {
+				} else if (actorStates.regular.grounded) {
 					if (actor.crouching) {
-						if (ss.regular.walking) {
+						if (actorStates.regular.walking) {
 							Anim(states.crouchWalk);
 						} else {
 							Anim(states.crouchIdle);
 						}
-					} else if (ss.regular.walking) {
-						if (ss.regular.pushing) {
+					} else if (actorStates.regular.walking) {
+						if (actorStates.regular.pushing) {
 							Anim(states.push);
 						} else {
 							Anim(states.run);
 						}
-					} else if (ss.regular.balancing) {
+					} else if (actorStates.regular.balancing) {
 						Anim(states.balance);
 					} else {
 						Anim(states.idle);
 					}
-				} else if (ss.regular.velocity.y >= 0) {
+				} else if (actorStates.regular.velocity.y >= 0) {
 					Anim(states.jump);
-				} else if (ss.regular.wallgliding) {
+				} else if (actorStates.regular.wallgliding) {
 					Anim(states.wallGlide);
 				} else if (actor.fastFalling) {
 					isFastFallStateActivated = true;
@@ -773,13 +773,13 @@ namespace TELMEVIO {
 				} else {
 					Anim(states.fall);
 				}
-			} else if (state == ss.hanging) {
+			} else if (state == actorStates.hanging) {
 				sprite.enabled = true;
 				Anim(states.hang);
-			} else if (state == ss.climbing) {
+			} else if (state == actorStates.climbing) {
 				sprite.enabled = true;
 				Anim(states.climb);
-			} else if (state == ss.death) {
+			} else if (state == actorStates.death) {
 				if (actor.states.death.mode == PlatformActor.DeathMode.Fallen) {
 					this.animator.enabled = false;
 					this.sprite.enabled = false;
@@ -801,15 +801,15 @@ namespace TELMEVIO {
 					this.sprite.enabled = true;
 					Anim(states.death);
 				}
-			} else if (state == ss.railHanging) {
+			} else if (state == actorStates.railHanging) {
 				sprite.enabled = true;
-				if (ss.railHanging.moving) {
+				if (actorStates.railHanging.moving) {
 					Anim(states.ceilingHangMove);
 				} else {
 					Anim(states.ceilingHang);
 				}
-			} else if (state == ss.automove) {
-				if (ss.automove.zone.axis == Axes.Horizontal) {
+			} else if (state == actorStates.automove) {
+				if (actorStates.automove.zone.axis == Axes.Horizontal) {
 					Anim(states.dash);
 				} else {
 					Anim(states.jump);
@@ -822,7 +822,7 @@ namespace TELMEVIO {
 			}
 			#endregion
 
-			if (state == ss.climbing) {
+			if (state == actorStates.climbing) {
 				prevSprite = sprite.sprite;
 			} else {
 				prevSprite = null;
@@ -833,15 +833,15 @@ namespace TELMEVIO {
 			#region Flash
 			if (!Transition.instance.visible) {
 				if (State.Current.buffer.dashEnabled) {
-					if (state != ss.death) {
+					if (state != actorStates.death) {
 						bool enable = false;
-						if (state == ss.regular && ss.regular.dashDelay <= 0) {
+						if (state == actorStates.regular && actorStates.regular.dashDelay <= 0) {
 							enable = true;
-						} else if (state == ss.climbing || state == ss.hanging || state == ss.slimed) {
+						} else if (state == actorStates.climbing || state == actorStates.hanging || state == actorStates.slimed) {
 							enable = true;
-						} else if (state == ss.railHanging) {
+						} else if (state == actorStates.railHanging) {
 							enable = true;
-						} else if (state == ss.petting) {
+						} else if (state == actorStates.petting) {
 							enable = true;
 						}
 						if (enable && !colorSwapper.IsEnabled) {
