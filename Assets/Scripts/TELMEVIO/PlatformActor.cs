@@ -1903,18 +1903,18 @@ namespace TELMEVIO {
 
 					BoundingBox bb = actor.fireballBox.boundingBox;
 					BoundingBox p = actor.body.boundingBox;
-					Vector2Int pos;
+					Vector2Int moveStep;
 
-					pos = default;
+					moveStep = default;
 					if(movement.x > 0)
-						pos.x = 1;
+						moveStep.x = 1;
 					else if(movement.x < 0)
-						pos.x = -1;
+						moveStep.x = -1;
 
 					if(movement.y > 0)
-						pos.y = 1;
+						moveStep.y = 1;
 					else if(movement.y < 0)
-						pos.y = -1;
+						moveStep.y = -1;
 
 					if(vertical.Count > 0) {
 						if(movement.y > 0) {
@@ -1933,20 +1933,20 @@ namespace TELMEVIO {
 						}
 						if(actor.body.Overlaps(results)) {
 							int i = 0;
-							Vector2Int j = actor.body.pixelPosition;
+							Vector2Int stuckPosition = actor.body.pixelPosition;
 							while(actor.body.Overlaps(results)) {
-								actor.body.pixelPosition -= pos;
+								actor.body.pixelPosition -= moveStep;
 								if(i++ >= 20) {
-									actor.body.pixelPosition = j;
+									actor.body.pixelPosition = stuckPosition;
 									i = 0;
 									while(actor.body.Overlaps(results)) {
-										Vector2Int k = pos;
-										k.y *= -1;
-										actor.body.pixelPosition -= k;
+										Vector2Int flippedStep = moveStep;
+										flippedStep.y *= -1;
+										actor.body.pixelPosition -= flippedStep;
 										if(i++ >= 20) {
-											Debug.Log("break " + pos);
+											Debug.Log("break " + moveStep);
 											Debug.Log(movement.y);
-											Debug.Log(pos.y);
+											Debug.Log(moveStep.y);
 
 											Debug.Break();
 											actor.Die(PlatformActor.DeathMode.Normal, playerTriggered: true);
@@ -1959,8 +1959,8 @@ namespace TELMEVIO {
 					}
 
 					int steps = 0;
-					while(!actor.body.OverlapsAt(actor.body.pixelPosition + pos, results)) {
-						actor.body.pixelPosition += pos;
+					while(!actor.body.OverlapsAt(actor.body.pixelPosition + moveStep, results)) {
+						actor.body.pixelPosition += moveStep;
 						if(steps++ == 8) {
 							break;
 						}
