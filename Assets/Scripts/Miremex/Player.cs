@@ -62,12 +62,12 @@ namespace Miremex
         {
             if (Transition.instance.visible) return;
 
-            FmodSoundPlayer.fireball.getVolume(out float val);
+            FmodSoundPlayer.fireball.getVolume(out float fireballVolume);
 
             if (LevelManager.instance.paused)
-                FmodSoundPlayer.fireball.setVolume(Utilities.Approach(val, 0f, 0.025f));
+                FmodSoundPlayer.fireball.setVolume(Utilities.Approach(fireballVolume, 0f, 0.025f));
             else
-                FmodSoundPlayer.fireball.setVolume(Utilities.Approach(val, 1f, 0.05f));
+                FmodSoundPlayer.fireball.setVolume(Utilities.Approach(fireballVolume, 1f, 0.05f));
 
             if (!LevelManager.instance.executingScript && !LevelManager.instance.paused)
             {
@@ -471,10 +471,10 @@ namespace Miremex
 
             if (Application.isPlaying)
             {
-                var a = new List<Body>();
-                body.OverlapsAt(body.pixelPosition + new Vector2Int(0, -1), a);
+                var bodiesBelow = new List<Body>();
+                body.OverlapsAt(body.pixelPosition + new Vector2Int(0, -1), bodiesBelow);
 
-                for (int i = 0; i < a.Count; i++)
+                for (int i = 0; i < bodiesBelow.Count; i++)
                 {
                 }
             }
