@@ -153,8 +153,8 @@ namespace TELMEVIO {
 			box.prevRegisteredBoundingBox = box.boundingBox;
 		}
 		public Sector GetSectorForCoordinates(Vector2Int point) {
-			int xG = Mathf.FloorToInt ((float)point.x / (float)sectorSizePixelGrid);
-			int yG = Mathf.FloorToInt ((float)point.y / (float)sectorSizePixelGrid);
+			int xG = Mathf.FloorToInt ((float)point.x / sectorSizePixelGrid);
+			int yG = Mathf.FloorToInt ((float)point.y / sectorSizePixelGrid);
 			return GetSector (xG, yG);
 		}
 		public void Unregister(Box box) {

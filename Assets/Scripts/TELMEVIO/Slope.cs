@@ -31,7 +31,7 @@ namespace TELMEVIO {
 			int bottom = bb.bottom;
 			switch (slopeType) {
 			case SlopeTypes.TopSlopeUpwards:
-				float l = (float)(relativeTo.right - bb.left) / (float)bb.size.x;
+				float l = (float)(relativeTo.right - bb.left) / bb.size.x;
 				top = Mathf.RoundToInt (Mathf.Lerp (bb.bottom, bb.top, l));
 				break;
 			case SlopeTypes.TopSlopeDownwards:
@@ -48,7 +48,7 @@ namespace TELMEVIO {
 				int right = bb.right;
 				switch (slopeType) {
 				case SlopeTypes.TopSlopeUpwards:
-					float l = (float)(relativeTo.right - bb.left) / (float)bb.size.x;
+					float l = (float)(relativeTo.right - bb.left) / bb.size.x;
 					left = Mathf.RoundToInt (Mathf.Lerp (bb.left, bb.right, l));
 					break;
 				case SlopeTypes.TopSlopeDownwards:
