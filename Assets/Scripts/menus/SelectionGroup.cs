@@ -347,9 +347,9 @@ public class SelectionGroup : MonoBehaviour
         if(InputManager.instance.inputs[inputType].pressedThisFrame)
         {
             this.dir = dir;
-            int temp = selectedIndex;
+            int prevIndex = selectedIndex;
             selectedIndex += dir;
-            if(selectedIndex != temp)
+            if(selectedIndex != prevIndex)
             {
                 FmodSoundPlayer.selection.start();
             }
@@ -358,9 +358,9 @@ public class SelectionGroup : MonoBehaviour
         else if(InputManager.instance.inputs[inputType].isPressed && delay <= 0)
         {
             this.dir = dir;
-            int temp = selectedIndex;
+            int prevIndex = selectedIndex;
             selectedIndex += dir;
-            if (selectedIndex != temp)
+            if (selectedIndex != prevIndex)
             {
                 FmodSoundPlayer.selection.start();
             }
