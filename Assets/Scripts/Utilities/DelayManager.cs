@@ -24,7 +24,7 @@ public static class DelayManager
     private static Runner runner;
 
     // seconds of unscaled game time; paused holds the timer, skip fires at once
-    public static void Delay(float seconds, Action a, Func<bool> skip = null, Func<bool> paused = null)
+    public static void Delay(float seconds, Action action, Func<bool> skip = null, Func<bool> paused = null)
     {
         RepeatUntilTrue(() =>
         {
@@ -36,12 +36,12 @@ public static class DelayManager
             {
                 return false;
             }
-            a();
+            action();
             return true;
         });
     }
 
-    public static void Delay(int frames, Action a)
+    public static void Delay(int frames, Action action)
     {
         int frame = Time.frameCount + frames;
         RepeatUntilTrue(() =>
@@ -50,18 +50,18 @@ public static class DelayManager
             {
                 return false;
             }
-            a();
+            action();
             return true;
         });
     }
 
-    public static void RepeatUntilTrue(Func<bool> f)
+    public static void RepeatUntilTrue(Func<bool> task)
     {
         if (runner == null)
         {
             runner = new GameObject("DelayManager").AddComponent<Runner>();
             UnityEngine.Object.DontDestroyOnLoad(runner.gameObject);
         }
-        runner.tasks.Add(f);
+        runner.tasks.Add(task);
     }
 }

@@ -37,10 +37,7 @@ public static class Utilities
         if (Time.timeScale == 0) return 0;
         float diff = velocity - prevVelocity;
         
-        float a = multiplier;
-        float b = velocity;
-
-        return (b * a) + Mathf.Abs((((a*a) - a)/2) * (diff/a));
+        return (velocity * multiplier) + Mathf.Abs((((multiplier*multiplier) - multiplier)/2) * (diff/multiplier));
     }
     
     public static Vector2 GetFrameVelocity(Vector2 velocity, Vector2 prevVelocity, float multiplier)
@@ -140,33 +137,33 @@ public static class Utilities
        return sb;
     }
 
-    static void Append(int num, int n = 2)
+    static void Append(int value, int minDigits = 2)
     {
-        int length = NumberLength(num);
-        if (length < n)
+        int length = NumberLength(value);
+        if (length < minDigits)
         {
-            for (int i = length; i < n; i++)
+            for (int i = length; i < minDigits; i++)
             {
                 sb.Append('0');
             }
         }
         for(int i = 0; i < length; i++)
     	{
-    		int d = Digit(num, length-i); 
+    		int d = Digit(value, length-i); 
     		d += 48; // Unicode b10
     		sb.Append((char)d);
     	}
     }
 
-    public static int NumberLength(int num)
+    public static int NumberLength(int number)
     {
-        if (num == 0) return 1;
-        return (int)Mathf.Log10(num) + 1;
+        if (number == 0) return 1;
+        return (int)Mathf.Log10(number) + 1;
     }
     
-    public static int Digit(int a,int b)
+    public static int Digit(int number,int position)
     {
-        return (a/((int)(Mathf.Pow(10,b-1))))%10;
+        return (number/((int)(Mathf.Pow(10,position-1))))%10;
     }
 
     private static float GetRotation(Vector2 pos1, Vector2 pos2) {

@@ -50,12 +50,12 @@ namespace TorviTix.UniWorld.Utilities
         {
             if (segments < 2)
             {
-                List<Vector2> points1 = new List<Vector2>();
+                List<Vector2> sourcePoints = new List<Vector2>();
                 for (int i = 0; i < source.Count; i++)
                 {
-                    points1.Add(source[i].point);
+                    sourcePoints.Add(source[i].point);
                 }
-                return points1;
+                return sourcePoints;
             }
 
             List<Vector2> points = new List<Vector2>();
