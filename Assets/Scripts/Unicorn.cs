@@ -21,7 +21,7 @@ public class Unicorn : Miremex.EntityBase
 
 	private void OnDestroy()
 	{
-		if ((Object)scriptActor != (Object)null)
+		if (scriptActor != null)
 		{
 			scriptActor.Disappearing -= ScriptActor_Disappearing;
 		}
@@ -55,15 +55,15 @@ public class Unicorn : Miremex.EntityBase
 	public override void UpdateEntity(Vector2Int movement)
 	{
 		base.UpdateEntity(movement);
-		bool flag = Miremex.LevelManager.instance.player.transform.position.x > base.transform.position.x;
-		if (sprite.flipX != flag)
+		bool playerIsRight = Miremex.LevelManager.instance.player.transform.position.x > base.transform.position.x;
+		if (sprite.flipX != playerIsRight)
 		{
 			animator.Play("SparklesTurn");
-			sprite.flipX = flag;
+			sprite.flipX = playerIsRight;
 		}
-		float num = Miremex.LevelManager.instance.cycleTimer / 2f;
-		Vector2 vector = new Vector2(Mathf.Sin(num * 360f * ((float)System.Math.PI / 180f)) * 0.05f, Mathf.Sin(num * 180f * ((float)System.Math.PI / 180f)) * 0.05f);
-		base.transform.position = center + vector;
+		float timer = Miremex.LevelManager.instance.cycleTimer / 2f;
+		Vector2 drift = new Vector2(Mathf.Sin(timer * 360f * Mathf.Deg2Rad) * 0.05f, Mathf.Sin(timer * 180f * Mathf.Deg2Rad) * 0.05f);
+		base.transform.position = center + drift;
 		if (disappearing)
 		{
 			fade = Utilities.Approach(fade, 1f, 0.025f);
