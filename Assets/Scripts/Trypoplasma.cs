@@ -28,7 +28,7 @@ public class Trypoplasma : Miremex.EntityBase, IThreat
 
 	private void OnDestroy()
 	{
-		if ((Object)trigger != (Object)null)
+		if (trigger != null)
 		{
 			trigger.OnEnter -= Trigger_OnEnter;
 		}
@@ -46,22 +46,18 @@ public class Trypoplasma : Miremex.EntityBase, IThreat
 		Random.InitState(Mathf.FloorToInt((entityData.position.x + entityData.position.y) * 2f));
 		animTimer = Random.Range(0f, 10f);
 		scaleUpDelay = Vector2.Distance(base.transform.position, referencePosition) / 3f - 3f;
-		float num = Random.Range(-1f, 1f);
-		if (num < 0f)
+		float tint = Random.Range(-1f, 1f);
+		if (tint < 0f)
 		{
-			SpriteRenderer spriteRenderer = spriteFront;
-			SpriteRenderer spriteRenderer2 = sprite;
-			Color color = Color.Lerp(color1, new Color(1f, 1f, 1f, 1f), 0f - num);
-			spriteRenderer.color = color;
-			spriteRenderer2.color = color;
+			Color color = Color.Lerp(color1, new Color(1f, 1f, 1f, 1f), 0f - tint);
+			spriteFront.color = color;
+			sprite.color = color;
 		}
 		else
 		{
-			SpriteRenderer spriteRenderer3 = spriteFront;
-			SpriteRenderer spriteRenderer4 = sprite;
-			Color color = Color.Lerp(color2, new Color(1f, 1f, 1f, 1f), num);
-			spriteRenderer3.color = color;
-			spriteRenderer4.color = color;
+			Color color = Color.Lerp(color2, new Color(1f, 1f, 1f, 1f), tint);
+			spriteFront.color = color;
+			sprite.color = color;
 		}
 		Random.state = state;
 		Rumble(Vector2.zero);
