@@ -55,22 +55,22 @@ public class Trap : Miremex.EntityBase
 	public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)
 	{
 		base.Init(entityData, immediate, referencePosition);
-		Vector2Int vector2Int = new Vector2Int(Mathf.FloorToInt(entityData.position.x), Mathf.FloorToInt(entityData.position.y) - 1);
+		Vector2Int tilePosition = new Vector2Int(Mathf.FloorToInt(entityData.position.x), Mathf.FloorToInt(entityData.position.y) - 1);
 		if (spikeDirection == Direction.Right)
 		{
-			vector2Int.x--;
+			tilePosition.x--;
 		}
-		tile = Miremex.LevelManager.instance.grid[vector2Int.x, vector2Int.y];
-		if ((Object)tile == (Object)null)
+		tile = Miremex.LevelManager.instance.grid[tilePosition.x, tilePosition.y];
+		if (tile == null)
 		{
-			Debug.LogError((object)("REEEE " + vector2Int));
+			Debug.LogError("REEEE " + tilePosition);
 		}
 		else
 		{
 			tileBody = tile.body;
 			state = TrapState.Idle;
 			brick.transform.localPosition = new Vector2(brick.transform.localPosition.x, -0.03f);
-			spike.position = (Vector2)base.transform.position + new Vector2((float)dir * -0.15f, 0.03f);
+			spike.position = (Vector2)base.transform.position + new Vector2(dir * -0.15f, 0.03f);
 			delay = 0.01f;
 			if (!Miremex.LevelManager.instance.firstLevelSinceLoad)
 			{
@@ -89,21 +89,21 @@ public class Trap : Miremex.EntityBase
 	private void Update()
 	{
 		Miremex.Player player = Miremex.LevelManager.instance.player;
-		bool flag = (player.state == player.states.hanging && (Object)player.hangingOn == (Object)tileBody) || (Object)player.hangingOnPrev == (Object)tileBody;
+		bool playerOn = (player.state == player.states.hanging && player.hangingOn == tileBody) || player.hangingOnPrev == tileBody;
 		if (state == TrapState.Idle)
 		{
-			UpdateIdle(flag);
+			UpdateIdle(playerOn);
 		}
 		else
 		{
-			UpdateActive(flag);
+			UpdateActive(playerOn);
 		}
 		if (spike.boundingBox.Overlaps(player.hitbox.boundingBox))
 		{
 			player.Die(PlatformActor.DeathMode.Normal, false);
 			killedPlayer = true;
 		}
-		if ((Object)tile.waitFor == (Object)null)
+		if (tile.waitFor == null)
 		{
 			for (int i = 0; i < sprites.Count; i++)
 			{
@@ -119,7 +119,7 @@ public class Trap : Miremex.EntityBase
 	private void UpdateIdle(bool playerOn)
 	{
 		brick.transform.localPosition = new Vector2(brick.transform.localPosition.x, Utilities.Approach(brick.transform.localPosition.y, -0.03f, 0.01f));
-		spike.position = Utilities.Approach(spike.position, (Vector2)base.transform.position + new Vector2((float)dir * -0.15f, 0.03f), 0.02f);
+		spike.position = Utilities.Approach(spike.position, (Vector2)base.transform.position + new Vector2(dir * -0.15f, 0.03f), 0.02f);
 		if (delay > 0f)
 		{
 			delay -= Utilities.deltaTime;
@@ -139,7 +139,7 @@ public class Trap : Miremex.EntityBase
 		if (delay > 0f)
 		{
 			delay -= Utilities.deltaTime;
-			spike.position = (Vector2)base.transform.position + new Vector2((float)dir * -0.15f, 0.03f) + Random.insideUnitCircle * 0.02f;
+			spike.position = (Vector2)base.transform.position + new Vector2(dir * -0.15f, 0.03f) + Random.insideUnitCircle * 0.02f;
 			return;
 		}
 		timer += Utilities.deltaTime * 2.2f;
@@ -149,7 +149,7 @@ public class Trap : Miremex.EntityBase
 		}
 		else
 		{
-			spike.position = Utilities.Approach(spike.position, (Vector2)base.transform.position + new Vector2((float)dir * -0.15f, 0.03f), 0.02f);
+			spike.position = Utilities.Approach(spike.position, (Vector2)base.transform.position + new Vector2(dir * -0.15f, 0.03f), 0.02f);
 		}
 		if (timer >= 3.8f)
 		{
