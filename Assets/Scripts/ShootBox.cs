@@ -66,7 +66,7 @@ public class ShootBox : BoxEntity2
             return false;
         }
         Player player = LevelManager.instance.player;
-        if (player.state == player.states.regular && player.states.regular.modifier == player.states.regular.modifiers.dash && player.states.regular.modifiers.dash.changedDir && player.states.regular.modifiers.dash.boundingBoxWouldBeAt.Overlaps(((Box)body).boundingBox))
+        if (player.state == player.states.regular && player.states.regular.modifier == player.states.regular.modifiers.dash && player.states.regular.modifiers.dash.changedDir && player.states.regular.modifiers.dash.boundingBoxWouldBeAt.Overlaps(body.boundingBox))
         {
             return true;
         }
@@ -81,12 +81,12 @@ public class ShootBox : BoxEntity2
         {
             return false;
         }
-        BoundingBox boundingBox = player.body.boundingBox;
-        BoundingBox boundingBox2 = ((Box)body).boundingBox;
-        boundingBox2.bottom++;
-        boundingBox2.top--;
+        BoundingBox playerBox = player.body.boundingBox;
+        BoundingBox blockBox = body.boundingBox;
+        blockBox.bottom++;
+        blockBox.top--;
         arrow.transform.localPosition = Vector2.zero;
-        return boundingBox.Touches(boundingBox2);
+        return playerBox.Touches(blockBox);
     }
 
     public override void Prepare()
@@ -132,9 +132,9 @@ public class ShootBox : BoxEntity2
         state = BlockState.Idle;
         direction = initDirection;
         wreckingBody.wrecking = false;
-        prevIdlePos = ((Box)body).pixelPosition;
+        prevIdlePos = body.pixelPosition;
         hit.color = new Color(1f, 1f, 1f, 0f);
-        hit.size = (Vector2)entityData.size * 0.16f;
+        hit.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel;
         arrow.Init();
     }
 
@@ -238,10 +238,10 @@ public class ShootBox : BoxEntity2
         wreckingBody.wrecking = true;
         if (rumbleTimer < rumbleDuration)
         {
-            Vector2 a = UnityEngine.Random.insideUnitCircle * 0.02f;
-            boxSprite.container.localPosition = a;
-            arrow.transform.localPosition = a;
-            RumbleChildren(a);
+            Vector2 amount = UnityEngine.Random.insideUnitCircle * 0.02f;
+            boxSprite.container.localPosition = amount;
+            arrow.transform.localPosition = amount;
+            RumbleChildren(amount);
         }
         else
         {
@@ -258,42 +258,42 @@ public class ShootBox : BoxEntity2
     private void UpdateMoving()
     {
         speed = Utilities.Approach(speed, State.Current.EasyMode ? 0.05f : 0.07f, 0.01f);
-        float num = speed * (float)axisDirection;
-        Vector2Int vector2Int = (primaryAxis == Axes.Horizontal) ? Vector2Int.right : Vector2Int.up;
-        Vector2Int positionForMovementPixelGrid = body.GetPositionForMovementPixelGrid(num / 0.01f * (Vector2)vector2Int);
-        if (body.OverlapsAt(positionForMovementPixelGrid, results, new Box.Filter?(new Box.Filter
+        float movedAmount = speed * axisDirection;
+        Vector2Int axisMovement = (primaryAxis == Axes.Horizontal) ? Vector2Int.right : Vector2Int.up;
+        Vector2Int collisionCheck = body.GetPositionForMovementPixelGrid(movedAmount / 0.01f * (Vector2)axisMovement);
+        if (body.OverlapsAt(collisionCheck, results, new Box.Filter
         {
-            topEdge = new bool?(true),
-            isActor = new bool?(false)
-        })))
+            topEdge = true,
+            isActor = false
+        }))
         {
-            bool flag = false;
-            int num4 = (axisDirection == -1) ? int.MinValue : int.MaxValue;
+            bool collided = false;
+            int edge = (axisDirection == -1) ? int.MinValue : int.MaxValue;
             for (int i = 0; i < results.Count; i++)
             {
                 Body result = results[i];
-                GlassDoor component = result.GetComponent<GlassDoor>();
-                if (component != null)
+                GlassDoor glassDoor = result.GetComponent<GlassDoor>();
+                if (glassDoor != null)
                 {
-                    component.Impact(1);
+                    glassDoor.Impact(1);
                 }
                 else
                 {
-                    int edge = result.boundingBox.GetEdge(primaryAxis, (float)(-axisDirection));
-                    if ((axisDirection == -1) ? (edge > num4) : (edge < num4))
+                    int other = result.boundingBox.GetEdge(primaryAxis, -axisDirection);
+                    if ((axisDirection == -1) ? (other > edge) : (other < edge))
                     {
-                        num4 = edge;
+                        edge = other;
                         CameraManager.instance.Rumble(0f, 0.04f);
-                        flag = true;
+                        collided = true;
                     }
                 }
             }
-            if (flag)
+            if (collided)
             {
                 body.remainder = Vector2.zero;
-                num = (float)(num4 - body.boundingBox.GetEdge(primaryAxis, (float)axisDirection)) / 100f;
+                movedAmount = (edge - body.boundingBox.GetEdge(primaryAxis, axisDirection)) / 100f;
                 state = BlockState.Idle;
-                if (((Box)body).pixelPosition != prevIdlePos)
+                if (body.pixelPosition != prevIdlePos)
                 {
                     Impact();
                     LevelManager.instance.Boom(body, 66, 1);
@@ -320,7 +320,7 @@ public class ShootBox : BoxEntity2
             }
         }
         CheckInteraction();
-        body.Move(num * (Vector2)vector2Int, null, null);
+        body.Move(movedAmount * (Vector2)axisMovement, null, null);
         if (body.position.y < -10f)
         {
             base.gameObject.SetActive(false);
