@@ -84,64 +84,64 @@ public class PathFollower : MonoBehaviour
 			return;
 		}
 		index = 0;
-		float num = 0f;
-		float num2 = 0f;
-		List<Vector2> list = Curve(curveMode, points, 6, 1f, 6, 1f);
-		for (int i = 0; i < list.Count; i++)
+		float totalDistance = 0f;
+		float totalWait = 0f;
+		List<Vector2> pathPoints = Curve(curveMode, points, 6, 1f, 6, 1f);
+		for (int i = 0; i < pathPoints.Count; i++)
 		{
-			if (mode == LoopMode.Once && i == list.Count - 1)
+			if (mode == LoopMode.Once && i == pathPoints.Count - 1)
 			{
 				break;
 			}
-			Keyframe keyframe = new Keyframe(list[i], list[(i + 1) % list.Count]);
+			Keyframe keyframe = new Keyframe(pathPoints[i], pathPoints[(i + 1) % pathPoints.Count]);
 			keyframes.Add(keyframe);
-			num += keyframe.distance;
+			totalDistance += keyframe.distance;
 		}
 		if (mode == LoopMode.Once)
 		{
-			for (int num3 = list.Count - 1; num3 > 0; num3--)
+			for (int i = pathPoints.Count - 1; i > 0; i--)
 			{
-				Keyframe keyframe2 = new Keyframe(list[num3], list[num3 - 1]);
-				keyframes.Add(keyframe2);
-				num += keyframe2.distance;
+				Keyframe backKeyframe = new Keyframe(pathPoints[i], pathPoints[i - 1]);
+				keyframes.Add(backKeyframe);
+				totalDistance += backKeyframe.distance;
 			}
 		}
 		if (waitPerStop > 0f)
 		{
 			for (int j = 0; j < keyframes.Count; j++)
 			{
-				Keyframe item = keyframes[j];
-				Keyframe item2 = new Keyframe(item.endPosition, item.endPosition, waitPerStop);
-				item2.isStop = true;
-				keyframes.Insert(j + 1, item2);
+				Keyframe move = keyframes[j];
+				Keyframe stop = new Keyframe(move.endPosition, move.endPosition, waitPerStop);
+				stop.isStop = true;
+				keyframes.Insert(j + 1, stop);
 				j++;
-				num2 += waitPerStop;
+				totalWait += waitPerStop;
 			}
 		}
-		float num4 = Mathf.Max(0f, Miremex.LevelManager.instance.cycleLength * cycleScale - num2);
-		int num5 = 0;
-		while (num4 == 0f)
+		float moveTime = Mathf.Max(0f, Miremex.LevelManager.instance.cycleLength * cycleScale - totalWait);
+		int attempts = 0;
+		while (moveTime == 0f)
 		{
 			cycleScale += 0.5f;
-			num4 = Mathf.Max(0f, Miremex.LevelManager.instance.cycleLength * cycleScale - num2);
-			if (num5++ > 100)
+			moveTime = Mathf.Max(0f, Miremex.LevelManager.instance.cycleLength * cycleScale - totalWait);
+			if (attempts++ > 100)
 			{
 				break;
 			}
 		}
-		float num6 = 0f;
+		float time = 0f;
 		for (int k = 0; k < keyframes.Count; k++)
 		{
-			Keyframe value = keyframes[k];
-			value.startTime = num6;
-			if (!value.isStop)
+			Keyframe keyframe = keyframes[k];
+			keyframe.startTime = time;
+			if (!keyframe.isStop)
 			{
-				float num7 = value.distance / num;
-				value.duration = num4 * num7;
+				float distanceShare = keyframe.distance / totalDistance;
+				keyframe.duration = moveTime * distanceShare;
 			}
-			num6 += value.duration;
-			value.endTime = num6;
-			keyframes[k] = value;
+			time += keyframe.duration;
+			keyframe.endTime = time;
+			keyframes[k] = keyframe;
 		}
 	}
 
@@ -155,47 +155,47 @@ public class PathFollower : MonoBehaviour
 
 	public void DoUpdate()
 	{
-		float num = (Miremex.LevelManager.instance.cycleTimer - cycleOffset) % (Miremex.LevelManager.instance.cycleLength * cycleScale);
-		Vector2 vector = initialPosition;
+		float time = (Miremex.LevelManager.instance.cycleTimer - cycleOffset) % (Miremex.LevelManager.instance.cycleLength * cycleScale);
+		Vector2 position = initialPosition;
 		if (keyframes.Count > 0)
 		{
-			int num2 = 0;
-			while (num > keyframes[index].endTime)
+			int steps = 0;
+			while (time > keyframes[index].endTime)
 			{
 				index++;
 				index %= keyframes.Count;
-				if (num2++ > 500)
+				if (steps++ > 500)
 				{
 					return;
 				}
 			}
-			while (num < keyframes[index].startTime)
+			while (time < keyframes[index].startTime)
 			{
 				index--;
 				if (index < 0)
 				{
 					index = keyframes.Count - 1;
 				}
-				if (num2++ > 500)
+				if (steps++ > 500)
 				{
 					return;
 				}
 			}
 			Keyframe keyframe = keyframes[index];
-			float num3 = (num - keyframe.startTime) / keyframe.duration;
+			float t = (time - keyframe.startTime) / keyframe.duration;
 			switch (lerpMode)
 			{
 			case LerpMode.SmoothStep:
-				num3 = SmoothStep(num3);
+				t = SmoothStep(t);
 				break;
 			case LerpMode.SmootherStep:
-				num3 = SmootherStep(num3);
+				t = SmootherStep(t);
 				break;
 			case LerpMode.InOutCircular:
-				num3 = InOutCircular(num3);
+				t = InOutCircular(t);
 				break;
 			}
-			vector += Vector2.Lerp(keyframe.startPosition, keyframe.endPosition, num3);
+			position += Vector2.Lerp(keyframe.startPosition, keyframe.endPosition, t);
 			waiting = keyframe.isStop;
 		}
 		else
@@ -204,19 +204,19 @@ public class PathFollower : MonoBehaviour
 		}
 		if (Modify != null)
 		{
-			vector = Modify(vector);
+			position = Modify(position);
 		}
-		if ((UnityEngine.Object)body != (UnityEngine.Object)null)
+		if (body != null)
 		{
-			body.MoveTo(vector);
+			body.MoveTo(position);
 		}
-		else if ((UnityEngine.Object)box != (UnityEngine.Object)null)
+		else if (box != null)
 		{
-			box.position = vector;
+			box.position = position;
 		}
 		else
 		{
-			base.transform.position = vector;
+			base.transform.position = position;
 		}
 	}
 
@@ -271,23 +271,23 @@ public class PathFollower : MonoBehaviour
 		{
 			return new List<Vector2>(points);
 		}
-		List<CurveUtility.PointWithControls> list = new List<CurveUtility.PointWithControls>();
+		List<CurveUtility.PointWithControls> cornerPoints = new List<CurveUtility.PointWithControls>();
 		for (int i = 0; i < points.Count; i++)
 		{
-			Vector2 vector = points[i];
+			Vector2 corner = points[i];
 			Vector2 prevPoint = PrevPoint(points, i);
 			Vector2 nextPoint = NextPoint(points, i);
-			float d = Mathf.Min(Vector2.Distance(vector, prevPoint), Vector2.Distance(vector, nextPoint)) * 0.45f;
-			float d2 = Mathf.Min(cornerSize, d);
-			Vector2 vector2 = vector - (vector - prevPoint).normalized * d2;
-			Vector2 vector3 = (vector2 + vector) / 2f;
-			CurveUtility.PointWithControls item = new CurveUtility.PointWithControls(vector2, vector2, vector3);
-			list.Add(item);
-			Vector2 vector4 = vector - (vector - nextPoint).normalized * d2;
-			Vector2 vector5 = (vector4 + vector) / 2f;
-			CurveUtility.PointWithControls item2 = new CurveUtility.PointWithControls(vector4, vector5, vector4);
-			list.Add(item2);
+			float maxSize = Mathf.Min(Vector2.Distance(corner, prevPoint), Vector2.Distance(corner, nextPoint)) * 0.45f;
+			float size = Mathf.Min(cornerSize, maxSize);
+			Vector2 cornerIn = corner - (corner - prevPoint).normalized * size;
+			Vector2 controlIn = (cornerIn + corner) / 2f;
+			CurveUtility.PointWithControls pointIn = new CurveUtility.PointWithControls(cornerIn, cornerIn, controlIn);
+			cornerPoints.Add(pointIn);
+			Vector2 cornerOut = corner - (corner - nextPoint).normalized * size;
+			Vector2 controlOut = (cornerOut + corner) / 2f;
+			CurveUtility.PointWithControls pointOut = new CurveUtility.PointWithControls(cornerOut, controlOut, cornerOut);
+			cornerPoints.Add(pointOut);
 		}
-		return CurveUtility.Curve(list, cornerSegments, exactSegments: true);
+		return CurveUtility.Curve(cornerPoints, cornerSegments, exactSegments: true);
 	}
 }
