@@ -5,10 +5,10 @@ public class ShootBoxArrow : MonoBehaviour
 {
     private void LateUpdate()
     {
-        bool flag = shootBox.state == ShootBox.BlockState.Rumble || shootBox.state == ShootBox.BlockState.Moving;
+        bool moving = shootBox.state == ShootBox.BlockState.Rumble || shootBox.state == ShootBox.BlockState.Moving;
         altAlpha = Mathf.Sin(LevelManager.instance.cycleTimer * 10f) * 0.5f + 0.5f;
-        bool flag2 = shootBox.direction == ShootBox.Direction.Left || shootBox.direction == ShootBox.Direction.Up;
-        if (flag)
+        bool pointsLeft = shootBox.direction == ShootBox.Direction.Left || shootBox.direction == ShootBox.Direction.Up;
+        if (moving)
         {
             arrowLeft.color = Color.Lerp(arrowLeft.color, colorMoving, Utilities.deltaTime * 15f);
             arrowLeftAlt.color = Color.Lerp(arrowLeftAlt.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
@@ -22,22 +22,22 @@ public class ShootBoxArrow : MonoBehaviour
             arrowRightAlt.color = color;
             return;
         }
-        if (flag2)
+        if (pointsLeft)
         {
             arrowLeft.color = Color.Lerp(arrowLeft.color, color, Utilities.deltaTime * 15f);
             arrowRight.color = Color.Lerp(arrowRight.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
             arrowRightAlt.color = Color.Lerp(arrowRightAlt.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
-            Color color2 = arrowLeft.color;
-            color2.a = altAlpha;
-            arrowLeftAlt.color = color2;
+            Color leftAltColor = arrowLeft.color;
+            leftAltColor.a = altAlpha;
+            arrowLeftAlt.color = leftAltColor;
             return;
         }
         arrowRight.color = Color.Lerp(arrowRight.color, color, Utilities.deltaTime * 15f);
         arrowLeft.color = Color.Lerp(arrowLeft.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
         arrowLeftAlt.color = Color.Lerp(arrowLeftAlt.color, new Color(1f, 1f, 1f, 0f), Utilities.deltaTime * 15f);
-        Color color3 = arrowRight.color;
-        color3.a = altAlpha;
-        arrowRightAlt.color = color3;
+        Color rightAltColor = arrowRight.color;
+        rightAltColor.a = altAlpha;
+        arrowRightAlt.color = rightAltColor;
     }
 
     internal void Init()
