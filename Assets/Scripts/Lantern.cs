@@ -37,8 +37,8 @@ public class Lantern : EntityBase
 			Transform point = this.pendulum.points[i];
 			bool isLast = i == this.pendulum.segments - 1;
 
-			BoundingBox b = new BoundingBox(TELMEVIO.Environment.defaultInstance.ToPixelGrid(point.position), new Vector2Int(isLast ? 12 : 6, isLast ? 16 : 6));
-			if(player.body.delta.magnitude >= 1 && b.Overlaps(player.body.boundingBox))
+			BoundingBox pointBox = new BoundingBox(TELMEVIO.Environment.defaultInstance.ToPixelGrid(point.position), new Vector2Int(isLast ? 12 : 6, isLast ? 16 : 6));
+			if(player.body.delta.magnitude >= 1 && pointBox.Overlaps(player.body.boundingBox))
 			{
 				int forceSign = 0;
 				if(player.body.delta.x > 0)
@@ -53,7 +53,7 @@ public class Lantern : EntityBase
 				break;
 			}
 
-			if(Bomber.instance != null && Bomber.instance.body.delta.magnitude >= 1 && Bomber.instance.isActiveAndEnabled && b.Overlaps(Bomber.instance.body.boundingBox))
+			if(Bomber.instance != null && Bomber.instance.body.delta.magnitude >= 1 && Bomber.instance.isActiveAndEnabled && pointBox.Overlaps(Bomber.instance.body.boundingBox))
 			{
 				int forceSign = 0;
 				if (Bomber.instance.body.delta.x > 0)
@@ -82,7 +82,7 @@ public class Lantern : EntityBase
 		float lanternDistance = Vector2.Distance(position, (Vector2)this.pendulum.lantern.transform.position);
 		float force = Mathf.Clamp01(1f - lanternDistance / distance);
 		force *= strength;
-		this.pendulum.Move(force * (float)sign);
+		this.pendulum.Move(force * sign);
 	}
 
 	private void OnEnable()

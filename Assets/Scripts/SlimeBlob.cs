@@ -104,9 +104,9 @@ public class SlimeBlob : EntityBase
 
     private void Animate()
     {
-        int num = Mathf.FloorToInt(animTimer * 15f);
-        num %= frames.Count;
-        sprite.sprite = frames[num];
+        int frame = Mathf.FloorToInt(animTimer * 15f);
+        frame %= frames.Count;
+        sprite.sprite = frames[frame];
         animTimer += Utilities.deltaTime;
     }
 
