@@ -38,28 +38,28 @@ public class MonsterDoor : BoxEntityDefault
                     FmodSoundPlayer.droneDoorOpen.start();
                 }
 
-                float max = entityData.size.y / 2f * 0.16f + 0.08f;
-                int min = int.MaxValue;
-                int max2 = int.MinValue;
+                float maxY = entityData.size.y / 2f * 0.16f + 0.08f;
+                int bottom = int.MaxValue;
+                int top = int.MinValue;
                 bool allDone = true;
                 foreach (KeyValuePair<Vector2Int, BoxSpritePart> part in boxSprite.parts)
                 {
-                    Component partt = part.Value;
-                    Vector3 pos = partt.transform.localPosition;
+                    Component partSprite = part.Value;
+                    Vector3 pos = partSprite.transform.localPosition;
                     pos.y += 20f / 1000f;
-                    pos.y = Mathf.Min(pos.y, max);
-                    if (pos.y != max) allDone = false;
-                    partt.transform.localPosition = pos;
+                    pos.y = Mathf.Min(pos.y, maxY);
+                    if (pos.y != maxY) allDone = false;
+                    partSprite.transform.localPosition = pos;
 
-                    min = Mathf.Min(min, body.environment.ToPixelGrid(pos.y) - 16 / 2);
-                    max2 = Mathf.Max(max2, body.environment.ToPixelGrid(pos.y) + 16 / 2);
+                    bottom = Mathf.Min(bottom, body.environment.ToPixelGrid(pos.y) - 16 / 2);
+                    top = Mathf.Max(top, body.environment.ToPixelGrid(pos.y) + 16 / 2);
                 }
                 if (allDone)
                 {
                     gameObject.SetActive(false);
                 }
-                body.size = new Vector2(0.16f, body.environment.FromPixelGrid(max2 - min));
-                body.offset = new Vector2(0f, body.environment.FromPixelGrid(max2 + min) / 2f);
+                body.size = new Vector2(0.16f, body.environment.FromPixelGrid(top - bottom));
+                body.offset = new Vector2(0f, body.environment.FromPixelGrid(top + bottom) / 2f);
                 body.Register();
             }
             else
