@@ -34,16 +34,16 @@ public class Impact : MonoBehaviour
 
     private void SetShapeSize(int size, ParticleSystem particles)
     {
-        var m = particles.shape;
-        var v = m.scale;
-        v.x = (size * 0.01f);
-        m.scale = v;
+        var shape = particles.shape;
+        var scale = shape.scale;
+        scale.x = (size * 0.01f);
+        shape.scale = scale;
     }
 
-    private void SetRadius(int size, ParticleSystem particles)
+    private void SetRadius(int radius, ParticleSystem particles)
     {
-        var m = particles.shape;
-        m.radius = (size * 0.01f);
+        var shape = particles.shape;
+        shape.radius = (radius * 0.01f);
     }
 
     void Update()
