@@ -30,7 +30,7 @@ public class Hug : ModalPopup, ISerializationCallbackReceiver
 		visible = true;
 		canvasGroup.alpha = 0f;
 		delay = 2f;
-		((Component)instructions).gameObject.SetActive(false);
+		instructions.gameObject.SetActive(false);
 		hiding = false;
 		FmodSoundPlayer.popupAppear.start();
 	}
@@ -59,7 +59,7 @@ public class Hug : ModalPopup, ISerializationCallbackReceiver
 			delay -= Utilities.deltaTime;
 			if (delay <= 0f)
 			{
-				((Component)instructions).gameObject.SetActive(true);
+				instructions.gameObject.SetActive(true);
 			}
 		}
 		else if (Input.GetMouseButtonDown(0) || InputManager.instance.inputs[InputAsset.Input.Type.MenuConfirm].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.PlayerJump].pressedThisFrame || InputManager.instance.inputs[InputAsset.Input.Type.PlayerDash].pressedThisFrame)
@@ -67,7 +67,7 @@ public class Hug : ModalPopup, ISerializationCallbackReceiver
 			hiding = true;
 			FmodSoundPlayer.dialogAppear.start();
 			delay = 0.5f;
-			((Component)instructions).gameObject.SetActive(false);
+			instructions.gameObject.SetActive(false);
 			callback?.Invoke();
 		}
 	}

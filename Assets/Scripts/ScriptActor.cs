@@ -60,9 +60,9 @@ public class ScriptActor : MonoBehaviour
 		Unregister();
 		if (Disappearing != null)
 		{
-			foreach(var a in Disappearing.GetInvocationList())
+			foreach(var handler in Disappearing.GetInvocationList())
 			{
-				Disappearing -= (Action)a;
+				Disappearing -= (Action)handler;
 			}
 		}
 	}
