@@ -41,8 +41,8 @@ public class TargetShape : BoxEntity2
         base.Init(entityData, immediate, referencePosition);
         glow.color = new Color(1, 1, 1, 0);
         fullGlow.color = new Color(1, 1, 1, 0);
-        glow.size = (Vector2)entityData.size * 0.16f + new Vector2(0.32f, 0.32f);
-        fullGlow.size = (Vector2)entityData.size * 0.16f;
+        glow.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel + new Vector2(0.32f, 0.32f);
+        fullGlow.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel;
         showFullGlow = false;
     }
 

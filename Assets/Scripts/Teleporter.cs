@@ -52,8 +52,8 @@ public class Teleporter : EntityBase
     public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)
     {
         base.Init(entityData, immediate, referencePosition);
-        var middle = entityData.position * 0.16f - new Vector2(0.08f, 0.08f);
-        dest = middle + entityData.path[1] * 0.16f;
+        var middle = entityData.position * TELMEVIO.PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
+        dest = middle + entityData.path[1] * TELMEVIO.PixelGrid.UnitsInAPixel;
 
         this.target.transform.position = dest;
         index = counter++;

@@ -32,7 +32,7 @@ public class Waterfall : BoxEntity2
 	public override void Prepare()
 	{
 		base.Prepare();
-		trigger.OnStay += delegate(Triggered.Trigger triger, Triggered.Activator activator, int frames)
+		trigger.OnStay += delegate(Triggered.Trigger trigger, Triggered.Activator activator, int frames)
 		{
 			if (frames < 5)
 			{
@@ -49,7 +49,7 @@ public class Waterfall : BoxEntity2
 	public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)
 	{
 		base.Init(entityData, immediate, referencePosition);
-		trigger.size = new Vector2(entityData.size.x, (float)entityData.size.y) * 16f / 100f;
+		trigger.size = new Vector2(entityData.size.x, entityData.size.y) * 16f / 100f;
 		animTimer = 0f;
 		waterfalls.Add(this);
 		CheckSound();

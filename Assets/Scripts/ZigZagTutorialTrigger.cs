@@ -59,7 +59,7 @@ public class ZigZagTutorialTrigger : Miremex.EntityBase
 	public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)
 	{
 		base.Init(entityData, immediate, referencePosition);
-		trigger.size = new Vector2(entityData.size.x, (float)entityData.size.y) * 0.16f;
+		trigger.size = new Vector2(entityData.size.x, entityData.size.y) * TELMEVIO.PixelGrid.UnitsInAPixel;
 		inside = false;
 	}
 }
