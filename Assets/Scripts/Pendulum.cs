@@ -134,10 +134,10 @@ public class Pendulum : MonoBehaviour
         for (int i = 0; i < segments; i++)
         {
             Transform p = pivots[i];
-            float target2 = this.pivot.eulerAngles.z;
-            target2 = Mathf.LerpAngle(-90, target2, (float)i / (float)segments);
-            target2 = Mathf.LerpAngle(this.pivot.eulerAngles.z, target2, 0.5f);
-            p.eulerAngles = new Vector3(0, 0, Mathf.LerpAngle(p.eulerAngles.z, target2, Utilities.deltaTime * 4f));
+            float segmentTarget = this.pivot.eulerAngles.z;
+            segmentTarget = Mathf.LerpAngle(-90, segmentTarget, i / (float)segments);
+            segmentTarget = Mathf.LerpAngle(this.pivot.eulerAngles.z, segmentTarget, 0.5f);
+            p.eulerAngles = new Vector3(0, 0, Mathf.LerpAngle(p.eulerAngles.z, segmentTarget, Utilities.deltaTime * 4f));
         }
     }
 
