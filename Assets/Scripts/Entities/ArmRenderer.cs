@@ -41,13 +41,13 @@ public class ArmRenderer : EntityBase
 			int count = this.children.Count;
 			while (i < count)
 			{
-				Component component = this.children[i];
-				if(component.transform.parent != transform)
+				Component child = this.children[i];
+				if(child.transform.parent != transform)
                 {
 					sortingGroup.enabled = false;
                 }
-				component.transform.parent = base.transform;
-				component.transform.SetAsFirstSibling();
+				child.transform.parent = base.transform;
+				child.transform.SetAsFirstSibling();
 				sortingGroup.enabled = true;
 				i++;
 			}
@@ -62,8 +62,8 @@ public class ArmRenderer : EntityBase
 		if (delta.x > delta.y)
 		{
 			int direction = (start.x < end.x) ? 1 : -1;
-			bendStart = new Vector2(start.x + (delta.x - delta.y) / 2f * (float)direction, start.y);
-			bendEnd = new Vector2(end.x - (delta.x - delta.y) / 2f * (float)direction, end.y);
+			bendStart = new Vector2(start.x + (delta.x - delta.y) / 2f * direction, start.y);
+			bendEnd = new Vector2(end.x - (delta.x - delta.y) / 2f * direction, end.y);
 			this.armStart.transform.position = (start + bendStart) / 2f;
 			this.armStart.size = new Vector2(Vector2.Distance(start, bendStart), 0.08f);
 			this.armStart.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
@@ -105,8 +105,8 @@ public class ArmRenderer : EntityBase
 		else
 		{
 			int direction = (start.y < end.y) ? 1 : -1;
-			bendStart = new Vector2(start.x, start.y + (delta.y - delta.x) / 2f * (float)direction);
-			bendEnd = new Vector2(end.x, end.y - (delta.y - delta.x) / 2f * (float)direction);
+			bendStart = new Vector2(start.x, start.y + (delta.y - delta.x) / 2f * direction);
+			bendEnd = new Vector2(end.x, end.y - (delta.y - delta.x) / 2f * direction);
 			this.armStart.transform.position = (start + bendStart) / 2f;
 			this.armStart.size = new Vector2(Vector2.Distance(start, bendStart), 0.08f);
 			this.armStart.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
