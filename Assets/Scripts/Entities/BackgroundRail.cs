@@ -46,15 +46,15 @@ public class BackgroundRail : EntityBase
 		switch (this.mode)
 		{
 		case BackgroundRail.Mode.Horizontal:
-			this.sprite.size = new Vector2((float)size.x * 0.16f, 0.16f);
+			this.sprite.size = new Vector2(size.x * 0.16f, 0.16f);
 			break;
 		case BackgroundRail.Mode.Vertical:
-			this.sprite.size = new Vector2((float)size.y * 0.16f, 0.16f);
+			this.sprite.size = new Vector2(size.y * 0.16f, 0.16f);
 			break;
 		case BackgroundRail.Mode.Diagonal1:
 		case BackgroundRail.Mode.Diagonal2:
 		{
-			float magnitude = new Vector2((float)size.x * 0.16f - 0.16f, (float)size.y * 0.16f - 0.16f).magnitude;
+			float magnitude = new Vector2(size.x * 0.16f - 0.16f, size.y * 0.16f - 0.16f).magnitude;
 			this.sprite.size = new Vector2(magnitude, 0.16f);
 			break;
 		}
@@ -67,14 +67,14 @@ public class BackgroundRail : EntityBase
 			}
 			if (this.connector2)
 			{
-				this.connector2.transform.localPosition = new Vector2((float)size.x * 0.08f, 0f);
+				this.connector2.transform.localPosition = new Vector2(size.x * 0.08f, 0f);
 			}
 		}
 		else if (this.mode == BackgroundRail.Mode.Vertical)
 		{
 			if (this.connector1)
 			{
-				this.connector1.transform.localPosition = new Vector2(0f, (float)size.y * 0.08f);
+				this.connector1.transform.localPosition = new Vector2(0f, size.y * 0.08f);
 			}
 			if (this.connector2)
 			{
@@ -83,13 +83,13 @@ public class BackgroundRail : EntityBase
 		}
 		else if (this.mode == BackgroundRail.Mode.Diagonal1)
 		{
-			this.connector1.transform.localPosition = new Vector2((float)entityData.size.x * 0.08f, (float)entityData.size.y * 0.08f) + new Vector2(-0.08f, -0.08f);
+			this.connector1.transform.localPosition = new Vector2(entityData.size.x * 0.08f, entityData.size.y * 0.08f) + new Vector2(-0.08f, -0.08f);
 			this.connector2.transform.localPosition = new Vector2(-entityData.size.x * 0.08f, -entityData.size.y * 0.08f) + new Vector2(0.08f, 0.08f);
 		}
 		else if (this.mode == BackgroundRail.Mode.Diagonal2)
 		{
-			this.connector1.transform.localPosition = new Vector2(-entityData.size.x * 0.08f, (float)entityData.size.y * 0.08f) + new Vector2(0.08f, -0.08f);
-			this.connector2.transform.localPosition = new Vector2((float)entityData.size.x * 0.08f, -entityData.size.y * 0.08f) + new Vector2(-0.08f, 0.08f);
+			this.connector1.transform.localPosition = new Vector2(-entityData.size.x * 0.08f, entityData.size.y * 0.08f) + new Vector2(0.08f, -0.08f);
+			this.connector2.transform.localPosition = new Vector2(entityData.size.x * 0.08f, -entityData.size.y * 0.08f) + new Vector2(-0.08f, 0.08f);
 		}
 		this.alpha = (immediate ? 1 : 0);
 		this.delay = 0f;
