@@ -35,18 +35,18 @@ public class Decoration : MonoBehaviour, IEnityAttachment
 			}
 			if (this.entityBase is BoxEntityDefault)
 			{
-				var bd = (this.entityBase as BoxEntityDefault);
-				var col = bd.boxSprite.color;
+				var boxEntity = (this.entityBase as BoxEntityDefault);
+				var col = boxEntity.boxSprite.color;
 				col.a = value;
-				bd.boxSprite.color = col;
+				boxEntity.boxSprite.color = col;
 				return;
 			}
 			if (this.entityBase is BoxEntity2)
 			{
-				var bd = (this.entityBase as BoxEntity2);
-				var col = bd.boxSprite.Color;
+				var boxEntity = (this.entityBase as BoxEntity2);
+				var col = boxEntity.boxSprite.Color;
 				col.a = value;
-				bd.boxSprite.Color = col;
+				boxEntity.boxSprite.Color = col;
 				return;
 			}
 			Color color = this.entityBase.sprite.color;
@@ -79,8 +79,8 @@ public class Decoration : MonoBehaviour, IEnityAttachment
             {
 				yOffset = this.entityBase.entityData.size.y / 2f;
             }
-			int startX = Mathf.FloorToInt(position.x - (float)span / 2f);
-			int endX = Mathf.FloorToInt(position.x + (float)span / 2f);
+			int startX = Mathf.FloorToInt(position.x - span / 2f);
+			int endX = Mathf.FloorToInt(position.x + span / 2f);
 			int row = Mathf.FloorToInt(position.y + yOffset);
 			if (row >= 0 && row < 23)
 			{
