@@ -127,9 +127,9 @@ public class BoxEntity<T> : EntityBase where T : BoxSpritePart
     {
         if(rumbleAlong)
         {
-            foreach(var v in boxSprite.parts)
+            foreach(var part in boxSprite.parts)
             {
-                v.Value.transform.localPosition = new Vector2(v.Key.x * 0.16f, v.Key.y * 0.16f) - ((Vector2)boxSprite.size - Vector2.one) * 0.08f + rumbleOffset;
+                part.Value.transform.localPosition = new Vector2(part.Key.x * 0.16f, part.Key.y * 0.16f) - ((Vector2)boxSprite.size - Vector2.one) * 0.08f + rumbleOffset;
             }
         }
     }
