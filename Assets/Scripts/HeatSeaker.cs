@@ -12,10 +12,10 @@ public class HeatSeaker : EntityBase
 		base.UpdateEntity(movement);
 		canActivate = Miremex.LevelManager.instance.player.state == Miremex.LevelManager.instance.player.states.regular || canActivate;
 
-		Player p = Miremex.LevelManager.instance.player;
-		Vector2 playerPos = (Vector2)p.transform.position + new Vector2(0, 0.15f);
-		Vector2 thisPos = (Vector2)transform.position;
-		if(p.state == Miremex.LevelManager.instance.player.states.fireball && p.states.fireball.inputDelay <= 0f && canActivate == true)
+		Player player = Miremex.LevelManager.instance.player;
+		Vector2 playerPos = (Vector2)player.transform.position + new Vector2(0, 0.15f);
+		Vector2 thisPos = transform.position;
+		if(player.state == Miremex.LevelManager.instance.player.states.fireball && player.states.fireball.inputDelay <= 0f && canActivate == true)
 		{
 			thisPos = Seak(playerPos, thisPos);
 		}
@@ -26,25 +26,25 @@ public class HeatSeaker : EntityBase
 			showFlash = true;
 		}
 
-		if(p.state == Miremex.LevelManager.instance.player.states.fireball)
+		if(player.state == Miremex.LevelManager.instance.player.states.fireball)
 		{
-			if(Vector2.Distance(thisPos, p.transform.position + new Vector3(0, 0.2f)) <= 0.22f)
+			if(Vector2.Distance(thisPos, player.transform.position + new Vector3(0, 0.2f)) <= 0.22f)
 			{
-				p.Die(TELMEVIO.PlatformActor.DeathMode.Normal);
+				player.Die(TELMEVIO.PlatformActor.DeathMode.Normal);
 			}
 		}
 		else
 		{
-			if(Vector2.Distance(thisPos, p.transform.position + new Vector3(0, 0.05f)) <= 0.18f ||
-				Vector2.Distance(thisPos, p.transform.position + new Vector3(0, 0.25f)) <= 0.18f)
+			if(Vector2.Distance(thisPos, player.transform.position + new Vector3(0, 0.05f)) <= 0.18f ||
+				Vector2.Distance(thisPos, player.transform.position + new Vector3(0, 0.25f)) <= 0.18f)
 			{
-				p.Die(TELMEVIO.PlatformActor.DeathMode.Normal);
+				player.Die(TELMEVIO.PlatformActor.DeathMode.Normal);
 			}
 		}
 		flash.color = new Color(1, 1, 1, Mathf.Lerp(flash.color.a, 0, Utilities.deltaTime * 10f));
 		flash.transform.localScale = Vector2.Lerp(flash.transform.localScale, Vector2.one, Utilities.deltaTime * 10f);
 
-		bool isFlipped = p.transform.position.x < transform.position.x;
+		bool isFlipped = player.transform.position.x < transform.position.x;
 		if (isFlipped != sprite.flipX)
 		{
 			animTimer = 0;
@@ -87,10 +87,10 @@ public class HeatSeaker : EntityBase
 		bool collideWithAnother = false;
 		for (int i = 0; i < heatSeakers.Count; i++)
 		{
-			HeatSeaker h = heatSeakers[i];
-			if(h != this)
+			HeatSeaker other = heatSeakers[i];
+			if(other != this)
 			{
-				if(Vector2.Distance(thisPos, (Vector2)h.transform.position) <= 0.28f)
+				if(Vector2.Distance(thisPos, other.transform.position) <= 0.28f)
 				{
 					collideWithAnother = true;
 				}
