@@ -36,12 +36,12 @@ public class LaserBoss : EntityBase
 		lasers.Clear();
 		for (int i = 0; i < children.Count; i++)
 		{
-			LaserShooterNew l = children[i] as LaserShooterNew;
-			if(l != null)
+			LaserShooterNew laser = children[i] as LaserShooterNew;
+			if(laser != null)
 			{
-				lasers.Add(l);
-				l.shooting = false;
-				l.maxLength = 0;
+				lasers.Add(laser);
+				laser.shooting = false;
+				laser.maxLength = 0;
 			}
 		}
 	}
@@ -76,22 +76,22 @@ public class LaserBoss : EntityBase
 
 			for (int i = 0; i < lasers.Count; i++)
 			{
-				LaserShooterNew l = lasers[i];
+				LaserShooterNew laser = lasers[i];
 				switch(direction)
 				{
 					case Direction.Left:
 					case Direction.Right:
-						l.shooting = l.axis == Axes.Vertical && l.direction == -1;
+						laser.shooting = laser.axis == Axes.Vertical && laser.direction == -1;
 						break;
 					case Direction.Up:
 					case Direction.Down:
 						if(body.pixelPosition.x >= 312)
 						{
-							l.shooting = l.axis == Axes.Horizontal && l.direction == -1;
+							laser.shooting = laser.axis == Axes.Horizontal && laser.direction == -1;
 						}
 						else
 						{
-							l.shooting = l.axis == Axes.Horizontal && l.direction == 1;
+							laser.shooting = laser.axis == Axes.Horizontal && laser.direction == 1;
 						}
 						break;
 				}
@@ -101,9 +101,9 @@ public class LaserBoss : EntityBase
 
 	void UpdateIdle()
 	{
-		BoundingBox b = body.boundingBox;
-		BoundingBox m = LevelManager.instance.player.body.boundingBox;
-		if(m.left <= b.right && m.right >= b.left)
+		BoundingBox bossBox = body.boundingBox;
+		BoundingBox playerBox = LevelManager.instance.player.body.boundingBox;
+		if(playerBox.left <= bossBox.right && playerBox.right >= bossBox.left)
 		{
 			SetDirection(Direction.Right);
 		}
@@ -166,8 +166,8 @@ public class LaserBoss : EntityBase
 
 		for (int i = 0; i < lasers.Count; i++)
 		{
-			LaserShooterNew l = lasers[i];
-			l.shooting = false;
+			LaserShooterNew laser = lasers[i];
+			laser.shooting = false;
 		}
 	}
 
