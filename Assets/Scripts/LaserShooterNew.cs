@@ -79,13 +79,13 @@ public class LaserShooterNew : Miremex.EntityBase
 
     public static void CheckSound()
     {
-        bool was = FmodSoundPlayer.laserPlaying;
-        if (!was && lasers.Count > 0)
+        bool wasPlaying = FmodSoundPlayer.laserPlaying;
+        if (!wasPlaying && lasers.Count > 0)
         {
             FmodSoundPlayer.laser.start();
             FmodSoundPlayer.laserPlaying = true;
         }
-        if (was && lasers.Count == 0)
+        if (wasPlaying && lasers.Count == 0)
         {
             FmodSoundPlayer.laser.stop(STOP_MODE.ALLOWFADEOUT);
             FmodSoundPlayer.laserPlaying = false;
@@ -115,8 +115,8 @@ public class LaserShooterNew : Miremex.EntityBase
 
         points.Clear();
 
-        float lerpVal = Mathf.Sin(Time.time * 8f) * 0.4f + 0.6f;
-        lerpVal *= 0.6f;
+        float intensity = Mathf.Sin(Time.time * 8f) * 0.4f + 0.6f;
+        intensity *= 0.6f;
 
         if (shooting)
         {
@@ -131,7 +131,7 @@ public class LaserShooterNew : Miremex.EntityBase
             }
         }
 
-        int flash = 0;
+        int segmentIndex = 0;
         while (true)
         {
             if (loops++ > 100) break;
@@ -151,9 +151,9 @@ public class LaserShooterNew : Miremex.EntityBase
             int dist = Mathf.RoundToInt(Vector2Int.Distance(origin, hit));
             if (dist <= 2)
             {
-                if (flash == 0) this.flash.gameObject.SetActive(false);
+                if (segmentIndex == 0) this.flash.gameObject.SetActive(false);
                 this.hit.gameObject.SetActive(false);
-                if (flash == 0)
+                if (segmentIndex == 0)
                 {
                     RemoveFromList();
 
@@ -166,37 +166,37 @@ public class LaserShooterNew : Miremex.EntityBase
             else
             {
                 AddToList();
-                if (flash == 0) this.flash.gameObject.SetActive(true);
+                if (segmentIndex == 0) this.flash.gameObject.SetActive(true);
                 this.hit.gameObject.SetActive(true);
             }
-            ++flash;
+            ++segmentIndex;
             totalLength += dist;
 
             CheckCollisions(origin, hit, delta);
 
-            DrawBetween((Vector2)origin * 0.01f, (Vector2)hit * 0.01f, 0.25f * lerpVal, 0.5f);
+            DrawBetween((Vector2)origin * 0.01f, (Vector2)hit * 0.01f, 0.25f * intensity, 0.5f);
 
             this.hit.transform.position = (Vector2)hit * 0.01f;
 
             if (results.Count > 0 && results[0] is DeflectingBody)
             {
-                DeflectingBody sb = results[0] as DeflectingBody;
+                DeflectingBody deflectingBody = results[0] as DeflectingBody;
                 
                 if (nextAxis == Axes.Vertical)
                 {
-                    if (Mathf.Abs(sb.pixelPosition.x - hit.x) > 2 || sb.verticalDirection == nextDirection) break;
+                    if (Mathf.Abs(deflectingBody.pixelPosition.x - hit.x) > 2 || deflectingBody.verticalDirection == nextDirection) break;
                     nextAxis = Axes.Horizontal;
-                    nextDirection = sb.horizontalDirection;
-                    sb.deflector.on = true;
-                    origin = sb.pixelPosition + new Vector2Int(16 * nextDirection, 0);
+                    nextDirection = deflectingBody.horizontalDirection;
+                    deflectingBody.deflector.on = true;
+                    origin = deflectingBody.pixelPosition + new Vector2Int(16 * nextDirection, 0);
                 }
                 else
                 {
-                    if (Mathf.Abs(sb.pixelPosition.y - hit.y) > 2 || sb.horizontalDirection == nextDirection) break;
+                    if (Mathf.Abs(deflectingBody.pixelPosition.y - hit.y) > 2 || deflectingBody.horizontalDirection == nextDirection) break;
                     nextAxis = Axes.Vertical;
-                    nextDirection = sb.verticalDirection;
-                    sb.deflector.on = true;
-                    origin = sb.pixelPosition + new Vector2Int(0, 16 * nextDirection);
+                    nextDirection = deflectingBody.verticalDirection;
+                    deflectingBody.deflector.on = true;
+                    origin = deflectingBody.pixelPosition + new Vector2Int(0, 16 * nextDirection);
                 }
             }
             else
@@ -289,10 +289,10 @@ public class LaserShooterNew : Miremex.EntityBase
             Environment.Sector sector = Environment.defaultInstance.GetSectorForCoordinates(pos1);
             for (int i = 0; i < sector.bodies.Count; ++i)
             {
-                Body b = sector.bodies[i];
-                if (b.boundingBox.ContainsPoint(pos1) && b.type == Body.Types.Solid)
+                Body sectorBody = sector.bodies[i];
+                if (sectorBody.boundingBox.ContainsPoint(pos1) && sectorBody.type == Body.Types.Solid)
                 {
-                    results.Add(b);
+                    results.Add(sectorBody);
                 }
             }
             if (results.Count > 0)
