@@ -62,10 +62,10 @@ public class Explosion : MonoBehaviour {
         iter = goal;
       }
 
-      var ich = player.body.environment.ToPixelGrid(iter);
-      var sector = Environment.defaultInstance.GetSectorForCoordinates(ich);
+      var pixelPoint = player.body.environment.ToPixelGrid(iter);
+      var sector = Environment.defaultInstance.GetSectorForCoordinates(pixelPoint);
       foreach (var body in sector.bodies) {
-        if (body.boundingBox.ContainsPoint(ich) && body.stopsExplosions) {
+        if (body.boundingBox.ContainsPoint(pixelPoint) && body.stopsExplosions) {
           return true;
         }
       }
