@@ -75,10 +75,10 @@ public class SpiderBossLaser : MonoBehaviour
         Vector2 from = this.transform.position;
         Vector2 to = this.transform.TransformPoint(new Vector3(0.0f, -this.length));
 
-        var results = Physics2D.Raycast(from, to - from, length, raycastLayerMask);
-        if (results.collider != null)
+        var rayHit = Physics2D.Raycast(from, to - from, length, raycastLayerMask);
+        if (rayHit.collider != null)
         {
-            to = results.point;
+            to = rayHit.point;
             length = (to - from).magnitude;
             if (hit.isStopped)
             {
@@ -103,8 +103,8 @@ public class SpiderBossLaser : MonoBehaviour
 
         if (this.disabledTimer <= 0.0f && !(Miremex.LevelManager.instance.player.state is TELMEVIO.PlatformActor.StateDeath))
         {
-            var result = Physics2D.CircleCast(from, 0.02f, to - from, (to - from).magnitude, playerLayerMask);
-            if (result.collider != null)
+            var playerHit = Physics2D.CircleCast(from, 0.02f, to - from, (to - from).magnitude, playerLayerMask);
+            if (playerHit.collider != null)
             {
                 Miremex.LevelManager.instance.player.Die(PlatformActor.DeathMode.ElectricBlue);
             }
