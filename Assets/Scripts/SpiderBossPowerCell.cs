@@ -99,13 +99,13 @@ public class SpiderBossPowerCell : MonoBehaviour
         var player = LevelManager.instance.player;
         if (player.state == player.states.death)
             return false;
-        var result = player.body.boundingBox;
+        var playerBox = player.body.boundingBox;
         var boundingBox = this.body.boundingBox;
         boundingBox.left -= enlarge;
         boundingBox.right += enlarge;
         boundingBox.bottom -= enlarge;
         boundingBox.top += enlarge;
-        return result.Touches(boundingBox);
+        return playerBox.Touches(boundingBox);
     }
 
     void Animate(List<Sprite> frames)

@@ -115,7 +115,7 @@ public class TNT : EntityBase, IActivateWhenJumpedAbove
 
         if (this.activateDelay > 0.0f)
         {
-            Vector2 offset = (Vector2)UnityEngine.Random.insideUnitCircle * Mathf.Lerp(0.01f, 0.03f, 1.0f - activateDelay / 1.0f);
+            Vector2 offset = UnityEngine.Random.insideUnitCircle * Mathf.Lerp(0.01f, 0.03f, 1.0f - activateDelay / 1.0f);
             this.sprite.transform.localPosition = offset;
             this.hit.transform.localPosition = offset;
             return;
@@ -127,8 +127,8 @@ public class TNT : EntityBase, IActivateWhenJumpedAbove
 
     void ShowBlastRadius()
     {
-        var item = Miremex.LevelManager.instance.blastRadiusPool.Get(true);
-        item.transform.position = this.transform.position;
+        var blastRadius = Miremex.LevelManager.instance.blastRadiusPool.Get(true);
+        blastRadius.transform.position = this.transform.position;
     }
 
     void Explode()
@@ -160,7 +160,7 @@ public class TNT : EntityBase, IActivateWhenJumpedAbove
                 return true;
         }
 
-        var result = player.body.boundingBox;
+        var playerBox = player.body.boundingBox;
         var boundingBox = this.body.boundingBox;
         boundingBox.left -= enlarge;
         boundingBox.right += enlarge;
@@ -174,7 +174,7 @@ public class TNT : EntityBase, IActivateWhenJumpedAbove
             boundingBox.bottom -= enlarge;
             boundingBox.top += enlarge;
         }
-        return result.Touches(boundingBox);
+        return playerBox.Touches(boundingBox);
     }
 
     void OnDrawGizmos()
