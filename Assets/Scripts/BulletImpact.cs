@@ -38,26 +38,26 @@ public class BulletImpact : MonoBehaviour
         int farthest = (dir == BulletShooter.ShootDirection.Left || dir == BulletShooter.ShootDirection.Down) ? int.MinValue : int.MaxValue;
         for (int i = 0; i < results.Count; i++)
         {
-            var report = results[i];
+            var hitBody = results[i];
             if (dir == BulletShooter.ShootDirection.Left)
             {
-                if (report.boundingBox.right <= farthest) continue;
-                farthest = report.boundingBox.right;
+                if (hitBody.boundingBox.right <= farthest) continue;
+                farthest = hitBody.boundingBox.right;
             }
             else if (dir == BulletShooter.ShootDirection.Right)
             {
-                if (report.boundingBox.left >= farthest) continue;
-                farthest = report.boundingBox.left;
+                if (hitBody.boundingBox.left >= farthest) continue;
+                farthest = hitBody.boundingBox.left;
             }
             else if (dir == BulletShooter.ShootDirection.Down)
             {
-                if (report.boundingBox.top <= farthest) continue;
-                farthest = report.boundingBox.top;
+                if (hitBody.boundingBox.top <= farthest) continue;
+                farthest = hitBody.boundingBox.top;
             }
             else if (dir == BulletShooter.ShootDirection.Up)
             {
-                if (report.boundingBox.bottom >= farthest) continue;
-                farthest = report.boundingBox.bottom;
+                if (hitBody.boundingBox.bottom >= farthest) continue;
+                farthest = hitBody.boundingBox.bottom;
             }
         }
 
@@ -89,7 +89,6 @@ public class BulletImpact : MonoBehaviour
     internal void Init(Bullet bullet)
     {
         Vector2Int pos = bullet.pixelPosition;
-        var dir = bullet.bulletShooter.shootDirection;
 
         transform.eulerAngles = new Vector3(0, 0, 0);
         transform.position = bullet.environment.FromPixelGrid(pos);
