@@ -62,7 +62,7 @@ public class CircleBeam : EntityBase
         trigger.OnStay += Trigger_OnStay;
     }
 
-    private void Trigger_OnStay(Trigger arg1, Triggered.Activator arg2, int arg3)
+    private void Trigger_OnStay(Trigger trigger, Triggered.Activator activator, int frames)
     {
         LevelManager.instance.player.Die(PlatformActor.DeathMode.ElectricBlue);
     }
