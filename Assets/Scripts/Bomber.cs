@@ -560,8 +560,8 @@ public class Bomber : EntityBase, ISquishNegator
 
         if (rumbleTimer < (hasMoved ? 0.75f : 1.4f))
         {
-            Vector2 randomRotation = UnityEngine.Random.insideUnitCircle * 0.01f;
-            sprite.transform.localPosition = randomRotation;
+            Vector2 randomOffset = UnityEngine.Random.insideUnitCircle * 0.01f;
+            sprite.transform.localPosition = randomOffset;
 
             if (IsPlayerRiding())
             {
@@ -575,8 +575,8 @@ public class Bomber : EntityBase, ISquishNegator
         }
         else
         {
-            Vector2 randomRotation = UnityEngine.Random.insideUnitCircle * 0.01f;
-            sprite.transform.localPosition = randomRotation;
+            Vector2 randomOffset = UnityEngine.Random.insideUnitCircle * 0.01f;
+            sprite.transform.localPosition = randomOffset;
 
             sideSpikeExtension = Utilities.Approach(sideSpikeExtension, 1f, 0.05f);
 
@@ -812,8 +812,8 @@ public class Bomber : EntityBase, ISquishNegator
         if (explodeDelay > 0f)
         {
             float powerRumble = Mathf.Lerp(0.01f, 0.04f, 1f - explodeDelay / 1f);
-            Vector2 randomRotation = UnityEngine.Random.insideUnitCircle * powerRumble;
-            sprite.transform.localPosition = randomRotation;
+            Vector2 randomOffset = UnityEngine.Random.insideUnitCircle * powerRumble;
+            sprite.transform.localPosition = randomOffset;
         }
         else
         {
