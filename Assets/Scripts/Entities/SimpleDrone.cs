@@ -88,9 +88,9 @@ public class SimpleDrone : EntityBase {
 
   public Vector2 ModifyPosition(Vector2 pathPosition) {
     // Add bobbing offset.
-    var val = (timerOffset + LevelManager.instance.cycleTimer) / LevelManager.instance.cycleLength;
-    var offset = new Vector2(Mathf.Sin(val * 360f * Mathf.Deg2Rad) * 0.03f, 
-                             Mathf.Sin(val * 180f * Mathf.Deg2Rad) * 0.03f);
+    var cycleProgress = (timerOffset + LevelManager.instance.cycleTimer) / LevelManager.instance.cycleLength;
+    var offset = new Vector2(Mathf.Sin(cycleProgress * 360f * Mathf.Deg2Rad) * 0.03f, 
+                             Mathf.Sin(cycleProgress * 180f * Mathf.Deg2Rad) * 0.03f);
     pathPosition = pathPosition + offset;
     return pathPosition;
   }
@@ -234,8 +234,8 @@ public class SimpleDrone : EntityBase {
   }
 
   private void SetFrame(float framer) {
-    var i = Mathf.FloorToInt(framer);
-    var frame = frames[i];
+    var frameIndex = Mathf.FloorToInt(framer);
+    var frame = frames[frameIndex];
     SetFrame(frame);
   }
 
