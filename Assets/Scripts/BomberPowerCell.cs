@@ -36,12 +36,12 @@ public class BomberPowerCell : MonoBehaviour, ISquishNegator
 		if (!body.enabled)
 			return false;
 		BoundingBox playerBB = Miremex.LevelManager.instance.player.body.boundingBox;
-		BoundingBox bomberBounds = body.boundingBox;
-		bomberBounds.left -= enlarge;
-		bomberBounds.right += enlarge;
-		bomberBounds.bottom -= enlarge;
-		bomberBounds.top += enlarge;
-		return playerBB.Touches(bomberBounds);
+		BoundingBox cellBounds = body.boundingBox;
+		cellBounds.left -= enlarge;
+		cellBounds.right += enlarge;
+		cellBounds.bottom -= enlarge;
+		cellBounds.top += enlarge;
+		return playerBB.Touches(cellBounds);
 	}
 
 	float animTimer;
