@@ -90,23 +90,23 @@ public class Sandworm : EntityBase {
     if (attackDelay > 0f) {
       attackDelay -= Utilities.deltaTime;
     } else {
-      var body = LevelManager.instance.player.body;
+      var playerBody = LevelManager.instance.player.body;
 
       // Detect the player body relative to the trigger directly above the sandworm.
-      var bb1 = body.boundingBox;
-      var bb2 = trigger.boundingBox;
-      if (bb1.left <= bb2.right &&
-          bb1.right >= bb2.left &&
-          bb1.top >= bb2.bottom &&
-          bb1.bottom <= bb2.bottom + 64 * 2) {
-        Attack(body.position.x);
+      var playerBox = playerBody.boundingBox;
+      var triggerBox = trigger.boundingBox;
+      if (playerBox.left <= triggerBox.right &&
+          playerBox.right >= triggerBox.left &&
+          playerBox.top >= triggerBox.bottom &&
+          playerBox.bottom <= triggerBox.bottom + 64 * 2) {
+        Attack(playerBody.position.x);
         return;
       }
 
       // Detect falling blocks.
-      var bbf = trigger.boundingBox;
-      bbf.top += 2;
-      if (trigger.OverlapsAt(bbf, results)) {
+      var blockCheckBox = trigger.boundingBox;
+      blockCheckBox.top += 2;
+      if (trigger.OverlapsAt(blockCheckBox, results)) {
         foreach (var item in results) {
           var block = item.GetComponent<FallingBlock>();
           if (block != null) {
