@@ -43,7 +43,7 @@ namespace LightsOut
                 {
                     for (int k = -range; k <= range; k++)
                     {
-                        if (!ProjectionHelpers.IsCircleInRect(lightPos, light.radius, (lightAreaPos.x + k) * manager.AreaSize, (lightAreaPos.y + j) * manager.AreaSize, (float)manager.AreaSize, (float)manager.AreaSize))
+                        if (!ProjectionHelpers.IsCircleInRect(lightPos, light.radius, (lightAreaPos.x + k) * manager.AreaSize, (lightAreaPos.y + j) * manager.AreaSize, manager.AreaSize, manager.AreaSize))
                         {
                             continue;
                         }

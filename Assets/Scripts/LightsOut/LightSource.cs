@@ -27,9 +27,9 @@ namespace LightsOut
 
         internal bool IsOnScreen()
         {
-            var inCamera = sprite.bounds;
-            var min = inCamera.min;
-            var max = inCamera.max;
+            var spriteBounds = sprite.bounds;
+            var min = spriteBounds.min;
+            var max = spriteBounds.max;
             Rect r = new Rect
             {
                 min = min,

@@ -357,17 +357,17 @@ namespace LightsOut
 
         public static bool LineIntersectsRect(Vector2 a, Vector2 b, Rect r)
         {
-            double x0 = Min(a.x, b.x);
-            double y0 = Max(a.x, b.x);
-            double x1 = Min(a.y, b.y);
-            double y1 = Max(a.y, b.y);
-            if (r.xMin > y0 || r.xMax < x0) return false;
-            if (r.yMin > y1 || r.yMax < x1) return false;
+            double minX = Min(a.x, b.x);
+            double maxX = Max(a.x, b.x);
+            double minY = Min(a.y, b.y);
+            double maxY = Max(a.y, b.y);
+            if (r.xMin > maxX || r.xMax < minX) return false;
+            if (r.yMin > maxY || r.yMax < minY) return false;
 
-            if (r.xMin < x0 && y0 < r.xMax) return true;
-            if (r.yMin < x1 && y1 < r.yMax) return true;
+            if (r.xMin < minX && maxX < r.xMax) return true;
+            if (r.yMin < minY && maxY < r.yMax) return true;
 
-            Func<float, float> f = x => (float)(a.y - (x - a.x) * ((a.y - b.y) / (b.x - a.x)));
+            Func<float, float> f = x => a.y - (x - a.x) * ((a.y - b.y) / (b.x - a.x));
             var y = f(r.xMin);
             var y2 = f(r.xMax);
 
