@@ -94,11 +94,11 @@ public class InputAsset : ScriptableObject {
             }
             for (int i = 0; i < input.controllerElements.Count; i++) {                     //for every element in this config's controllerElements list
                 var code = input.controllerElements[i];
-                var temp = InputManager.GetElementState(code);
-				if (temp.pressed) {                       //if the element is down, we're in a pressed state
+                var elementState = InputManager.GetElementState(code);
+				if (elementState.pressed) {                       //if the element is down, we're in a pressed state
                     InputManager.instance.lastUsedDevice = InputManager.DeviceType.Controller;
 					state.pressed = true;                                                                //was the button held down?
-					if (temp.justPressed)                 //if the button was pressed, mark it as "just pressed" rather than simply held down
+					if (elementState.justPressed)                 //if the button was pressed, mark it as "just pressed" rather than simply held down
 						state.justPressed = true;
 				}
 			}

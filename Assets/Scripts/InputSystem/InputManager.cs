@@ -157,18 +157,18 @@ public class InputManager : MonoBehaviour
 
 	public Sprite GetIcon(GamepadElements key)
 	{
-		var style_ = style;
+		var currentStyle = style;
 		if (controllerIconLookup.ContainsKey(key))
 		{
-			if (style_ == Style.PS4)
+			if (currentStyle == Style.PS4)
 			{
 				return controllerIconLookup[key].spritePS4;
 			}
-			if (style_ == Style.Switch)
+			if (currentStyle == Style.Switch)
 			{
 				return controllerIconLookup[key].spriteSwitch;
 			}
-			if (style_ == Style.Xbox)
+			if (currentStyle == Style.Xbox)
 			{
 				return controllerIconLookup[key].spriteXbox;
 			}
