@@ -44,13 +44,13 @@ public static class UserSettings {
     }
 
     private static void SetEQ() {
-        RuntimeManager.StudioSystem.setParameterByName("MasterBass", (float)eqBass / 10f, false);
-        RuntimeManager.StudioSystem.setParameterByName("MasterMid", (float)eqMid / 10f, false);
-        RuntimeManager.StudioSystem.setParameterByName("MasterTreble", (float)eqHigh / 10f, false);
+        RuntimeManager.StudioSystem.setParameterByName("MasterBass", eqBass / 10f, false);
+        RuntimeManager.StudioSystem.setParameterByName("MasterMid", eqMid / 10f, false);
+        RuntimeManager.StudioSystem.setParameterByName("MasterTreble", eqHigh / 10f, false);
     }
 
     private static float Log(int value) {
-        return Mathf.Log(Mathf.Lerp(0.001f, 1f, (float)value / 10f)) * 20f;
+        return Mathf.Log(Mathf.Lerp(0.001f, 1f, value / 10f)) * 20f;
     }
 
     public static int masterVolume {
@@ -61,14 +61,12 @@ public static class UserSettings {
             return (int)_masterVolume.Value;
         }
         set {
-            float? curr = _masterVolume;
-            float nextVal = value;
-            if (curr.GetValueOrDefault() == nextVal & curr.HasValue) {
+            if (_masterVolume == value) {
                 return;
             }
             _masterVolume = value;
             PlayerPrefs.SetInt("master_volume", value);
-            busMaster.setVolume((float)value / 12f);
+            busMaster.setVolume(value / 12f);
         }
     }
 
@@ -80,14 +78,12 @@ public static class UserSettings {
             return (int)_sfxVolume.Value;
         }
         set {
-            float? curr = _sfxVolume;
-            float nextVal = value;
-            if (curr.GetValueOrDefault() == nextVal & curr.HasValue) {
+            if (_sfxVolume == value) {
                 return;
             }
             _sfxVolume = value;
             PlayerPrefs.SetInt("sfx_volume", value);
-            busSFX.setVolume((float)value / 12f);
+            busSFX.setVolume(value / 12f);
         }
     }
 
@@ -99,14 +95,12 @@ public static class UserSettings {
             return (int)_musicVolume.Value;
         }
         set {
-            float? curr = _musicVolume;
-            float nextVal = value;
-            if (curr.GetValueOrDefault() == nextVal & curr.HasValue) {
+            if (_musicVolume == value) {
                 return;
             }
             _musicVolume = value;
             PlayerPrefs.SetInt("music_volume", value);
-            busMusic.setVolume((float)value / 12f);
+            busMusic.setVolume(value / 12f);
         }
     }
 
@@ -118,9 +112,7 @@ public static class UserSettings {
             return (int)_eqBass.Value;
         }
         set {
-            float? curr = _eqBass;
-            float nextVal = value;
-            if (curr.GetValueOrDefault() == nextVal & curr.HasValue) {
+            if (_eqBass == value) {
                 return;
             }
             _eqBass = value;
@@ -137,9 +129,7 @@ public static class UserSettings {
             return (int)_eqMid.Value;
         }
         set {
-            float? curr = _eqMid;
-            float nextVal = value;
-            if (curr.GetValueOrDefault() == nextVal & curr.HasValue) {
+            if (_eqMid == value) {
                 return;
             }
             _eqMid = value;
@@ -156,9 +146,7 @@ public static class UserSettings {
             return (int)_eqHigh.Value;
         }
         set {
-            float? curr = _eqHigh;
-            float nextVal = value;
-            if (curr.GetValueOrDefault() == nextVal & curr.HasValue) {
+            if (_eqHigh == value) {
                 return;
             }
             _eqHigh = value;
@@ -372,9 +360,7 @@ public static class UserSettings {
             return _scaleMode.Value;
         }
         set {
-            ScaleMode nextVal = value;
-            ScaleMode? curr = _scaleMode;
-            if (nextVal != curr.GetValueOrDefault() || !curr.HasValue) {
+            if (_scaleMode != value) {
                 _scaleMode = value;
                 PlayerPrefs.SetString("scale_mode", value.ToString());
             }
@@ -386,7 +372,7 @@ public static class UserSettings {
             if (!_screenScale.HasValue) {
                 _screenScale = PlayerPrefs.GetFloat("screen_scale", 1f);
             }
-            return (float)_screenScale.Value;
+            return _screenScale.Value;
         }
         set {
             _screenScale = value;
