@@ -28,9 +28,7 @@ public class Map
             return cache[cacheKey];
         }
 
-        var fullPath = path;
-
-        string jsonData = Project.ReadFile(fullPath);
+        string jsonData = Project.ReadFile(path);
         Map map = JsonUtility.FromJson<Map>(jsonData);
         map.Initialize(set, path);
         
