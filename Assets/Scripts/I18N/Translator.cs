@@ -236,22 +236,22 @@ public class Translator : MonoBehaviour
     }
 
 
-    private static Language GetLanguage(string v)
+    private static Language GetLanguage(string englishName)
     {
         foreach (var l in supportedLanguages)
         {
-            if (l == v)
+            if (l == englishName)
             {
                 return l;
             }
         }
         return Language.English;
     }
-    private static Language GetLanguage(SystemLanguage v)
+    private static Language GetLanguage(SystemLanguage systemLanguage)
     {
         foreach (var l in supportedLanguages)
         {
-            if (l == v)
+            if (l == systemLanguage)
             {
                 return l;
             }
