@@ -20,9 +20,9 @@ public static class Curver
 			Vector2 p = start + startNormal * Vector2.Distance(start, end) * strength / 2f;
 			Vector2 p2 = end - endNormal * Vector2.Distance(end, next) * strength / 2f;
 			float step = 1f / segments;
-			for (int j = 0; (float)j < segments; j++)
+			for (int j = 0; j < segments; j++)
 			{
-				dest.Add(GetPoint(start, p, p2, end, (float)j * step));
+				dest.Add(GetPoint(start, p, p2, end, j * step));
 			}
 		}
 	}
