@@ -36,13 +36,13 @@ public class FogManager : MonoBehaviour, ISerializationCallbackReceiver
 			LevelData.Chapter chapter = LevelData.chapters[i];
 			for (int j = 0; j < chapter.levels.Count; j++)
 			{
-				GenerageFogMesh(chapter.levels[j]);
+				GenerateFogMesh(chapter.levels[j]);
 			}
 		}
 		initialized = true;
 	}
 
-	private static void GenerageFogMesh(Level level)
+	private static void GenerateFogMesh(Level level)
 	{
 		Dictionary<Vector2Int, bool> tiles = new Dictionary<Vector2Int, bool>();
 		for (int i = 0; i < level.layers.Count; i++)
@@ -57,7 +57,7 @@ public class FogManager : MonoBehaviour, ISerializationCallbackReceiver
 				}
 			}
 		}
-		bool[,] fogCells = new bool[40, 23];
+		bool[,] fogCells = new bool[Miremex.LevelManager.mapWidth, Miremex.LevelManager.mapHeight];
 		int fogCount = 0;
 		foreach (KeyValuePair<Vector2Int, bool> item in tiles)
 		{
@@ -69,9 +69,9 @@ public class FogManager : MonoBehaviour, ISerializationCallbackReceiver
 			}
 		}
 		List<Box> boxes = new List<Box>();
-		for (int y = 0; y < 23; y++)
+		for (int y = 0; y < Miremex.LevelManager.mapHeight; y++)
 		{
-			for (int x = 0; x < 40; x++)
+			for (int x = 0; x < Miremex.LevelManager.mapWidth; x++)
 			{
 				if (fogCells[x, y])
 				{
@@ -80,8 +80,8 @@ public class FogManager : MonoBehaviour, ISerializationCallbackReceiver
 					{
 						fogCells[end + 1, y] = false;
 					}
-					Vector2 topLeft = new Vector2((float)x - 0.5f, (float)y - 0.5f + 1f) * 0.16f;
-					Vector2 bottomRight = new Vector2((float)end + 0.5f, (float)y - 0.5f) * 0.16f;
+					Vector2 topLeft = new Vector2(x - 0.5f, y - 0.5f + 1f) * 0.16f;
+					Vector2 bottomRight = new Vector2(end + 0.5f, y - 0.5f) * 0.16f;
 					boxes.Add(new Box
 					{
 						topLeft = topLeft,
@@ -131,7 +131,7 @@ public class FogManager : MonoBehaviour, ISerializationCallbackReceiver
 		ParticleSystem.ShapeModule shape = particles.shape;
 		shape.mesh = level.fogMesh;
 		ParticleSystem.EmissionModule emission = particles.emission;
-		emission.rateOverTime = (float)level.fogAmount * 0.65f;
+		emission.rateOverTime = level.fogAmount * 0.65f;
 		particles.gameObject.SetActive(shape.mesh != null && shape.mesh.triangles.Length > 0);
 	}
 }
