@@ -22,8 +22,7 @@ public class DustManager : MonoBehaviour
 		headBumpParticles.transform.parent = null;
 		dustParticles.Stop();
 		headBumpParticles.Stop();
-		bool playDust = player.state == player.states.regular && player.states.regular.grounded;
-		prevGrounded = playDust;
+		prevGrounded = player.state == player.states.regular && player.states.regular.grounded;
 	}
 
 	private void LateUpdate()
