@@ -21,9 +21,9 @@ public class Eyes : MonoBehaviour
 
     private void LateUpdate()
     {
-        Vector3 vector = LevelManager.instance.player.transform.position - base.transform.position;
-        Vector3 b = vector.normalized * width;
-        b.y /= 2f;
+        Vector3 toPlayer = LevelManager.instance.player.transform.position - base.transform.position;
+        Vector3 pupilOffset = toPlayer.normalized * width;
+        pupilOffset.y /= 2f;
         if (disappearing)
         {
             delay = 0f;
@@ -36,6 +36,6 @@ public class Eyes : MonoBehaviour
         {
             rightPupil.color = (leftPupil.color = new Color(1f, 1f, 1f, Utilities.Approach(leftPupil.color.a, disappearing ? 0f : 1f, disappearing ? 0.025f : 0.05f)));
         }
-        leftPupil.transform.localPosition = (rightPupil.transform.localPosition = b);
+        leftPupil.transform.localPosition = (rightPupil.transform.localPosition = pupilOffset);
     }
 }
