@@ -86,11 +86,11 @@ public class HeadBoss : EntityBase
         base.UpdateEntity(movement);
         if (hp > 0 && !State.Current.EasyMode)
         {
-            int num = Mathf.FloorToInt(LevelManager.instance.cycleTimer / (LevelManager.instance.cycleLength / 2f) + 0.75f);
-            if (num > prevCycle)
+            int cycle = Mathf.FloorToInt(LevelManager.instance.cycleTimer / (LevelManager.instance.cycleLength / 2f) + 0.75f);
+            if (cycle > prevCycle)
             {
                 FmodSoundPlayer.headBlueOrbUp.start();
-                prevCycle = num;
+                prevCycle = cycle;
             }
         }
         for (int i = 0; i < powercells.Count; i++)

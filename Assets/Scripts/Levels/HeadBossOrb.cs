@@ -43,14 +43,14 @@ public class HeadBossOrb : MonoBehaviour
             if (delay <= 0f)
             {
                 FmodSoundPlayer.headEyesShoot.start();
-                Vector2 vector = LevelManager.instance.player.transform.position;
-                delta = vector - (Vector2)transform.position;
+                Vector2 playerPosition = LevelManager.instance.player.transform.position;
+                delta = playerPosition - (Vector2)transform.position;
             }
             return;
         }
         speed = Utilities.Approach(speed, maxSpeed, 0.005f);
-        Vector2 vector2 = delta.normalized * speed;
-        transform.position += (Vector3)vector2;
+        Vector2 step = delta.normalized * speed;
+        transform.position += (Vector3)step;
         if (transform.position.x < -0.86f)
         {
             Return();
