@@ -128,10 +128,10 @@ public class GlowBlock : BoxEntity2, IActivateWhenJumpedAbove
 
     private bool IsPlayerTouching(int enlarge)
     {
-        BoundingBox boundingBox = LevelManager.instance.player.body.boundingBox;
-        BoundingBox boundingBox2 = body.boundingBox;
-        boundingBox2.top += enlarge;
-        return boundingBox.Touches(boundingBox2);
+        BoundingBox playerBox = LevelManager.instance.player.body.boundingBox;
+        BoundingBox blockBox = body.boundingBox;
+        blockBox.top += enlarge;
+        return playerBox.Touches(blockBox);
     }
 
     public void JumpedAbove()

@@ -72,12 +72,12 @@ public class HeadBossPowercell : MonoBehaviour
         {
             return false;
         }
-        BoundingBox boundingBox = LevelManager.instance.player.body.boundingBox;
-        BoundingBox boundingBox2 = this.body.boundingBox;
-        boundingBox2.left -= enlarge;
-        boundingBox2.right += enlarge;
-        boundingBox2.bottom -= enlarge;
-        boundingBox2.top += enlarge;
-        return boundingBox.Touches(boundingBox2);
+        BoundingBox playerBox = LevelManager.instance.player.body.boundingBox;
+        BoundingBox cellBox = this.body.boundingBox;
+        cellBox.left -= enlarge;
+        cellBox.right += enlarge;
+        cellBox.bottom -= enlarge;
+        cellBox.top += enlarge;
+        return playerBox.Touches(cellBox);
     }
 }
