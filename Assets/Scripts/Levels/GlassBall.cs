@@ -73,10 +73,10 @@ public class GlassBall : EntityBase, IThreat
                     Wreck();
                     for (int j = 0; j < children.Count; j++)
                     {
-                        GlassBall component = children[j].GetComponent<GlassBall>();
-                        if (component != null)
+                        GlassBall childBall = children[j].GetComponent<GlassBall>();
+                        if (childBall != null)
                         {
-                            component.Wreck();
+                            childBall.Wreck();
                         }
                     }
                     return;
