@@ -34,15 +34,15 @@ public class GlassDoor : BoxEntityDefault
             boxSprite.parts[new Vector2Int(1, 0)].sprite.sprite = shineHorizontal;
         }
         particles.gameObject.SetActive(false);
-        ParticleSystem.ShapeModule particleSystem = particles.shape;
-        Vector2 vector = entityData.size;
-        particleSystem.scale = (Vector3)(vector * 0.16f);
-        particleSystem = particlesB.shape;
-        vector = entityData.size;
-        particleSystem.scale = (Vector3)(vector * 0.16f);
-        particleSystem = particlesC.shape;
-        vector = entityData.size;
-        particleSystem.scale = (Vector3)(vector * 0.16f);
+        ParticleSystem.ShapeModule shape = particles.shape;
+        Vector2 size = entityData.size;
+        shape.scale = (Vector3)(size * 0.16f);
+        shape = particlesB.shape;
+        size = entityData.size;
+        shape.scale = (Vector3)(size * 0.16f);
+        shape = particlesC.shape;
+        size = entityData.size;
+        shape.scale = (Vector3)(size * 0.16f);
     }
 
     public override void UpdateEntity(Vector2Int movement)
@@ -60,20 +60,20 @@ public class GlassDoor : BoxEntityDefault
         {
             body.enabled = false;
             FmodSoundPlayer.shatter.start();
-            using (Dictionary<Vector2Int, BoxSpritePart>.Enumerator enumerator = boxSprite.parts.GetEnumerator())
+            using (Dictionary<Vector2Int, BoxSpritePart>.Enumerator partEnumerator = boxSprite.parts.GetEnumerator())
             {
-                while (enumerator.MoveNext())
+                while (partEnumerator.MoveNext())
                 {
-                    KeyValuePair<Vector2Int, BoxSpritePart> current = enumerator.Current;
-                    current.Value.gameObject.SetActive(false);
+                    KeyValuePair<Vector2Int, BoxSpritePart> part = partEnumerator.Current;
+                    part.Value.gameObject.SetActive(false);
                 }
             }
-            using (List<EntityBase>.Enumerator enumerator2 = children.GetEnumerator())
+            using (List<EntityBase>.Enumerator childEnumerator = children.GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (childEnumerator.MoveNext())
                 {
-                    EntityBase current2 = enumerator2.Current;
-                    current2.gameObject.SetActive(false);
+                    EntityBase child = childEnumerator.Current;
+                    child.gameObject.SetActive(false);
                 }
             }
             particles.transform.position = base.transform.position;
