@@ -21,9 +21,9 @@ public class Hatch : EntityBase
 
     public Transform ls2p2;
 
-    private LightingManager.Surface s1;
+    private LightingManager.Surface surface1;
 
-    private LightingManager.Surface s2;
+    private LightingManager.Surface surface2;
 
     public void Open(bool immediately)
     {
@@ -47,8 +47,8 @@ public class Hatch : EntityBase
     public override void Prepare()
     {
         base.Prepare();
-        s1 = new LightingManager.Surface(Vector2.zero, Vector2.zero, true);
-        s2 = new LightingManager.Surface(Vector2.zero, Vector2.zero, true);
+        surface1 = new LightingManager.Surface(Vector2.zero, Vector2.zero, true);
+        surface2 = new LightingManager.Surface(Vector2.zero, Vector2.zero, true);
     }
 
     public override void Init(Level.Entity entityData, bool immediate, Vector2 referencePosition)
@@ -63,8 +63,8 @@ public class Hatch : EntityBase
         board1.transform.localPosition = new Vector2(-0.3f, 0.03f);
         board2.transform.localPosition = new Vector2(0.31f, 0.03f);
         UpdateSurfaces();
-        LevelManager.instance.lightingManager.AddSurface(s1);
-        LevelManager.instance.lightingManager.AddSurface(s2);
+        LevelManager.instance.lightingManager.AddSurface(surface1);
+        LevelManager.instance.lightingManager.AddSurface(surface2);
     }
 
     public override void UpdateEntity(Vector2Int movement)
@@ -98,21 +98,21 @@ public class Hatch : EntityBase
 
     private void UpdateSurfaces()
     {
-        s1.P1 = ls1p1.transform.position;
-        s1.P2 = ls1p2.transform.position;
-        s2.P1 = ls2p1.transform.position;
-        s2.P2 = ls2p2.transform.position;
+        surface1.P1 = ls1p1.transform.position;
+        surface1.P2 = ls1p2.transform.position;
+        surface2.P1 = ls2p1.transform.position;
+        surface2.P2 = ls2p2.transform.position;
     }
 
     public override void OnDisable()
     {
-        if (s1 != null)
+        if (surface1 != null)
         {
-            LevelManager.instance.lightingManager.RemoveSurface(s1);
+            LevelManager.instance.lightingManager.RemoveSurface(surface1);
         }
-        if (s2 != null)
+        if (surface2 != null)
         {
-            LevelManager.instance.lightingManager.RemoveSurface(s2);
+            LevelManager.instance.lightingManager.RemoveSurface(surface2);
         }
     }
 }
