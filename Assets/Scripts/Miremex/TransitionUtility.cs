@@ -8,8 +8,8 @@ namespace Miremex
     {
         public static void Init()
         {
-            int w = 40;
-            int h = 23;
+            int w = LevelManager.mapWidth;
+            int h = LevelManager.mapHeight;
 
             currentGrid = new TileRenderer[w, h];
             targetGrid = new Level.Tile[w, h];
@@ -19,8 +19,8 @@ namespace Miremex
 
         public static void CalculateTileTransitions(Level current, Level target, List<TileRenderer> tiles, Vector2 referencePosition)
         {
-            int width = 40;
-            int height = 23;
+            int width = LevelManager.mapWidth;
+            int height = LevelManager.mapHeight;
 
             for (int x = 0; x < width; x++)
                 for (int y = 0; y < height; y++)
@@ -139,8 +139,8 @@ namespace Miremex
 
         static void SpawnAdjacent(Vector2 referencePosition)
         {
-            int width = 40;
-            int height = 23;
+            int width = LevelManager.mapWidth;
+            int height = LevelManager.mapHeight;
 
 
             calculatedList.Clear();
@@ -255,7 +255,7 @@ namespace Miremex
         public static Level.Tile GetTileDataFromGrid(Level.Tile[,] data, int x, int y)
         {
             if (x < 0 || y < 0) return null;
-            if (x >= 40 || y >= 23) return null;
+            if (x >= LevelManager.mapWidth || y >= LevelManager.mapHeight) return null;
 
             return data[x, y];
         }
