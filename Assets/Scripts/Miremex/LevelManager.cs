@@ -485,8 +485,8 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				float num = context.GetVar("amount").FloatValue();
-				CameraManager.instance.Rumble(0f, num);
+				float amount = context.GetVar("amount").FloatValue();
+				CameraManager.instance.Rumble(0f, amount);
 			});
 			Script.Register("rumbleConstant", new Script.Params
 			{
@@ -507,8 +507,8 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				float num = context.GetVar("amount").FloatValue();
-				CameraManager.instance.Rumble(0f, num);
+				float amount = context.GetVar("amount").FloatValue();
+				CameraManager.instance.Rumble(0f, amount);
 			});
 			Script.Register("showLargeSandWorm", delegate(TAC.Context context, Script.IntrinsicCallback callback)
 			{
@@ -557,11 +557,11 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				string text = context.GetVar("name").ToString();
+				string triggerName = context.GetVar("name").ToString();
 				for (int i = 0; i < LevelManager.instance.entities.Count; i++)
 				{
 					EntityBase entityBase = LevelManager.instance.entities[i];
-					if (entityBase.entityData.name == text)
+					if (entityBase.entityData.name == triggerName)
 					{
 						entityBase.gameObject.SetActive(false);
 						break;
@@ -576,11 +576,11 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				string text = context.GetVar("name").ToString();
+				string triggerName = context.GetVar("name").ToString();
 				for (int i = 0; i < LevelManager.instance.entities.Count; i++)
 				{
 					EntityBase entityBase = LevelManager.instance.entities[i];
-					if (entityBase.entityData.name == text)
+					if (entityBase.entityData.name == triggerName)
 					{
 						entityBase.gameObject.SetActive(true);
 						break;
@@ -763,10 +763,10 @@ namespace Miremex
 			}, delegate(TAC.Context context)
 			{
 				CameraManager.instance.follow = true;
-				float num = context.GetVar("x").FloatValue();
-				float num2 = context.GetVar("y").FloatValue();
-				CameraManager.instance.target = new Vector2(num, num2);
-				CameraManager.instance.pos = (CameraManager.instance.transform.position = new Vector3(num, num2, -10f));
+				float x = context.GetVar("x").FloatValue();
+				float y = context.GetVar("y").FloatValue();
+				CameraManager.instance.target = new Vector2(x, y);
+				CameraManager.instance.pos = (CameraManager.instance.transform.position = new Vector3(x, y, -10f));
 			});
 			Script.Register("resetCamera", delegate(TAC.Context context)
 			{
@@ -774,8 +774,7 @@ namespace Miremex
 				CameraManager.instance.zooming = false;
 				if (LevelManager.instance.skippingScript)
 				{
-					Vector3 vector = (CameraManager.instance.transform.position = new Vector3(3.12f, 1.76f, -10f));
-					CameraManager.instance.pos = vector;
+					CameraManager.instance.pos = (CameraManager.instance.transform.position = new Vector3(3.12f, 1.76f, -10f));
 					CameraManager.instance.zoom = 1f;
 				}
 			});
