@@ -805,25 +805,25 @@ namespace Miremex
 			{
 				return;
 			}
-			bool flag = false;
+			bool newPersistentGem = false;
 			for (int i = 0; i < this.gems.Count; i++)
 			{
-				string item = this.gems[i];
-				if (!State.Current.gems.Contains(item))
+				string gem = this.gems[i];
+				if (!State.Current.gems.Contains(gem))
 				{
-					State.Current.gems.Add(item);
+					State.Current.gems.Add(gem);
 				}
-				if (!State.Current.chapter.gems.Contains(item))
+				if (!State.Current.chapter.gems.Contains(gem))
 				{
-					State.Current.chapter.gems.Add(item);
+					State.Current.chapter.gems.Add(gem);
 				}
-				if (!State.Current.chapter.gemsPersistent.Contains(item))
+				if (!State.Current.chapter.gemsPersistent.Contains(gem))
 				{
-					State.Current.chapter.gemsPersistent.Add(item);
-					flag = true;
+					State.Current.chapter.gemsPersistent.Add(gem);
+					newPersistentGem = true;
 				}
 			}
-			if (flag)
+			if (newPersistentGem)
 			{
 				if (State.Current.chapter.timesCompleted > 0 && State.Current.chapter.gemsPersistent.Count == LevelData.chapters[State.Current.ChapterIndex].gems.Count)
 				{
