@@ -1080,10 +1080,10 @@ namespace Miremex
 					Level.Entity entity = layer.entities[k];
 					if (entity.entityName == "Entrance")
 					{
-						string property = entity.GetProperty<string>("Direction");
+						string direction = entity.GetProperty<string>("Direction");
 						this.player.body.position = entity.position * 0.16f + new Vector2(-0.08f, -0.39999998f);
 						this.player.body.delta = default(Vector2Int);
-						if (property == "Left")
+						if (direction == "Left")
 						{
 							this.player.direction = -1;
 						}
@@ -1101,36 +1101,36 @@ namespace Miremex
 				}
 				for (int l = 0; l < layer.entities.Count; l++)
 				{
-					Level.Entity entity2 = layer.entities[l];
-					if (entity2.entityName == "Exit")
+					Level.Entity entity = layer.entities[l];
+					if (entity.entityName == "Exit")
 					{
 						this.goal.gameObject.SetActive(true);
-						this.goal.entityData = entity2;
+						this.goal.entityData = entity;
 						this.goal.sprite.enabled = true;
 						this.goal.trigger.enabled = true;
-						this.goal.trigger.position = entity2.position * 0.16f - new Vector2(0.08f, 0.08f);
+						this.goal.trigger.position = entity.position * 0.16f - new Vector2(0.08f, 0.08f);
 					}
-					else if (entity2.entityName == "Cat")
+					else if (entity.entityName == "Cat")
 					{
 						this.cat.gameObject.SetActive(true);
-						this.cat.SetAnim(entity2.animation);
-						this.cat.body.position = entity2.position * 0.16f - new Vector2(0.08f, 0.08f);
+						this.cat.SetAnim(entity.animation);
+						this.cat.body.position = entity.position * 0.16f - new Vector2(0.08f, 0.08f);
 						if (this.cat.body.position.y == 1.68f)
 						{
 							this.cat.body.position = new Vector2(this.cat.body.position.x, 1.63f);
 						}
 					}
-					else if (entity2.entityName != "Entrance")
+					else if (entity.entityName != "Entrance")
 					{
-						this.SpawnEntity(entity2, Vector2.zero, true);
+						this.SpawnEntity(entity, Vector2.zero, true);
 					}
 				}
 			}
 			this.SetEntityRelations();
 			this.cat.targetPos = this.cat.body.position;
-			Vector3 a = new Vector3((float)(level.map.Width - 1), (float)(level.map.Height - 1)) / 2f * 0.16f;
-			a.z = -10f;
-			CameraManager.instance.pos = a;
+			Vector3 cameraPosition = new Vector3(level.map.Width - 1, level.map.Height - 1) / 2f * 0.16f;
+			cameraPosition.z = -10f;
+			CameraManager.instance.pos = cameraPosition;
 			CameraManager.instance.Position();
 			bool canShowDeathScript = false;
 			if (State.Current.EnterScriptCompleted && level.script != null)
