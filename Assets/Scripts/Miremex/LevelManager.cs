@@ -1210,10 +1210,10 @@ namespace Miremex
 				{
 					for (int j = 0; j < this.entities.Count; j++)
 					{
-						EntityBase entityBase2 = this.entities[j];
-						if (entityBase2.entityData == entityBase.entityData.parent)
+						EntityBase possibleParent = this.entities[j];
+						if (possibleParent.entityData == entityBase.entityData.parent)
 						{
-							entityBase.SetParent(entityBase2);
+							entityBase.SetParent(possibleParent);
 						}
 					}
 				}
@@ -1518,7 +1518,7 @@ namespace Miremex
 				this.EndChapter();
 				return;
 			}
-			Level level = this.level;
+			Level previousLevel = this.level;
 			this.levelIndex++;
 			if (checkpoint)
 			{
@@ -1541,12 +1541,12 @@ namespace Miremex
 			{
 				if (Vector2.Distance(this.goal.transform.position, this.player.transform.position) > 0.64f)
 				{
-					TransitionUtility.CalculateTileTransitions(level, this.level, this.tiles, this.player.transform.position);
+					TransitionUtility.CalculateTileTransitions(previousLevel, this.level, this.tiles, this.player.transform.position);
 					TransitionUtility.CalculateEntityTransitions(this.level, this.player.transform.position);
 				}
 				else
 				{
-					TransitionUtility.CalculateTileTransitions(level, this.level, this.tiles, this.goal.transform.position);
+					TransitionUtility.CalculateTileTransitions(previousLevel, this.level, this.tiles, this.goal.transform.position);
 					TransitionUtility.CalculateEntityTransitions(this.level, this.goal.transform.position);
 				}
 				FmodSoundPlayer.transition.start();
@@ -1618,9 +1618,9 @@ namespace Miremex
 			for (int i = 0; i < unlocks.Count; i++)
 			{
 				yield return null;
-				LevelData.Unlock u = unlocks[i];
+				LevelData.Unlock unlock = unlocks[i];
 				string title;
-				if (u.chapter.hardModeFor != null)
+				if (unlock.chapter.hardModeFor != null)
 				{
 					title = Translator.Translate(Translator.Group.UI, "hard_mode_unlocked_title", "Hard Mode Unlocked", null, null);
 				}
@@ -1630,9 +1630,9 @@ namespace Miremex
 				}
 				string message = Translator.Translate(Translator.Group.UI, "u_unlocked_chapter", "You unlocked &0;", new List<string>
 				{
-					u.chapter.niceNameLong
+					unlock.chapter.niceNameLong
 				}, null);
-				ButtonModal.Alert(title, message, u.cubes, u.cubesTotal, null);
+				ButtonModal.Alert(title, message, unlock.cubes, unlock.cubesTotal, null);
 				while (ButtonModal.instance.visible)
 				{
 					yield return null;
