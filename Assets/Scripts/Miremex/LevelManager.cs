@@ -972,7 +972,7 @@ namespace Miremex
 			LevelManager.instance = this;
 			Shader.WarmupAllShaders();
 			this.InitializeEntityPools();
-			this.grid = new TileRenderer[40, 23];
+			this.grid = new TileRenderer[LevelManager.mapWidth, LevelManager.mapHeight];
 			if (this.levelIndex >= LevelData.chapters[this.chapterIndex].mode.levels.Count)
 			{
 				this.levelIndex = LevelData.chapters[this.chapterIndex].mode.levels.Count - 1;
@@ -1434,9 +1434,9 @@ namespace Miremex
 				j--;
 			}
 			this.tiles.Clear();
-			for (int k = 0; k < 40; k++)
+			for (int k = 0; k < LevelManager.mapWidth; k++)
 			{
-				for (int l = 0; l < 23; l++)
+				for (int l = 0; l < LevelManager.mapHeight; l++)
 				{
 					this.grid[k, l] = null;
 				}
