@@ -1184,10 +1184,8 @@ namespace Miremex
 
 		private void UpdateMusic(Level.Music music, Level.Section musicSection)
 		{
-			Level.Music music2 = music;
-			int section = (int)musicSection;
 			FModMusicPlayer.Init();
-			FModMusicPlayer.PlaySong((int)music2, section);
+			FModMusicPlayer.PlaySong((int)music, (int)musicSection);
 		}
 
 		public void UpdateBG()
@@ -1360,7 +1358,7 @@ namespace Miremex
 
 		public void Setpaused(bool value, bool playSound)
 		{
-			FmodSoundPlayer.sandwormLoop.setVolume((float)((!value) ? 1 : 0));
+			FmodSoundPlayer.sandwormLoop.setVolume((!value) ? 1 : 0);
 			if (!value)
 			{
 				this.StopGlassSound();
@@ -1393,11 +1391,11 @@ namespace Miremex
 			{
 				State.Current.SaveToDisk();
 			}
-			FmodSoundPlayer.laser.setVolume((float)((!value) ? 1 : 0));
+			FmodSoundPlayer.laser.setVolume((!value) ? 1 : 0);
 			SplitInfo.instance.mode = ((!value) ? SplitInfo.Mode.Game : SplitInfo.Mode.Paused);
 			InputRecorder.instance.TogglePause(value);
 			PauseMenu.instance.Toggle(value, playSound);
-			Time.timeScale = (float)((!value) ? 1 : 0);
+			Time.timeScale = (!value) ? 1 : 0;
 		}
 
 		internal void Reload(bool showDeathScripts)
