@@ -51,11 +51,11 @@ namespace Miremex
 
                     Vector3 pos = spike.transform.position / 0.16f;
 
-                    Vector2Int normalized = new Vector2Int(Mathf.RoundToInt(pos.x), Mathf.RoundToInt(pos.y));
+                    Vector2Int gridPosition = new Vector2Int(Mathf.RoundToInt(pos.x), Mathf.RoundToInt(pos.y));
 
                     try
                     {
-                        Vector2Int newPos = normalized;
+                        Vector2Int newPos = gridPosition;
 
                         if(newPos.y >= 0)
                         {
@@ -124,7 +124,7 @@ namespace Miremex
                     catch(Exception e)
                     {
                         Debug.LogError(e);
-                        Debug.LogError(normalized);
+                        Debug.LogError(gridPosition);
                     }
 
                     spike.LateUpdate();
