@@ -36,13 +36,13 @@ public class GlassDoor : BoxEntityDefault
         particles.gameObject.SetActive(false);
         ParticleSystem.ShapeModule shape = particles.shape;
         Vector2 size = entityData.size;
-        shape.scale = (Vector3)(size * 0.16f);
+        shape.scale = (Vector3)(size * PixelGrid.UnitsInAPixel);
         shape = particlesB.shape;
         size = entityData.size;
-        shape.scale = (Vector3)(size * 0.16f);
+        shape.scale = (Vector3)(size * PixelGrid.UnitsInAPixel);
         shape = particlesC.shape;
         size = entityData.size;
-        shape.scale = (Vector3)(size * 0.16f);
+        shape.scale = (Vector3)(size * PixelGrid.UnitsInAPixel);
     }
 
     public override void UpdateEntity(Vector2Int movement)

@@ -52,9 +52,9 @@ public class GlowBlock : BoxEntity2, IActivateWhenJumpedAbove
         state = States.Off;
         boxSpriteOn.Size = entityData.size;
         boxSpriteOn.Color = new Color(1f, 1f, 1f, 0f);
-        flash.size = (Vector2)entityData.size * 0.16f;
+        flash.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel;
         flash.color = new Color(1f, 1f, 1f, 0f);
-        glow.size = (Vector2)entityData.size * 0.16f + new Vector2(0.32f, 0.32f);
+        glow.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel + new Vector2(0.32f, 0.32f);
         glow.color = new Color(1f, 1f, 1f, 0f);
         sound.setParameterByName("HeatBlockCharged", 0f);
         easy = State.Current.EasyMode;

@@ -107,11 +107,11 @@ namespace Miremex
 
             if (trigger != null)
             {
-                trigger.position = entityData.position * 0.16f - new Vector2(0.08f, 0.08f);
+                trigger.position = entityData.position * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
             }
             else
             {
-                transform.position = entityData.position * 0.16f - new Vector2(0.08f, 0.08f);
+                transform.position = entityData.position * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 
                 if (box != null)
                 {
@@ -162,7 +162,7 @@ namespace Miremex
             pathFollower.ClearPath();
             for(int i = 0; i < entityData.path.Count; i++)
             {
-                Vector2 dest = entityData.path[i] * 0.16f;
+                Vector2 dest = entityData.path[i] * PixelGrid.UnitsInAPixel;
 
                 pathFollower.points.Add(dest);
             }

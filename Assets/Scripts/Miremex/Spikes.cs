@@ -46,10 +46,10 @@ namespace Miremex
                     spikes.Add(spike);
                     spike.trigger.Register();
                     spike.transform.parent = transform;
-                    spike.transform.localPosition = new Vector2(i * 0.16f, j * 0.16f) - (entityData.size - Vector2.one) * 0.08f;
+                    spike.transform.localPosition = new Vector2(i * PixelGrid.UnitsInAPixel, j * PixelGrid.UnitsInAPixel) - (entityData.size - Vector2.one) * 0.08f;
                     spike.sprite.transform.localPosition = Vector3.zero;
 
-                    Vector3 pos = spike.transform.position / 0.16f;
+                    Vector3 pos = spike.transform.position / PixelGrid.UnitsInAPixel;
 
                     Vector2Int gridPosition = new Vector2Int(Mathf.RoundToInt(pos.x), Mathf.RoundToInt(pos.y));
 
@@ -96,23 +96,23 @@ namespace Miremex
                                 spike.offset = Vector2.zero;
                                 if(direction == Directions.Up)
                                 {
-                                    spike.offsetTo = Vector2.up * 0.16f;
+                                    spike.offsetTo = Vector2.up * PixelGrid.UnitsInAPixel;
                                 }
                                 else if(direction == Directions.Right)
                                 {
-                                    spike.offsetTo = Vector2.right * 0.16f;
+                                    spike.offsetTo = Vector2.right * PixelGrid.UnitsInAPixel;
                                 }
                                 else if(direction == Directions.Left)
                                 {
-                                    spike.offsetTo = Vector2.left * 0.16f;
+                                    spike.offsetTo = Vector2.left * PixelGrid.UnitsInAPixel;
                                 }
                                 else if(direction == Directions.EdgeRight)
                                 {
-                                    spike.offsetTo = new Vector2() {x = 0.16f, y = 0.16f};
+                                    spike.offsetTo = new Vector2() {x = PixelGrid.UnitsInAPixel, y = PixelGrid.UnitsInAPixel};
                                 }
                                 else if(direction == Directions.EdgeLeft)
                                 {
-                                    spike.offsetTo = new Vector2() {x = -0.16f, y = 0.16f};
+                                    spike.offsetTo = new Vector2() {x = -PixelGrid.UnitsInAPixel, y = PixelGrid.UnitsInAPixel};
                                 }
                             }
                             else
