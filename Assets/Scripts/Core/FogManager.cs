@@ -80,8 +80,8 @@ public class FogManager : MonoBehaviour, ISerializationCallbackReceiver
 					{
 						fogCells[end + 1, y] = false;
 					}
-					Vector2 topLeft = new Vector2(x - 0.5f, y - 0.5f + 1f) * 0.16f;
-					Vector2 bottomRight = new Vector2(end + 0.5f, y - 0.5f) * 0.16f;
+					Vector2 topLeft = new Vector2(x - 0.5f, y - 0.5f + 1f) * TELMEVIO.PixelGrid.UnitsInAPixel;
+					Vector2 bottomRight = new Vector2(end + 0.5f, y - 0.5f) * TELMEVIO.PixelGrid.UnitsInAPixel;
 					boxes.Add(new Box
 					{
 						topLeft = topLeft,

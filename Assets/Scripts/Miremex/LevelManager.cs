@@ -796,7 +796,7 @@ namespace Miremex
 		{
 			this.cat.gameObject.SetActive(true);
 			this.cat.SetAnim("Idle");
-			this.cat.body.position = new Vector2(7.5f, 2f) * 0.16f - new Vector2(0.08f, 0.08f);
+			this.cat.body.position = new Vector2(7.5f, 2f) * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 		}
 
 		private void SaveGems()
@@ -1081,7 +1081,7 @@ namespace Miremex
 					if (entity.entityName == "Entrance")
 					{
 						string direction = entity.GetProperty<string>("Direction");
-						this.player.body.position = entity.position * 0.16f + new Vector2(-0.08f, -0.39999998f);
+						this.player.body.position = entity.position * PixelGrid.UnitsInAPixel + new Vector2(-0.08f, -0.39999998f);
 						this.player.body.delta = default(Vector2Int);
 						if (direction == "Left")
 						{
@@ -1108,13 +1108,13 @@ namespace Miremex
 						this.goal.entityData = entity;
 						this.goal.sprite.enabled = true;
 						this.goal.trigger.enabled = true;
-						this.goal.trigger.position = entity.position * 0.16f - new Vector2(0.08f, 0.08f);
+						this.goal.trigger.position = entity.position * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 					}
 					else if (entity.entityName == "Cat")
 					{
 						this.cat.gameObject.SetActive(true);
 						this.cat.SetAnim(entity.animation);
-						this.cat.body.position = entity.position * 0.16f - new Vector2(0.08f, 0.08f);
+						this.cat.body.position = entity.position * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 						if (this.cat.body.position.y == 1.68f)
 						{
 							this.cat.body.position = new Vector2(this.cat.body.position.x, 1.63f);
@@ -1128,7 +1128,7 @@ namespace Miremex
 			}
 			this.SetEntityRelations();
 			this.cat.targetPos = this.cat.body.position;
-			Vector3 cameraPosition = new Vector3(level.map.Width - 1, level.map.Height - 1) / 2f * 0.16f;
+			Vector3 cameraPosition = new Vector3(level.map.Width - 1, level.map.Height - 1) / 2f * PixelGrid.UnitsInAPixel;
 			cameraPosition.z = -10f;
 			CameraManager.instance.pos = cameraPosition;
 			CameraManager.instance.Position();

@@ -37,14 +37,14 @@ namespace Miremex
             returning = false;
             this.waitFor = waitFor;
             gridPosition = tile.position;
-            target = (Vector2)gridPosition * 0.16f;
+            target = (Vector2)gridPosition * PixelGrid.UnitsInAPixel;
             tileAsset = LevelManager.instance.tileAssetLookup[tile.tileName];
             sprite.sprite = tile.index >= 0 ? tileAsset.sprites[tile.index] : null;
 
             if (shadow == null)
             {
                 shadow = AddChild("Shadow", new Vector2(0.01f, -0.01f), -2);
-                decoration = AddChild("Decoration", new Vector2(0f, 0.16f), -1);
+                decoration = AddChild("Decoration", new Vector2(0f, PixelGrid.UnitsInAPixel), -1);
             }
             shadow.sprite = sprite.sprite;
             shadow.enabled = tileShadows;

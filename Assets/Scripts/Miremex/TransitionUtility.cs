@@ -199,7 +199,7 @@ namespace Miremex
                         LevelManager.instance.goal.entityData = entity;
                         LevelManager.instance.goal.sprite.enabled = true;
                         LevelManager.instance.goal.trigger.enabled = true;
-                        LevelManager.instance.goal.trigger.position = entity.position * 0.16f - new Vector2(0.08f, 0.08f);
+                        LevelManager.instance.goal.trigger.position = entity.position * TELMEVIO.PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
                         LevelManager.instance.goal.trigger.Reset();
                         LevelManager.instance.goal.gameObject.SetActive(true);
                     }
@@ -209,7 +209,7 @@ namespace Miremex
                     }
                     else if (entity.entityName == "Cat")
                     {
-                        LevelManager.instance.cat.MoveTo(entity.position * 0.16f - new Vector2(0.08f, 0.08f));
+                        LevelManager.instance.cat.MoveTo(entity.position * TELMEVIO.PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f));
                         LevelManager.instance.cat.SetAnim(entity.animation);
                     }
                     #endregion
