@@ -52,9 +52,9 @@ public class GlowBlock : BoxEntity2, IActivateWhenJumpedAbove
         state = States.Off;
         boxSpriteOn.Size = entityData.size;
         boxSpriteOn.Color = new Color(1f, 1f, 1f, 0f);
-        flash.size = (Vector2)entityData.size * 0.16f;
+        flash.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel;
         flash.color = new Color(1f, 1f, 1f, 0f);
-        glow.size = (Vector2)entityData.size * 0.16f + new Vector2(0.32f, 0.32f);
+        glow.size = (Vector2)entityData.size * PixelGrid.UnitsInAPixel + new Vector2(0.32f, 0.32f);
         glow.color = new Color(1f, 1f, 1f, 0f);
         sound.setParameterByName("HeatBlockCharged", 0f);
         easy = State.Current.EasyMode;
@@ -128,10 +128,10 @@ public class GlowBlock : BoxEntity2, IActivateWhenJumpedAbove
 
     private bool IsPlayerTouching(int enlarge)
     {
-        BoundingBox boundingBox = LevelManager.instance.player.body.boundingBox;
-        BoundingBox boundingBox2 = body.boundingBox;
-        boundingBox2.top += enlarge;
-        return boundingBox.Touches(boundingBox2);
+        BoundingBox playerBox = LevelManager.instance.player.body.boundingBox;
+        BoundingBox blockBox = body.boundingBox;
+        blockBox.top += enlarge;
+        return playerBox.Touches(blockBox);
     }
 
     public void JumpedAbove()

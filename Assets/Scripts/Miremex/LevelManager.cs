@@ -485,8 +485,8 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				float num = context.GetVar("amount").FloatValue();
-				CameraManager.instance.Rumble(0f, num);
+				float amount = context.GetVar("amount").FloatValue();
+				CameraManager.instance.Rumble(0f, amount);
 			});
 			Script.Register("rumbleConstant", new Script.Params
 			{
@@ -507,8 +507,8 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				float num = context.GetVar("amount").FloatValue();
-				CameraManager.instance.Rumble(0f, num);
+				float amount = context.GetVar("amount").FloatValue();
+				CameraManager.instance.Rumble(0f, amount);
 			});
 			Script.Register("showLargeSandWorm", delegate(TAC.Context context, Script.IntrinsicCallback callback)
 			{
@@ -557,11 +557,11 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				string text = context.GetVar("name").ToString();
+				string triggerName = context.GetVar("name").ToString();
 				for (int i = 0; i < LevelManager.instance.entities.Count; i++)
 				{
 					EntityBase entityBase = LevelManager.instance.entities[i];
-					if (entityBase.entityData.name == text)
+					if (entityBase.entityData.name == triggerName)
 					{
 						entityBase.gameObject.SetActive(false);
 						break;
@@ -576,11 +576,11 @@ namespace Miremex
 				}
 			}, delegate(TAC.Context context)
 			{
-				string text = context.GetVar("name").ToString();
+				string triggerName = context.GetVar("name").ToString();
 				for (int i = 0; i < LevelManager.instance.entities.Count; i++)
 				{
 					EntityBase entityBase = LevelManager.instance.entities[i];
-					if (entityBase.entityData.name == text)
+					if (entityBase.entityData.name == triggerName)
 					{
 						entityBase.gameObject.SetActive(true);
 						break;
@@ -763,10 +763,10 @@ namespace Miremex
 			}, delegate(TAC.Context context)
 			{
 				CameraManager.instance.follow = true;
-				float num = context.GetVar("x").FloatValue();
-				float num2 = context.GetVar("y").FloatValue();
-				CameraManager.instance.target = new Vector2(num, num2);
-				CameraManager.instance.pos = (CameraManager.instance.transform.position = new Vector3(num, num2, -10f));
+				float x = context.GetVar("x").FloatValue();
+				float y = context.GetVar("y").FloatValue();
+				CameraManager.instance.target = new Vector2(x, y);
+				CameraManager.instance.pos = (CameraManager.instance.transform.position = new Vector3(x, y, -10f));
 			});
 			Script.Register("resetCamera", delegate(TAC.Context context)
 			{
@@ -774,8 +774,7 @@ namespace Miremex
 				CameraManager.instance.zooming = false;
 				if (LevelManager.instance.skippingScript)
 				{
-					Vector3 vector = (CameraManager.instance.transform.position = new Vector3(3.12f, 1.76f, -10f));
-					CameraManager.instance.pos = vector;
+					CameraManager.instance.pos = (CameraManager.instance.transform.position = new Vector3(3.12f, 1.76f, -10f));
 					CameraManager.instance.zoom = 1f;
 				}
 			});
@@ -797,7 +796,7 @@ namespace Miremex
 		{
 			this.cat.gameObject.SetActive(true);
 			this.cat.SetAnim("Idle");
-			this.cat.body.position = new Vector2(7.5f, 2f) * 0.16f - new Vector2(0.08f, 0.08f);
+			this.cat.body.position = new Vector2(7.5f, 2f) * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 		}
 
 		private void SaveGems()
@@ -806,25 +805,25 @@ namespace Miremex
 			{
 				return;
 			}
-			bool flag = false;
+			bool newPersistentGem = false;
 			for (int i = 0; i < this.gems.Count; i++)
 			{
-				string item = this.gems[i];
-				if (!State.Current.gems.Contains(item))
+				string gem = this.gems[i];
+				if (!State.Current.gems.Contains(gem))
 				{
-					State.Current.gems.Add(item);
+					State.Current.gems.Add(gem);
 				}
-				if (!State.Current.chapter.gems.Contains(item))
+				if (!State.Current.chapter.gems.Contains(gem))
 				{
-					State.Current.chapter.gems.Add(item);
+					State.Current.chapter.gems.Add(gem);
 				}
-				if (!State.Current.chapter.gemsPersistent.Contains(item))
+				if (!State.Current.chapter.gemsPersistent.Contains(gem))
 				{
-					State.Current.chapter.gemsPersistent.Add(item);
-					flag = true;
+					State.Current.chapter.gemsPersistent.Add(gem);
+					newPersistentGem = true;
 				}
 			}
-			if (flag)
+			if (newPersistentGem)
 			{
 				if (State.Current.chapter.timesCompleted > 0 && State.Current.chapter.gemsPersistent.Count == LevelData.chapters[State.Current.ChapterIndex].gems.Count)
 				{
@@ -973,7 +972,7 @@ namespace Miremex
 			LevelManager.instance = this;
 			Shader.WarmupAllShaders();
 			this.InitializeEntityPools();
-			this.grid = new TileRenderer[40, 23];
+			this.grid = new TileRenderer[LevelManager.mapWidth, LevelManager.mapHeight];
 			if (this.levelIndex >= LevelData.chapters[this.chapterIndex].mode.levels.Count)
 			{
 				this.levelIndex = LevelData.chapters[this.chapterIndex].mode.levels.Count - 1;
@@ -1081,10 +1080,10 @@ namespace Miremex
 					Level.Entity entity = layer.entities[k];
 					if (entity.entityName == "Entrance")
 					{
-						string property = entity.GetProperty<string>("Direction");
-						this.player.body.position = entity.position * 0.16f + new Vector2(-0.08f, -0.39999998f);
+						string direction = entity.GetProperty<string>("Direction");
+						this.player.body.position = entity.position * PixelGrid.UnitsInAPixel + new Vector2(-0.08f, -0.39999998f);
 						this.player.body.delta = default(Vector2Int);
-						if (property == "Left")
+						if (direction == "Left")
 						{
 							this.player.direction = -1;
 						}
@@ -1102,36 +1101,36 @@ namespace Miremex
 				}
 				for (int l = 0; l < layer.entities.Count; l++)
 				{
-					Level.Entity entity2 = layer.entities[l];
-					if (entity2.entityName == "Exit")
+					Level.Entity entity = layer.entities[l];
+					if (entity.entityName == "Exit")
 					{
 						this.goal.gameObject.SetActive(true);
-						this.goal.entityData = entity2;
+						this.goal.entityData = entity;
 						this.goal.sprite.enabled = true;
 						this.goal.trigger.enabled = true;
-						this.goal.trigger.position = entity2.position * 0.16f - new Vector2(0.08f, 0.08f);
+						this.goal.trigger.position = entity.position * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 					}
-					else if (entity2.entityName == "Cat")
+					else if (entity.entityName == "Cat")
 					{
 						this.cat.gameObject.SetActive(true);
-						this.cat.SetAnim(entity2.animation);
-						this.cat.body.position = entity2.position * 0.16f - new Vector2(0.08f, 0.08f);
+						this.cat.SetAnim(entity.animation);
+						this.cat.body.position = entity.position * PixelGrid.UnitsInAPixel - new Vector2(0.08f, 0.08f);
 						if (this.cat.body.position.y == 1.68f)
 						{
 							this.cat.body.position = new Vector2(this.cat.body.position.x, 1.63f);
 						}
 					}
-					else if (entity2.entityName != "Entrance")
+					else if (entity.entityName != "Entrance")
 					{
-						this.SpawnEntity(entity2, Vector2.zero, true);
+						this.SpawnEntity(entity, Vector2.zero, true);
 					}
 				}
 			}
 			this.SetEntityRelations();
 			this.cat.targetPos = this.cat.body.position;
-			Vector3 a = new Vector3((float)(level.map.Width - 1), (float)(level.map.Height - 1)) / 2f * 0.16f;
-			a.z = -10f;
-			CameraManager.instance.pos = a;
+			Vector3 cameraPosition = new Vector3(level.map.Width - 1, level.map.Height - 1) / 2f * PixelGrid.UnitsInAPixel;
+			cameraPosition.z = -10f;
+			CameraManager.instance.pos = cameraPosition;
 			CameraManager.instance.Position();
 			bool canShowDeathScript = false;
 			if (State.Current.EnterScriptCompleted && level.script != null)
@@ -1185,10 +1184,8 @@ namespace Miremex
 
 		private void UpdateMusic(Level.Music music, Level.Section musicSection)
 		{
-			Level.Music music2 = music;
-			int section = (int)musicSection;
 			FModMusicPlayer.Init();
-			FModMusicPlayer.PlaySong((int)music2, section);
+			FModMusicPlayer.PlaySong((int)music, (int)musicSection);
 		}
 
 		public void UpdateBG()
@@ -1211,10 +1208,10 @@ namespace Miremex
 				{
 					for (int j = 0; j < this.entities.Count; j++)
 					{
-						EntityBase entityBase2 = this.entities[j];
-						if (entityBase2.entityData == entityBase.entityData.parent)
+						EntityBase possibleParent = this.entities[j];
+						if (possibleParent.entityData == entityBase.entityData.parent)
 						{
-							entityBase.SetParent(entityBase2);
+							entityBase.SetParent(possibleParent);
 						}
 					}
 				}
@@ -1361,7 +1358,7 @@ namespace Miremex
 
 		public void Setpaused(bool value, bool playSound)
 		{
-			FmodSoundPlayer.sandwormLoop.setVolume((float)((!value) ? 1 : 0));
+			FmodSoundPlayer.sandwormLoop.setVolume((!value) ? 1 : 0);
 			if (!value)
 			{
 				this.StopGlassSound();
@@ -1394,11 +1391,11 @@ namespace Miremex
 			{
 				State.Current.SaveToDisk();
 			}
-			FmodSoundPlayer.laser.setVolume((float)((!value) ? 1 : 0));
+			FmodSoundPlayer.laser.setVolume((!value) ? 1 : 0);
 			SplitInfo.instance.mode = ((!value) ? SplitInfo.Mode.Game : SplitInfo.Mode.Paused);
 			InputRecorder.instance.TogglePause(value);
 			PauseMenu.instance.Toggle(value, playSound);
-			Time.timeScale = (float)((!value) ? 1 : 0);
+			Time.timeScale = (!value) ? 1 : 0;
 		}
 
 		internal void Reload(bool showDeathScripts)
@@ -1435,9 +1432,9 @@ namespace Miremex
 				j--;
 			}
 			this.tiles.Clear();
-			for (int k = 0; k < 40; k++)
+			for (int k = 0; k < LevelManager.mapWidth; k++)
 			{
-				for (int l = 0; l < 23; l++)
+				for (int l = 0; l < LevelManager.mapHeight; l++)
 				{
 					this.grid[k, l] = null;
 				}
@@ -1519,7 +1516,7 @@ namespace Miremex
 				this.EndChapter();
 				return;
 			}
-			Level level = this.level;
+			Level previousLevel = this.level;
 			this.levelIndex++;
 			if (checkpoint)
 			{
@@ -1542,12 +1539,12 @@ namespace Miremex
 			{
 				if (Vector2.Distance(this.goal.transform.position, this.player.transform.position) > 0.64f)
 				{
-					TransitionUtility.CalculateTileTransitions(level, this.level, this.tiles, this.player.transform.position);
+					TransitionUtility.CalculateTileTransitions(previousLevel, this.level, this.tiles, this.player.transform.position);
 					TransitionUtility.CalculateEntityTransitions(this.level, this.player.transform.position);
 				}
 				else
 				{
-					TransitionUtility.CalculateTileTransitions(level, this.level, this.tiles, this.goal.transform.position);
+					TransitionUtility.CalculateTileTransitions(previousLevel, this.level, this.tiles, this.goal.transform.position);
 					TransitionUtility.CalculateEntityTransitions(this.level, this.goal.transform.position);
 				}
 				FmodSoundPlayer.transition.start();
@@ -1619,9 +1616,9 @@ namespace Miremex
 			for (int i = 0; i < unlocks.Count; i++)
 			{
 				yield return null;
-				LevelData.Unlock u = unlocks[i];
+				LevelData.Unlock unlock = unlocks[i];
 				string title;
-				if (u.chapter.hardModeFor != null)
+				if (unlock.chapter.hardModeFor != null)
 				{
 					title = Translator.Translate(Translator.Group.UI, "hard_mode_unlocked_title", "Hard Mode Unlocked", null, null);
 				}
@@ -1631,9 +1628,9 @@ namespace Miremex
 				}
 				string message = Translator.Translate(Translator.Group.UI, "u_unlocked_chapter", "You unlocked &0;", new List<string>
 				{
-					u.chapter.niceNameLong
+					unlock.chapter.niceNameLong
 				}, null);
-				ButtonModal.Alert(title, message, u.cubes, u.cubesTotal, null);
+				ButtonModal.Alert(title, message, unlock.cubes, unlock.cubesTotal, null);
 				while (ButtonModal.instance.visible)
 				{
 					yield return null;
