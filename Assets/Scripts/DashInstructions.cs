@@ -36,7 +36,7 @@ public class DashInstructions : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		if (!visible)
 		{
-			((Component)this).gameObject.SetActive(false);
+			gameObject.SetActive(false);
 		}
 	}
 
@@ -58,10 +58,10 @@ public class DashInstructions : MonoBehaviour, ISerializationCallbackReceiver
 				player.states.regular.extraVelocity.x = 0f;
 				player.states.regular.modifier = null;
 			}
-			((Component)this).gameObject.SetActive(true);
+			gameObject.SetActive(true);
 			LayoutRebuilder.ForceRebuildLayoutImmediate(bubble);
 			visible = true;
-			((Transform)bubble).localScale = Vector2.zero;
+			bubble.localScale = Vector2.zero;
 			timer = 0f;
 			hasShown = true;
 			levelIndex = LevelManager.instance.levelIndex;
@@ -77,7 +77,7 @@ public class DashInstructions : MonoBehaviour, ISerializationCallbackReceiver
 			return;
 		}
 		timer += Utilities.deltaTime * 5f;
-		((Transform)bubble).localScale = Vector2.one * scaleCurve.Evaluate(timer);
+		bubble.localScale = Vector2.one * scaleCurve.Evaluate(timer);
 		if (levelIndex != LevelManager.instance.levelIndex)
 		{
 			Hide();
@@ -86,7 +86,7 @@ public class DashInstructions : MonoBehaviour, ISerializationCallbackReceiver
 
 	internal void Hide()
 	{
-		((Component)this).gameObject.SetActive(false);
+		gameObject.SetActive(false);
 		visible = false;
 	}
 }

@@ -29,7 +29,7 @@ public class FlashTransition : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		if (!visible)
 		{
-			((Component)this).gameObject.SetActive(false);
+			gameObject.SetActive(false);
 		}
 	}
 
@@ -47,13 +47,13 @@ public class FlashTransition : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		get
 		{
-			return ((Graphic)image).color.a;
+			return image.color.a;
 		}
 		set
 		{
-			Color color = ((Graphic)image).color;
+			Color color = image.color;
 			color.a = value;
-			((Graphic)image).color = color;
+			image.color = color;
 		}
 	}
 
@@ -63,8 +63,8 @@ public class FlashTransition : MonoBehaviour, ISerializationCallbackReceiver
 		{
 			this.slow = slow;
 			visible = true;
-			((Component)this).gameObject.SetActive(true);
-			((Graphic)image).color = color;
+			gameObject.SetActive(true);
+			image.color = color;
 			alpha = 0f;
 			showing = true;
 			delay = ((!immediate) ? 0.5f : 0f);
@@ -74,7 +74,7 @@ public class FlashTransition : MonoBehaviour, ISerializationCallbackReceiver
 	private void HideInternal()
 	{
 		visible = false;
-		((Component)this).gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 
 	private void Update()
