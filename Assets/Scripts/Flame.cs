@@ -33,9 +33,9 @@ public class Flame : EntityBase
 
 	public Vector2 ModifyPosition(Vector2 pathPosition)
 	{
-		float num = (timerOffset + LevelManager.instance.cycleTimer) / LevelManager.instance.cycleLength;
-		Vector2 vector = new Vector2(Mathf.Sin(num * 360f * 0.017453292f) * 0.03f, Mathf.Sin(num * 180f * 0.017453292f) * 0.03f);
-		pathPosition += vector;
+		float time = (timerOffset + LevelManager.instance.cycleTimer) / LevelManager.instance.cycleLength;
+		Vector2 offset = new Vector2(Mathf.Sin(time * 360f * Mathf.Deg2Rad) * 0.03f, Mathf.Sin(time * 180f * Mathf.Deg2Rad) * 0.03f);
+		pathPosition += offset;
 		return pathPosition;
 	}
 
@@ -79,9 +79,9 @@ public class Flame : EntityBase
 
 	private void Animate()
 	{
-		int num = Mathf.FloorToInt(animTimer * 15f);
-		num %= frames.Count;
-		sprite.sprite = frames[num];
+		int frame = Mathf.FloorToInt(animTimer * 15f);
+		frame %= frames.Count;
+		sprite.sprite = frames[frame];
 		animTimer += Utilities.deltaTime;
 	}
 }

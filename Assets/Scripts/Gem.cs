@@ -84,21 +84,21 @@ public class Gem : EntityBase
 
 	private void Animate(List<Sprite> frames, bool loop = true)
 	{
-		int num = Mathf.FloorToInt(animTimer * 20f);
+		int frame = Mathf.FloorToInt(animTimer * 20f);
 		if (loop)
 		{
-			num %= frames.Count;
+			frame %= frames.Count;
 		}
 		else
 		{
-			if (num >= frames.Count)
+			if (frame >= frames.Count)
 			{
 				lightSource.transform.parent = transform;
 				gameObject.SetActive(false);
 			}
-			num = Mathf.Min(num, frames.Count - 1);
+			frame = Mathf.Min(frame, frames.Count - 1);
 		}
-		sprite.sprite = frames[num];
+		sprite.sprite = frames[frame];
 		animTimer += Utilities.deltaTime;
 	}
 }
