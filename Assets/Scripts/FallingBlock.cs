@@ -236,9 +236,9 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 			return false;
 		}
 		BoundingBox other = body.boundingBox;
-		int edge = player.body.GetEdge(Axes.Vertical, -1, other, false);
-		int edge2 = body.GetEdge(Axes.Vertical, 1, other);
-		if (edge < edge2 || edge > edge2 + 2)
+		int playerBottom = player.body.GetEdge(Axes.Vertical, -1, other, false);
+		int ourTop = body.GetEdge(Axes.Vertical, 1, other);
+		if (playerBottom < ourTop || playerBottom > ourTop + 2)
 		{
 			return false;
 		}
@@ -267,9 +267,9 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 		}
 		if (rumbleTimer < rumbleDuration)
 		{
-			Vector2 insideUnitCircle = UnityEngine.Random.insideUnitCircle * 0.02f;
-			boxSprite.container.localPosition = insideUnitCircle;
-			RumbleChildren(insideUnitCircle);
+			Vector2 rumbleOffset = UnityEngine.Random.insideUnitCircle * 0.02f;
+			boxSprite.container.localPosition = rumbleOffset;
+			RumbleChildren(rumbleOffset);
 		}
 		else
 		{
@@ -284,15 +284,13 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 	{
 		dropSpeed += easy ? 0.002f : 0.0025f;
         dropSpeed = Mathf.Min(dropSpeed, easy ? 0.08f : 0.08f);
-		float num = -dropSpeed;
+		float movement = -dropSpeed;
 		Player player = LevelManager.instance.player;
 		if (player.crouching && player.downButton && IsPlayerRiding())
 		{
-			num *= 1.75f;
+			movement *= 1.75f;
 		}
-		_ = body.boundingBox;
-		_ = body.remainder;
-		Vector2Int positionForMovementPixelGrid = body.GetPositionForMovementPixelGrid(new Vector2(0f, num) / 0.01f);
+		Vector2Int positionForMovementPixelGrid = body.GetPositionForMovementPixelGrid(new Vector2(0f, movement) / 0.01f);
 		if (body.OverlapsAt(positionForMovementPixelGrid, results, new Box.Filter
 		{
 			topEdge = true,
@@ -310,22 +308,22 @@ public class FallingBlock : BoxEntity2, IActivateWhenJumpedAbove
 			}))
 			{
 				body.remainder = Vector2.zero;
-				int num2 = int.MinValue;
+				int highestTop = int.MinValue;
 				for (int i = 0; i < results.Count; i++)
 				{
 					int edge = results[i].boundingBox.GetEdge(Axes.Vertical, 1);
-					if (edge > num2)
+					if (edge > highestTop)
 					{
-						num2 = edge;
+						highestTop = edge;
 					}
 				}
 				ImpactManager.instance.Impact(body, ImpactManager.Side.Bottom, false);
-				num = (float)(num2 - body.boundingBox.GetEdge(Axes.Vertical, -1)) / 100f;
+				movement = (highestTop - body.boundingBox.GetEdge(Axes.Vertical, -1)) / 100f;
 				state = States.Idle;
 			}
 		}
-		body.Move(new Vector2(0f, num));
-		if (((Box)body).position.y < -20f)
+		body.Move(new Vector2(0f, movement));
+		if (body.position.y < -20f)
 		{
 			gameObject.SetActive(false);
 		}
