@@ -100,19 +100,19 @@ public class FlamingPlatform : BoxEntity<FlamingPlatformPart>
 		}
 		movebackSpeed += 0.001f;
 		movebackSpeed = Mathf.Min(movebackSpeed, 0.02f);
-		Vector2 vector = Utilities.Approach(body.position, idlePos, movebackSpeed);
-		if (body.OverlapsAt(body.environment.ToPixelGrid(vector), results))
+		Vector2 desired = Utilities.Approach(body.position, idlePos, movebackSpeed);
+		if (body.OverlapsAt(body.environment.ToPixelGrid(desired), results))
 		{
 			for (int i = 0; i < results.Count; i++)
 			{
-				Body body = results[i];
-				if (body.GetComponent<FallingBlock>() != null)
+				Body result = results[i];
+				if (result.GetComponent<FallingBlock>() != null)
 				{
-					vector.y = Mathf.Min(vector.y, this.body.environment.FromPixelGrid(body.boundingBox.bottom - this.body.boundingBox.halfSize.y));
+					desired.y = Mathf.Min(desired.y, this.body.environment.FromPixelGrid(result.boundingBox.bottom - this.body.boundingBox.halfSize.y));
 				}
 			}
 		}
-		this.body.MoveTo(vector);
+		this.body.MoveTo(desired);
 	}
 
 	internal void RumbleAndFall()
@@ -137,7 +137,6 @@ public class FlamingPlatform : BoxEntity<FlamingPlatformPart>
 			ridingTimer = 0;
 			return IsPlayerRiding();
 		}
-		_ = LevelManager.instance.player;
 		if (IsPlayerRiding())
 		{
 			ridingTimer++;
@@ -188,9 +187,9 @@ public class FlamingPlatform : BoxEntity<FlamingPlatformPart>
 			return false;
 		}
 		BoundingBox other = body.boundingBox;
-		int edge = player.body.GetEdge(Axes.Vertical, -1, other, false);
-		int edge2 = body.GetEdge(Axes.Vertical, 1, other);
-		if (edge < edge2 || edge > edge2 + 2)
+		int playerBottom = player.body.GetEdge(Axes.Vertical, -1, other, false);
+		int ourTop = body.GetEdge(Axes.Vertical, 1, other);
+		if (playerBottom < ourTop || playerBottom > ourTop + 2)
 		{
 			return false;
 		}
@@ -259,24 +258,23 @@ public class FlamingPlatform : BoxEntity<FlamingPlatformPart>
 			moveBackCount = 0;
         }
         dropSpeed = Mathf.Clamp(dropSpeed, 0f, 0.02f);
-		float num = -dropSpeed;
 
-		Vector2 vector = body.position + new Vector2(0f, num);
+		Vector2 desired = body.position + new Vector2(0f, -dropSpeed);
         if (max.HasValue)
         {
-            vector.y = Mathf.Max(max.Value.y, vector.y);
+            desired.y = Mathf.Max(max.Value.y, desired.y);
         }
-        if (body.OverlapsAt(body.environment.ToPixelGrid(vector), results))
+        if (body.OverlapsAt(body.environment.ToPixelGrid(desired), results))
 		{
 			for (int i = 0; i < results.Count; i++)
 			{
-				Body body = results[i];
-				if (body.GetComponent<FallingBlock>() != null)
+				Body result = results[i];
+				if (result.GetComponent<FallingBlock>() != null)
 				{
-					vector.y = Mathf.Max(vector.y, this.body.environment.FromPixelGrid(body.boundingBox.top + this.body.boundingBox.halfSize.y));
+					desired.y = Mathf.Max(desired.y, this.body.environment.FromPixelGrid(result.boundingBox.top + this.body.boundingBox.halfSize.y));
 				}
 			}
 		}
-		this.body.MoveTo(vector);
+		this.body.MoveTo(desired);
 	}
 }
