@@ -242,10 +242,10 @@ public class CrumblingBlock : BoxEntity2, IActivateWhenJumpedAbove
                 {
                     var result = results[i];
 
-                    var ourGettingVerticalEdge = result.boundingBox.GetEdge(Axes.Vertical, 1);
-                    if (ourGettingVerticalEdge > best)
+                    var resultTop = result.boundingBox.GetEdge(Axes.Vertical, 1);
+                    if (resultTop > best)
                     {
-                        best = ourGettingVerticalEdge;
+                        best = resultTop;
                     }
                 }
 

@@ -168,10 +168,10 @@ public class Deflector : EntityBase, IActivateWhenJumpedAbove
                 }
                 else
                 {
-                    var ourGettingVerticalEdge = result.boundingBox.GetEdge(primaryAxis, -sign);
-                    if (sign == -1 ? ourGettingVerticalEdge > best : ourGettingVerticalEdge < best)
+                    var resultEdge = result.boundingBox.GetEdge(primaryAxis, -sign);
+                    if (sign == -1 ? resultEdge > best : resultEdge < best)
                     {
-                        best = ourGettingVerticalEdge;
+                        best = resultEdge;
 
                         CameraManager.instance.Rumble(0, 0.04f);
                     }
