@@ -119,7 +119,7 @@ public class CatController : PlatformActor {
 
             // Petting
 
-            var script = Miremex.LevelManager.instance;
+            var levelManager = Miremex.LevelManager.instance;
 
             bool sit = false;
 
@@ -131,8 +131,8 @@ public class CatController : PlatformActor {
 
                         if (player.downButton) {
                             player.states.petting.cat = this;
-                            if (!State.Current.catPetLocations.Contains (script.chapterIndex * 100 + script.levelIndex))
-                                State.Current.catPetLocations.Add (script.chapterIndex * 100 + script.levelIndex);
+                            if (!State.Current.catPetLocations.Contains (levelManager.chapterIndex * 100 + levelManager.levelIndex))
+                                State.Current.catPetLocations.Add (levelManager.chapterIndex * 100 + levelManager.levelIndex);
                             player.SetState (player.states.petting);
                         }
                     }
