@@ -8,7 +8,7 @@ public class SkipWidget : MonoBehaviour, ISerializationCallbackReceiver
 
 	private bool visible;
 
-	private float p;
+	private float progress;
 
 	private float upSpeed = 1f;
 
@@ -57,7 +57,7 @@ public class SkipWidget : MonoBehaviour, ISerializationCallbackReceiver
 		this.delayDown = 0f;
 		this.delayUp = 0f;
 		this.fill.fillAmount = 0f;
-		this.p = 0f;
+		this.progress = 0f;
 		this.upSpeed = 1f;
 		base.gameObject.SetActive(true);
 	}
@@ -95,11 +95,11 @@ public class SkipWidget : MonoBehaviour, ISerializationCallbackReceiver
 			}
 			return;
 		}
-		int num = 3;
+		int maxProgress = 3;
 		this.bubble.localScale = Vector2.Lerp(this.bubble.localScale, Vector2.one, Utilities.deltaTime * 10f);
 		if (InputManager.instance.inputs[InputAsset.Input.Type.Skip].pressedThisFrame)
 		{
-			this.p = Mathf.Ceil(this.p + 0.2f);
+			this.progress = Mathf.Ceil(this.progress + 0.2f);
 			this.delayDown = 0.3f;
 			this.delayUp = 0.15f;
 			this.bubble.localScale = Vector2.one * 1.1f;
@@ -107,17 +107,17 @@ public class SkipWidget : MonoBehaviour, ISerializationCallbackReceiver
 		}
 		else if (InputManager.instance.inputs[InputAsset.Input.Type.Skip].isPressed && this.delayUp <= 0f)
 		{
-			float num2 = this.p;
-			this.p += Utilities.deltaTime * 1f * this.upSpeed;
+			float prevProgress = this.progress;
+			this.progress += Utilities.deltaTime * 1f * this.upSpeed;
 			this.upSpeed += 0.08f;
-			if (Mathf.Floor(this.p) != Mathf.Floor(num2))
+			if (Mathf.Floor(this.progress) != Mathf.Floor(prevProgress))
 			{
 				this.bubble.localScale = Vector2.one * 1.1f;
 			}
 		}
-		else if (this.delayDown <= 0f && this.p < (float)num)
+		else if (this.delayDown <= 0f && this.progress < maxProgress)
 		{
-			this.p -= Utilities.deltaTime;
+			this.progress -= Utilities.deltaTime;
 			this.upSpeed = 1.1f;
 		}
 		else
@@ -132,9 +132,9 @@ public class SkipWidget : MonoBehaviour, ISerializationCallbackReceiver
 		{
 			this.delayUp -= Utilities.deltaTime;
 		}
-		this.p = Mathf.Clamp(this.p, 0f, (float)num);
-		this.fill.fillAmount = Mathf.Lerp(this.fill.fillAmount, this.p / (float)num, Utilities.deltaTime * ((this.p == (float)num) ? 20f : 10f));
-		if (this.p >= (float)num && this.fill.fillAmount >= 0.995f)
+		this.progress = Mathf.Clamp(this.progress, 0f, maxProgress);
+		this.fill.fillAmount = Mathf.Lerp(this.fill.fillAmount, this.progress / maxProgress, Utilities.deltaTime * ((this.progress == maxProgress) ? 20f : 10f));
+		if (this.progress >= maxProgress && this.fill.fillAmount >= 0.995f)
 		{
 			Miremex.LevelManager.instance.skippingScript = true;
 			SkipWidget.Hide();
