@@ -85,7 +85,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 
 	private void CenterOnCursor()
 	{
-		this.scroll = (Mathf.Floor((float)this.cursorAt / 6f) + 0.5f) * 51f - 157.5f;
+		this.scroll = (Mathf.Floor(this.cursorAt / 6f) + 0.5f) * 51f - 157.5f;
 		this.scroll = Mathf.Clamp(this.scroll, 0f, this.scrollMax);
 		this.scrollTarget = this.scroll;
 	}
@@ -114,12 +114,12 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			int quickRestartPoint = Miremex.LevelManager.instance.quickRestartPoint;
 			if (quickRestartPoint == -1)
 			{
-				string title = Translator.Translate(Translator.Group.UI, "quick_restart_options_title", "Quick Restart Options", null, null);
-				string text = Translator.Translate(Translator.Group.UI, "quick_restart_options_description", "If you set a quick restart point, pressing the quick restart button will take you to that level.", null, null);
-				List<string> list = new List<string>();
-				list.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_set", "Set Quick Restart Point", null, null));
-				list.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_cancel", "Cancel", null, null));
-				ButtonModal.Show(title, text, list, 0, 1, delegate(int option)
+				string setTitle = Translator.Translate(Translator.Group.UI, "quick_restart_options_title", "Quick Restart Options", null, null);
+				string setText = Translator.Translate(Translator.Group.UI, "quick_restart_options_description", "If you set a quick restart point, pressing the quick restart button will take you to that level.", null, null);
+				List<string> setOptions = new List<string>();
+				setOptions.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_set", "Set Quick Restart Point", null, null));
+				setOptions.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_cancel", "Cancel", null, null));
+				ButtonModal.Show(setTitle, setText, setOptions, 0, 1, delegate(int option)
 				{
 					if (option == 0)
 					{
@@ -132,12 +132,12 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			}
 			if (quickRestartPoint == this.cursorAt)
 			{
-				string title2 = Translator.Translate(Translator.Group.UI, "quick_restart_options_title", "Quick Restart Options", null, null);
-				string text2 = Translator.Translate(Translator.Group.UI, "quick_restart_options_description", "If you set a quick restart point, pressing the quick restart button will take you to that level.", null, null);
-				List<string> list2 = new List<string>();
-				list2.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_clear", "Clear Quick Restart Point", null, null));
-				list2.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_cancel", "Cancel", null, null));
-				ButtonModal.Show(title2, text2, list2, 0, 1, delegate(int option)
+				string clearTitle = Translator.Translate(Translator.Group.UI, "quick_restart_options_title", "Quick Restart Options", null, null);
+				string clearText = Translator.Translate(Translator.Group.UI, "quick_restart_options_description", "If you set a quick restart point, pressing the quick restart button will take you to that level.", null, null);
+				List<string> clearOptions = new List<string>();
+				clearOptions.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_clear", "Clear Quick Restart Point", null, null));
+				clearOptions.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_cancel", "Cancel", null, null));
+				ButtonModal.Show(clearTitle, clearText, clearOptions, 0, 1, delegate(int option)
 				{
 					if (option == 0)
 					{
@@ -148,13 +148,13 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 				}, 0f, 0, 0, null);
 				return;
 			}
-			string title3 = Translator.Translate(Translator.Group.UI, "quick_restart_options_title", "Quick Restart Options", null, null);
-			string text3 = Translator.Translate(Translator.Group.UI, "quick_restart_options_description", "If you set a quick restart point, pressing the quick restart button will take you to that level.", null, null);
-			List<string> list3 = new List<string>();
-			list3.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_set", "Set Quick Restart Point", null, null));
-			list3.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_clear", "Clear Quick Restart Point", null, null));
-			list3.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_cancel", "Cancel", null, null));
-			ButtonModal.Show(title3, text3, list3, 0, 2, delegate(int option)
+			string title = Translator.Translate(Translator.Group.UI, "quick_restart_options_title", "Quick Restart Options", null, null);
+			string text = Translator.Translate(Translator.Group.UI, "quick_restart_options_description", "If you set a quick restart point, pressing the quick restart button will take you to that level.", null, null);
+			List<string> options = new List<string>();
+			options.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_set", "Set Quick Restart Point", null, null));
+			options.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_clear", "Clear Quick Restart Point", null, null));
+			options.Add(Translator.Translate(Translator.Group.UI, "quick_restart_options_cancel", "Cancel", null, null));
+			ButtonModal.Show(title, text, options, 0, 2, delegate(int option)
 			{
 				if (option == 0)
 				{
@@ -182,11 +182,11 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 		this.UpdateItems();
 		float axis = Input.GetAxis("Mouse ScrollWheel");
 		this.scrollTarget -= axis * 30f;
-		Vector2 vector = this.cam.ScreenToWorldPoint(Input.mousePosition) * 100f;
-		if (Input.GetMouseButtonDown(0) && vector.y <= 360f && vector.x <= 535f)
+		Vector2 mousePos = this.cam.ScreenToWorldPoint(Input.mousePosition) * 100f;
+		if (Input.GetMouseButtonDown(0) && mousePos.y <= 360f && mousePos.x <= 535f)
 		{
 			this.pointerDown = true;
-			this.startMousePos = vector;
+			this.startMousePos = mousePos;
 		}
 		if (ModalPopup.activePopup != null)
 		{
@@ -201,25 +201,25 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			}
 			else if (!this.scrolling)
 			{
-				if (Mathf.Abs((vector - this.startMousePos).y) > 3f)
+				if (Mathf.Abs((mousePos - this.startMousePos).y) > 3f)
 				{
 					this.scrolling = true;
 				}
 			}
 			else
 			{
-				Vector2 vector2 = vector - this.prevMousePos;
+				Vector2 delta = mousePos - this.prevMousePos;
 				if (this.scrollTarget < 0f)
 				{
-					vector2.y *= Mathf.Lerp(1f, 0f, -this.scrollTarget / 100f);
+					delta.y *= Mathf.Lerp(1f, 0f, -this.scrollTarget / 100f);
 				}
 				if (this.scrollTarget > this.scrollMax)
 				{
-					vector2.y *= Mathf.Lerp(1f, 0f, (this.scrollTarget - this.scrollMax) / 100f);
+					delta.y *= Mathf.Lerp(1f, 0f, (this.scrollTarget - this.scrollMax) / 100f);
 				}
-				this.scrollTarget += vector2.y;
+				this.scrollTarget += delta.y;
 			}
-			this.prevMousePos = vector;
+			this.prevMousePos = mousePos;
 		}
 		else
 		{
@@ -285,7 +285,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 		{
 			this.delay -= Time.unscaledDeltaTime;
 		}
-		int num = this.cursorAt;
+		int prevCursorAt = this.cursorAt;
 		if (InputManager.instance.inputs[InputAsset.Input.Type.MenuLeft].pressedThisFrame)
 		{
 			this.delay = 0.3f;
@@ -339,7 +339,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			{
 				this.cursorAt += 6;
 			}
-			else if (Mathf.FloorToInt((float)this.cursorAt / 6f) != Mathf.FloorToInt((float)(this.items.Count - 1) / 6f))
+			else if (Mathf.FloorToInt(this.cursorAt / 6f) != Mathf.FloorToInt((this.items.Count - 1) / 6f))
 			{
 				this.cursorAt = this.items.Count - 1;
 			}
@@ -353,13 +353,13 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			{
 				this.cursorAt += 6;
 			}
-			else if (Mathf.FloorToInt((float)this.cursorAt / 6f) != Mathf.FloorToInt((float)(this.items.Count - 1) / 6f))
+			else if (Mathf.FloorToInt(this.cursorAt / 6f) != Mathf.FloorToInt((this.items.Count - 1) / 6f))
 			{
 				this.cursorAt = this.items.Count - 1;
 			}
 		}
 		this.cursorAt = Mathf.Clamp(this.cursorAt, 0, this.items.Count - 1);
-		if (this.cursorAt != num)
+		if (this.cursorAt != prevCursorAt)
 		{
 			FmodSoundPlayer.selection.start();
 			this.EnsureItemIsInView();
@@ -413,16 +413,16 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 
 	private void EnsureItemIsInView()
 	{
-		float num = Mathf.Floor((float)this.cursorAt / 6f) * 51f;
-		float num2 = (Mathf.Floor((float)this.cursorAt / 6f) + 1f) * 51f;
-		if (this.scrollTarget > num)
+		float rowTop = Mathf.Floor(this.cursorAt / 6f) * 51f;
+		float rowBottom = (Mathf.Floor(this.cursorAt / 6f) + 1f) * 51f;
+		if (this.scrollTarget > rowTop)
 		{
-			this.scrollTarget = num;
+			this.scrollTarget = rowTop;
 			this.scrollTarget = Mathf.Clamp(this.scrollTarget, 0f, this.scrollMax);
 		}
-		if (this.scrollTarget < num2 - 306f)
+		if (this.scrollTarget < rowBottom - 306f)
 		{
-			this.scrollTarget = num2 - 306f;
+			this.scrollTarget = rowBottom - 306f;
 			this.scrollTarget = Mathf.Clamp(this.scrollTarget, 0f, this.scrollMax);
 		}
 	}
@@ -451,7 +451,7 @@ public class PauseMenuLevelSelect : PauseMenuPage, ISerializationCallbackReceive
 			levelSelectItem.Setup(j, level);
 			this.items.Add(levelSelectItem);
 		}
-		this.scrollMax = Mathf.Ceil((float)this.items.Count / 6f) * 51f - 306f;
+		this.scrollMax = Mathf.Ceil(this.items.Count / 6f) * 51f - 306f;
 		if (this.scrollMax < 0f)
 		{
 			this.scrollMax = 0f;
