@@ -45,13 +45,13 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 	{
 		get
 		{
-			return ((Graphic)selection).color.a;
+			return selection.color.a;
 		}
 		set
 		{
-			Color color = ((Graphic)selection).color;
+			Color color = selection.color;
 			color.a = value;
-			((Graphic)selection).color = color;
+			selection.color = color;
 		}
 	}
 
@@ -59,13 +59,13 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 	{
 		get
 		{
-			return ((Graphic)label).color.a;
+			return label.color.a;
 		}
 		set
 		{
-			Color color = ((Graphic)label).color;
+			Color color = label.color;
 			color.a = value;
-			((Graphic)label).color = color;
+			label.color = color;
 		}
 	}
 
@@ -81,7 +81,7 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 			Color a = Color.white;
 			Color b = fadeColor;
 			a.a = (b.a = imageAlpha);
-			((Graphic)image).color = Color.Lerp(a, b, value);
+			image.color = Color.Lerp(a, b, value);
 		}
 	}
 
@@ -89,13 +89,13 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 	{
 		get
 		{
-			return ((Graphic)image).color.a;
+			return image.color.a;
 		}
 		set
 		{
-			Color color = ((Graphic)image).color;
+			Color color = image.color;
 			color.a = value;
-			((Graphic)image).color = color;
+			image.color = color;
 		}
 	}
 
@@ -103,7 +103,7 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 	{
 		this.index = index;
 		this.level = level;
-		if ((bool)texture)
+		if (texture)
 		{
 			UnityEngine.Object.Destroy(texture);
 		}
@@ -115,24 +115,24 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 
 	internal void Setup()
 	{
-		((TMP_Text)label).text = level.chapter.code + "-" + (index + 1);
-		((Graphic)label).color = new Color(1f, 1f, 1f, (float)index <= (float)State.Current.chapters[level.chapterIndex].HighestLevel || UserSettings.debugMode ? 0.95f : 0.65f);
+		label.text = level.chapter.code + "-" + (index + 1);
+		label.color = new Color(1f, 1f, 1f, (float)index <= (float)State.Current.chapters[level.chapterIndex].HighestLevel || UserSettings.debugMode ? 0.95f : 0.65f);
 		current.gameObject.SetActive(index == PauseMenuLevelSelect.instance.levelIndex);
 		if (State.Current.chapters[level.chapterIndex].timesCompleted > 0)
 		{
 			lockSprite.gameObject.SetActive(false);
-			((Behaviour)image).enabled = true;
+			image.enabled = true;
 			collectible.gameObject.SetActive(level.hasCollectible);
 			CheckCollectible();
 		}
 		else
 		{
-			bool flag = index > State.Current.chapters[level.chapterIndex].HighestLevel;
-			lockSprite.gameObject.SetActive(flag);
-			((Behaviour)image).enabled = !flag || UserSettings.debugMode;
-			if (!flag)
+			bool locked = index > State.Current.chapters[level.chapterIndex].HighestLevel;
+			lockSprite.gameObject.SetActive(locked);
+			image.enabled = !locked || UserSettings.debugMode;
+			if (!locked)
 			{
-				collectible.gameObject.SetActive(level.hasCollectible && !flag);
+				collectible.gameObject.SetActive(level.hasCollectible && !locked);
 				CheckCollectible();
 			}
 			else
@@ -149,13 +149,13 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 		{
 			if (State.Current.gems.Contains(level.collectibleID))
 			{
-				((Behaviour)collectible).enabled = false;
-				((Behaviour)collected).enabled = true;
+				collectible.enabled = false;
+				collected.enabled = true;
 			}
 			else
 			{
-				((Behaviour)collectible).enabled = true;
-				((Behaviour)collected).enabled = false;
+				collectible.enabled = true;
+				collected.enabled = false;
 			}
 		}
 	}
@@ -174,13 +174,13 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 		int width = level.map.Size.x;
 		int height = level.map.Size.y;
 		Texture2D texture2D = new Texture2D(width, height, TextureFormat.RGBA32, mipChain: false);
-		((Texture)texture2D).filterMode = FilterMode.Point;
-		((Texture)texture2D).wrapMode = TextureWrapMode.Clamp;
+		texture2D.filterMode = FilterMode.Point;
+		texture2D.wrapMode = TextureWrapMode.Clamp;
 		ThemeManager.Theme theme = ThemeManager.instance.GetTheme(level.theme);
-		Color[] array = new Color[width * height];
+		Color[] pixels = new Color[width * height];
 		for (int i = 0; i < width * height; i++)
 		{
-			array[i] = theme.mapBGColor;
+			pixels[i] = theme.mapBGColor;
 		}
 		foreach (Level.Layer layer in level.layers)
 		{
@@ -195,35 +195,35 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 				{
 					continue;
 				}
-				Vector2 vector = new Vector2((float)entity.position.x, (float)entity.position.y) + Vector2.one / 2f + (Vector2)template.mapOffset;
-				Vector2 vector2 = ((template.mapMode == EntityBase.MapMode.CustomSize) ? ((Vector2)template.mapSize) : ((Vector2)entity.original.Size));
-				Vector2 vector3 = vector - vector2 / 2f;
-				Vector2 vector4 = vector + vector2 / 2f;
-				if ((vector3.x >= (float)width) || (vector4.x < 0f) || (vector3.y >= (float)height) || (vector4.y < 0f))
+				Vector2 center = new Vector2(entity.position.x, entity.position.y) + Vector2.one / 2f + (Vector2)template.mapOffset;
+				Vector2 size = ((template.mapMode == EntityBase.MapMode.CustomSize) ? ((Vector2)template.mapSize) : ((Vector2)entity.original.Size));
+				Vector2 min = center - size / 2f;
+				Vector2 max = center + size / 2f;
+				if ((min.x >= width) || (max.x < 0f) || (min.y >= height) || (max.y < 0f))
 				{
 					continue;
 				}
-				vector3.x = Mathf.Clamp(vector3.x, 0f, width - 1);
-				vector3.y = Mathf.Clamp(vector3.y, 0f, height - 1);
-				vector4.x = Mathf.Clamp(vector4.x, 0f, width);
-				vector4.y = Mathf.Clamp(vector4.y, 0f, height);
-				for (int j = Mathf.FloorToInt(vector3.x + 0.01f); j < Mathf.FloorToInt(vector4.x + 0.01f); j++)
+				min.x = Mathf.Clamp(min.x, 0f, width - 1);
+				min.y = Mathf.Clamp(min.y, 0f, height - 1);
+				max.x = Mathf.Clamp(max.x, 0f, width);
+				max.y = Mathf.Clamp(max.y, 0f, height);
+				for (int x = Mathf.FloorToInt(min.x + 0.01f); x < Mathf.FloorToInt(max.x + 0.01f); x++)
 				{
-					for (int k = Mathf.FloorToInt(vector3.y + 0.01f); k < Mathf.FloorToInt(vector4.y + 0.01f); k++)
+					for (int y = Mathf.FloorToInt(min.y + 0.01f); y < Mathf.FloorToInt(max.y + 0.01f); y++)
 					{
 						Color mapColor = template.GetMapColor(theme);
-						Color a = mapColor;
-						a.a = 1f;
-						array[k * width + j] = Color.Lerp(array[k * width + j], a, mapColor.a);
+						Color opaqueColor = mapColor;
+						opaqueColor.a = 1f;
+						pixels[y * width + x] = Color.Lerp(pixels[y * width + x], opaqueColor, mapColor.a);
 					}
 				}
 			}
 			foreach (Level.Tile tile in layer.tiles)
 			{
-				array[tile.position.y * width + tile.position.x] = theme.mapTileColor;
+				pixels[tile.position.y * width + tile.position.x] = theme.mapTileColor;
 			}
 		}
-		texture2D.SetPixels(array);
+		texture2D.SetPixels(pixels);
 		texture2D.Apply();
 		return texture2D;
 	}
