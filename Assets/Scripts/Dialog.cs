@@ -54,7 +54,7 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		if (!visible)
 		{
-			((Component)this).gameObject.SetActive(false);
+			this.gameObject.SetActive(false);
 		}
 	}
 
@@ -85,18 +85,18 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 		hasShowThisScript = true;
 		this.key = key;
 		prevLang = Translator.Lang;
-		((TMP_Text)label).text = Translator.TranslateDialog(key);
-		((Component)this).gameObject.SetActive(true);
+		label.text = Translator.TranslateDialog(key);
+		this.gameObject.SetActive(true);
 		LayoutRebuilder.ForceRebuildLayoutImmediate(bubble);
 		LayoutRebuilder.ForceRebuildLayoutImmediate(container);
 		this.callback = callback;
-		((Transform)container).localScale = Vector2.zero;
+		container.localScale = Vector2.zero;
 		container.anchoredPosition = GetBubblePos();
 		pointer.anchoredPosition = GetPointerPos(top: false);
 		pointerTop.anchoredPosition = GetPointerPos(top: true);
 		visible = true;
-		((Component)pointer).gameObject.SetActive(!showTopPointer);
-		((Component)pointerTop).gameObject.SetActive(showTopPointer);
+		pointer.gameObject.SetActive(!showTopPointer);
+		pointerTop.gameObject.SetActive(showTopPointer);
 	}
 
 	private void Log(string actorName, string text)
@@ -107,7 +107,7 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 	private Vector2 GetBubblePos()
 	{
 		showTopPointer = false;
-		Vector2 result = new Vector2(((Component)actor).transform.position.x + actor.dialogOffset.x * ((Component)actor).transform.localScale.x + 0.08f, ((Component)actor).transform.position.y + actor.dialogOffset.y + 0.08f) * 100f;
+		Vector2 result = new Vector2(actor.transform.position.x + actor.dialogOffset.x * actor.transform.localScale.x + 0.08f, actor.transform.position.y + actor.dialogOffset.y + 0.08f) * 100f;
 		if (result.x - bubble.sizeDelta.x / 2f < 20f)
 		{
 			result.x = 20f + bubble.sizeDelta.x / 2f;
@@ -116,14 +116,14 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 		{
 			result.x = 620f - bubble.sizeDelta.x / 2f;
 		}
-		int num = 350;
+		int maxTop = 350;
 		if (result.x > 450f && (UserSettings.gameClock || UserSettings.chapterClock))
 		{
-			num = 300;
+			maxTop = 300;
 		}
-		if (result.y + bubble.sizeDelta.y > (float)num)
+		if (result.y + bubble.sizeDelta.y > maxTop)
 		{
-			result.y = (((Component)actor).transform.position.y - 0.08f) * 100f - bubble.sizeDelta.y;
+			result.y = (actor.transform.position.y - 0.08f) * 100f - bubble.sizeDelta.y;
 			showTopPointer = true;
 		}
 		return result;
@@ -132,9 +132,9 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 	private Vector2 GetPointerPos(bool top)
 	{
 		Vector2 result = default(Vector2);
-		float num = ((Component)actor).transform.position.x + actor.dialogOffset.x * ((Component)actor).transform.localScale.x + 0.08f;
-		num *= 100f;
-		result.x = num - container.anchoredPosition.x;
+		float actorX = actor.transform.position.x + actor.dialogOffset.x * actor.transform.localScale.x + 0.08f;
+		actorX *= 100f;
+		result.x = actorX - container.anchoredPosition.x;
 		if (top)
 		{
 			result.y = bubble.sizeDelta.y - 0.11f;
@@ -148,7 +148,7 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 
 	public void Hide()
 	{
-		((Component)this).gameObject.SetActive(false);
+		this.gameObject.SetActive(false);
 		visible = false;
 	}
 
@@ -157,7 +157,7 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 		if (Translator.Lang != prevLang)
 		{
 			prevLang = Translator.Lang;
-			((TMP_Text)label).text = Translator.TranslateDialog(key);
+			label.text = Translator.TranslateDialog(key);
 		}
 		if (LevelManager.instance.paused)
 		{
@@ -185,11 +185,11 @@ public class Dialog : MonoBehaviour, ISerializationCallbackReceiver
 			FmodSoundPlayer.PlayEndOFFrame(FmodSoundPlayer.dialogAppear);
 			callback?.Invoke();
 		}
-		((Transform)container).localScale = Vector2.Lerp(((Transform)container).localScale, Vector2.one, Utilities.deltaTime * 10f);
+		container.localScale = Vector2.Lerp(container.localScale, Vector2.one, Utilities.deltaTime * 10f);
 		container.anchoredPosition = Vector2.Lerp(container.anchoredPosition, GetBubblePos(), Utilities.deltaTime * 10f);
 		pointer.anchoredPosition = Vector2.Lerp(pointer.anchoredPosition, GetPointerPos(top: false), Utilities.deltaTime * 10f);
 		pointerTop.anchoredPosition = Vector2.Lerp(pointerTop.anchoredPosition, GetPointerPos(top: true), Utilities.deltaTime * 10f);
-		((Component)pointer).gameObject.SetActive(!showTopPointer);
-		((Component)pointerTop).gameObject.SetActive(showTopPointer);
+		pointer.gameObject.SetActive(!showTopPointer);
+		pointerTop.gameObject.SetActive(showTopPointer);
 	}
 }
