@@ -32,10 +32,10 @@ public class PauseMenu : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		if (!visible)
 		{
-			((Component)this).gameObject.SetActive(false);
+			this.gameObject.SetActive(false);
 		}
-		pages = new List<PauseMenuPage>(((Component)this).GetComponentsInChildren<PauseMenuPage>(includeInactive: true));
-		canvasGroup = ((Component)this).GetComponent<CanvasGroup>();
+		pages = new List<PauseMenuPage>(this.GetComponentsInChildren<PauseMenuPage>(includeInactive: true));
+		canvasGroup = this.GetComponent<CanvasGroup>();
 	}
 
 	public void Toggle(bool paused, bool playSound)
@@ -53,7 +53,7 @@ public class PauseMenu : MonoBehaviour, ISerializationCallbackReceiver
 	public void Show(bool playSound)
 	{
 		visible = true;
-		((Component)this).gameObject.SetActive(true);
+		this.gameObject.SetActive(true);
 		ShowPage("Main");
 		mainSelectionGroup.selectedIndex = 0;
 		devSelectionGroup.selectedIndex = 0;
@@ -74,13 +74,13 @@ public class PauseMenu : MonoBehaviour, ISerializationCallbackReceiver
 	{
 		foreach (PauseMenuPage page in pages)
 		{
-			((Component)page).gameObject.SetActive(false);
+			page.gameObject.SetActive(false);
 		}
-		foreach (PauseMenuPage page2 in pages)
+		foreach (PauseMenuPage page in pages)
 		{
-			if (((UnityEngine.Object)page2).name == pageName)
+			if (page.name == pageName)
 			{
-				((Component)page2).gameObject.SetActive(true);
+				page.gameObject.SetActive(true);
 			}
 		}
 	}
@@ -88,7 +88,7 @@ public class PauseMenu : MonoBehaviour, ISerializationCallbackReceiver
 	public void Hide(bool playSound)
 	{
 		visible = false;
-		((Component)this).gameObject.SetActive(false);
+		this.gameObject.SetActive(false);
 		FModMusicPlayer.snapshotPaused.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
 		if (playSound)
 		{
