@@ -88,7 +88,7 @@ public class ChaptersPageItem : MonoBehaviour {
 			lblCurrent.text = "Latest";
 		}
 		else {
-			float progress = (float)chapter.HighestLevel / (float)LevelData.chapters[chapterIndex].levels.Count;
+			float progress = (float)chapter.HighestLevel / LevelData.chapters[chapterIndex].levels.Count;
 			progressFill.fillAmount = progress;
 			lblProgress.text = (Mathf.Floor(progress * 100 * 100) / 100).ToString() + "%";
 			lblProgressCollapsed.text = lblProgress.text;

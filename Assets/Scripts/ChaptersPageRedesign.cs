@@ -145,7 +145,7 @@ public class ChaptersPageRedesign : MenuPage {
 
 	public override void Update () {
 		base.Update();
-		int sel = selected;
+		int prevSelected = selected;
 
 		CheckCheatCode();
 
@@ -242,7 +242,7 @@ public class ChaptersPageRedesign : MenuPage {
 			SetScrollerPosition();
 		}
 
-		if (selected != sel && frames > 0) {
+		if (selected != prevSelected && frames > 0) {
 			FmodSoundPlayer.chapterSelection.start();
 		}
 		LevelData.Chapter chapter = items[selected].chapter;
