@@ -26,15 +26,15 @@ public class SettingsWidget : MonoBehaviour
 
 	public void ShowPage (string pageName)
 	{
-		foreach ( var t in pages )
+		foreach ( var page in pages )
 		{
-			t.gameObject.SetActive (false);
+			page.gameObject.SetActive (false);
 		}
-		foreach ( var t in pages )
+		foreach ( var page in pages )
 		{
-			if ( t.name == pageName )
+			if ( page.name == pageName )
 			{
-				t.gameObject.SetActive (true);
+				page.gameObject.SetActive (true);
 			}
 		}
 	}

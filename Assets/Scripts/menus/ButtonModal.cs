@@ -128,12 +128,12 @@ public class ButtonModal : ModalPopup, ISerializationCallbackReceiver
 		template.transform.SetParent (null, false);
 		for ( int i = 0; i < buttonTexts.Count; i++ )
 		{
-			string t = buttonTexts [i];
+			string buttonText = buttonTexts [i];
 			ButtonModalItem button = Instantiate (template);
 			button.transform.SetParent (container, false);
 			button.gameObject.SetActive (true);
 
-			button.Init(this, i, t, callback);
+			button.Init(this, i, buttonText, callback);
 
 			buttons.Add(button);
 

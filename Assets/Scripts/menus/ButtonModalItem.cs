@@ -15,14 +15,14 @@ public class ButtonModalItem : MonoBehaviour
 
 	public float delay;
 
-	internal void Init (ButtonModal buttonModal, int id, string t, Action<int> callback)
+	internal void Init (ButtonModal buttonModal, int id, string text, Action<int> callback)
 	{
 		if ( selectionItem == null )
 		{
 			selectionItem = GetComponent<SelectionItem> ();
 		}
 		delay = 0.2f;
-		label.text = t;
+		label.text = text;
 		this.id = id;
 		this.callback = callback;
 		this.buttonModal = buttonModal;
