@@ -36,11 +36,11 @@ public class InputDisplay : MonoBehaviour {
             icon.gameObject.SetActive(false);
             labelContainer.gameObject.SetActive(true);
         } else {
-            Sprite s = InputManager.instance.GetIcon(inputType);
-            if (s != null) {
-                icon.sprite = s;
+            Sprite sprite = InputManager.instance.GetIcon(inputType);
+            if (sprite != null) {
+                icon.sprite = sprite;
                 float size = icon.rectTransform.sizeDelta.y;
-                icon.rectTransform.sizeDelta = new Vector2(size * (s.rect.width / s.rect.height), size);
+                icon.rectTransform.sizeDelta = new Vector2(size * (sprite.rect.width / sprite.rect.height), size);
                 icon.gameObject.SetActive(true);
                 labelContainer.gameObject.SetActive(false);
             } else {

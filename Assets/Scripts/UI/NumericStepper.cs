@@ -66,8 +66,8 @@ public class NumericStepper : MonoBehaviour {
         selectionItem = GetComponent<SelectionItem>();
         UpdateStatus();
         for (int i = 0; i < bars.Count; i++) {
-            Image c = bars[i];
-            c.color = new Color(c.color.r, c.color.g, c.color.b, 0f);
+            Image bar = bars[i];
+            bar.color = new Color(bar.color.r, bar.color.g, bar.color.b, 0f);
         }
     }
 
@@ -75,8 +75,8 @@ public class NumericStepper : MonoBehaviour {
 
     void Update() {
         for (int i = 0; i < bars.Count; i++) {
-            Image c = bars[i];
-            c.color = new Color(c.color.r, c.color.g, c.color.b, Mathf.Lerp(c.color.a, i <= value - 1 ? 0.8f : 0, Time.unscaledDeltaTime * 10));
+            Image bar = bars[i];
+            bar.color = new Color(bar.color.r, bar.color.g, bar.color.b, Mathf.Lerp(bar.color.a, i <= value - 1 ? 0.8f : 0, Time.unscaledDeltaTime * 10));
         }
 
         if (delay > 0) {
