@@ -24,13 +24,13 @@ public class SettingsWidgetResolutionsPage : SettingsWidgetPage {
         int selectedIndex = 0;
         for (int i = FullscreenManager.resolutions.Count-1; i >= 0; i--) {
             Resolution res = FullscreenManager.resolutions[i];
-            SettingsWidgetResolutionsPageItem it = GetItem();
-            it.transform.SetParent(container, false);
-            it.transform.SetAsLastSibling();
+            SettingsWidgetResolutionsPageItem item = GetItem();
+            item.transform.SetParent(container, false);
+            item.transform.SetAsLastSibling();
 
-            it.Init(this, res, current);
-            items.Add(it);
-            if (it.check.activeSelf) {
+            item.Init(this, res, current);
+            items.Add(item);
+            if (item.check.activeSelf) {
                 selectedIndex = FullscreenManager.resolutions.Count - i - 1;
             }
         }
