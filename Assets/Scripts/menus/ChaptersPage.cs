@@ -70,9 +70,9 @@ public class ChaptersPage : MenuPage
 
     public void UnlockAll() {
         for (int i = 0; i < State.Current.chapters.Count; i++) {
-            var script = State.Current.chapters[i];
-            if (!script.unlocked)
-                script.unlocked = true;
+            var chapter = State.Current.chapters[i];
+            if (!chapter.unlocked)
+                chapter.unlocked = true;
         }
         Show();
     }
