@@ -82,11 +82,11 @@ public class Decoration : MonoBehaviour, IEnityAttachment
 			int startX = Mathf.FloorToInt(position.x - span / 2f);
 			int endX = Mathf.FloorToInt(position.x + span / 2f);
 			int row = Mathf.FloorToInt(position.y + yOffset);
-			if (row >= 0 && row < 23)
+			if (row >= 0 && row < LevelManager.mapHeight)
 			{
 				for (int i = startX; i < endX; i++)
 				{
-					if (i >= 0 && i < 40)
+					if (i >= 0 && i < LevelManager.mapWidth)
 					{
 						TileRenderer tileRenderer = LevelManager.instance.grid[i, row];
 						if (tileRenderer != null && (tileRenderer.moving || tileRenderer.waitFor != null || tileRenderer.sprite.color.a < 0.9f))
