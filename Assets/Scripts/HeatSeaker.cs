@@ -15,7 +15,7 @@ public class HeatSeaker : EntityBase
 		Player player = Miremex.LevelManager.instance.player;
 		Vector2 playerPos = (Vector2)player.transform.position + new Vector2(0, 0.15f);
 		Vector2 thisPos = transform.position;
-		if(player.state == Miremex.LevelManager.instance.player.states.fireball && player.states.fireball.inputDelay <= 0f && canActivate == true)
+		if(player.state == player.states.fireball && player.states.fireball.inputDelay <= 0f && canActivate == true)
 		{
 			thisPos = Seak(playerPos, thisPos);
 		}
@@ -26,7 +26,7 @@ public class HeatSeaker : EntityBase
 			showFlash = true;
 		}
 
-		if(player.state == Miremex.LevelManager.instance.player.states.fireball)
+		if(player.state == player.states.fireball)
 		{
 			if(Vector2.Distance(thisPos, player.transform.position + new Vector3(0, 0.2f)) <= 0.22f)
 			{

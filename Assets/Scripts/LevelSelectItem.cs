@@ -116,7 +116,7 @@ public class LevelSelectItem : MonoBehaviour, IPointerEnterHandler, IEventSystem
 	internal void Setup()
 	{
 		label.text = level.chapter.code + "-" + (index + 1);
-		label.color = new Color(1f, 1f, 1f, (float)index <= (float)State.Current.chapters[level.chapterIndex].HighestLevel || UserSettings.debugMode ? 0.95f : 0.65f);
+		label.color = new Color(1f, 1f, 1f, index <= State.Current.chapters[level.chapterIndex].HighestLevel || UserSettings.debugMode ? 0.95f : 0.65f);
 		current.gameObject.SetActive(index == PauseMenuLevelSelect.instance.levelIndex);
 		if (State.Current.chapters[level.chapterIndex].timesCompleted > 0)
 		{

@@ -38,10 +38,8 @@ public class GlassDoor : BoxEntityDefault
         Vector2 size = entityData.size;
         shape.scale = (Vector3)(size * PixelGrid.UnitsInAPixel);
         shape = particlesB.shape;
-        size = entityData.size;
         shape.scale = (Vector3)(size * PixelGrid.UnitsInAPixel);
         shape = particlesC.shape;
-        size = entityData.size;
         shape.scale = (Vector3)(size * PixelGrid.UnitsInAPixel);
     }
 
