@@ -33,8 +33,8 @@ public class Flame : EntityBase
 
 	public Vector2 ModifyPosition(Vector2 pathPosition)
 	{
-		float time = (timerOffset + LevelManager.instance.cycleTimer) / LevelManager.instance.cycleLength;
-		Vector2 offset = new Vector2(Mathf.Sin(time * 360f * Mathf.Deg2Rad) * 0.03f, Mathf.Sin(time * 180f * Mathf.Deg2Rad) * 0.03f);
+		float cycleProgress = (timerOffset + LevelManager.instance.cycleTimer) / LevelManager.instance.cycleLength;
+		Vector2 offset = new Vector2(Mathf.Sin(cycleProgress * 360f * Mathf.Deg2Rad) * 0.03f, Mathf.Sin(cycleProgress * 180f * Mathf.Deg2Rad) * 0.03f);
 		pathPosition += offset;
 		return pathPosition;
 	}
